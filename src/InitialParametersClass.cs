@@ -600,19 +600,6 @@ namespace Crestron.SimplSharp
                     bIsResidential = Convert.ToBoolean(registryKey.GetValue("IsResidential", IsPlatformMercuryDGE()));
 
                     IsAuthenticationEnabled = Convert.ToBoolean(registryKey.GetValue("Authentication", false));
-
-                    if (IsRunningOnMonoOrDotNet())
-                    {
-                        if (m_FirmwareVersionAsVersion >= new System.Version("1.009.0000"))
-                        {
-                            pIpv6StateChangeSupported = true;
-                        }
-
-                        if (m_FirmwareVersionAsVersion >= new System.Version("1.500.0013"))
-                        {
-                            bDoAuditLogPrinting = true;
-                        }
-                    }
                 }
                 else
                 {
@@ -621,7 +608,23 @@ namespace Crestron.SimplSharp
 
             }
 			
-			m_FirmwareVersionAsVersion = new System.Version(FirmwareVersion);
+            if (!String.IsNullOrEmpty(FirmwareVersion))
+            {
+                m_FirmwareVersionAsVersion = new System.Version(FirmwareVersion);
+            }
+
+            if (IsRunningOnMonoOrDotNet())
+            {
+                if (m_FirmwareVersionAsVersion >= new System.Version("1.009.0000"))
+                {
+                    pIpv6StateChangeSupported = true;
+                }
+
+                if (m_FirmwareVersionAsVersion >= new System.Version("1.500.0013"))
+                {
+                    bDoAuditLogPrinting = true;
+                }
+            }
 			
             using (Microsoft.Win32.RegistryKey registryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Crestron\\System\\Router", false))
             {
