@@ -162,7 +162,7 @@ namespace Crestron.SimplSharp
         {
             if (m_iNamedMutexPtr != IntPtr.Zero)
             {
-                uint status = NativeInterop.CoreDLL.WaitForSingleObject(m_iNamedMutexPtr, timeOutInms);
+                int status = NativeInterop.CoreDLL.WaitForSingleObject(m_iNamedMutexPtr, timeOutInms);
                 // Only zero, the signaled result, counts as acquired. For example, a 500 ms wait
                 // while another process holds the lock returns a timeout code, so the method
                 // returns false.

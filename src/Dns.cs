@@ -5,6 +5,7 @@
  */
 using System;
 using System.Net.Sockets;
+using IPAddress = System.Net.IPAddress;
 using Crestron.SimplSharp;
 
 namespace Crestron.SimplSharp
