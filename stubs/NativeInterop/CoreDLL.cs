@@ -23,6 +23,7 @@ namespace NativeInterop
             typeof(Marshal).GetMethod("SetLastWin32Error", BindingFlags.NonPublic | BindingFlags.Static));
         private static readonly Dictionary<string, WaitHandle> _named = new Dictionary<string, WaitHandle>();
         private static readonly Dictionary<IntPtr, WaitHandle> _handles = new Dictionary<IntPtr, WaitHandle>();
+        private static readonly Dictionary<WaitHandle, int> _owners = new Dictionary<WaitHandle, int>();
         private static int _nextHandle;
 
         private static IntPtr Open(string name, Func<WaitHandle> create)
@@ -84,14 +85,19 @@ namespace NativeInterop
             WaitHandle waitHandle = Find(handle);
             if (waitHandle == null)
                 return WAIT_FAILED;
+            bool signalled;
             try
             {
-                return waitHandle.WaitOne(timeOutInms) ? 0 : WAIT_TIMEOUT;
+                signalled = waitHandle.WaitOne(timeOutInms);
             }
             catch (AbandonedMutexException)
             {
-                return 0;
+                signalled = true;
             }
+            if (signalled && waitHandle is Mutex)
+                lock (_owners)
+                    _owners[waitHandle] = Thread.CurrentThread.ManagedThreadId;
+            return signalled ? 0 : WAIT_TIMEOUT;
         }
 
         public static bool CloseHandle(IntPtr handle)
@@ -102,7 +108,13 @@ namespace NativeInterop
 
         public static IntPtr CreateMutex(int mutexAttributes, bool initialOwner, string name)
         {
-            return Open(name, () => new Mutex(initialOwner));
+            IntPtr handle = Open(name, () => new Mutex(initialOwner));
+            int lastError = Marshal.GetLastWin32Error();
+            if (initialOwner && lastError == 0)
+                lock (_owners)
+                    _owners[Find(handle)] = Thread.CurrentThread.ManagedThreadId;
+            _setLastError(lastError);
+            return handle;
         }
 
         public static IntPtr CreateMutexWithErrorCode(int mutexAttributes, bool initialOwner, string name, ref int errorCode)
@@ -115,17 +127,19 @@ namespace NativeInterop
         public static bool ReleaseMutex(IntPtr handle)
         {
             var mutex = Find(handle) as Mutex;
-            try
+            int owner;
+            lock (_owners)
             {
+                if (mutex == null || !_owners.TryGetValue(mutex, out owner) || owner != Thread.CurrentThread.ManagedThreadId)
+                {
+                    _setLastError(ERROR_NOT_OWNER);
+                    return false;
+                }
                 mutex.ReleaseMutex();
-                _setLastError(0);
-                return true;
+                _owners.Remove(mutex);
             }
-            catch (Exception)
-            {
-                _setLastError(ERROR_NOT_OWNER);
-                return false;
-            }
+            _setLastError(0);
+            return true;
         }
 
         public static bool GetDiskFreeSpaceEx(string directoryName, out long freeBytesAvailable, out long totalNumberOfBytes, out long totalNumberOfFreeBytes)

@@ -39,7 +39,7 @@ typedef int32_t (*connect_cb)(uint32_t handle, int32_t result);
 typedef int32_t (*receive_cb)(uint32_t handle, void *data, uint32_t len, int32_t opcode, int32_t error);
 typedef int32_t (*send_cb)(uint32_t handle, int32_t result);
 
-typedef struct Msg { struct Msg *next; int32_t op, err; uint32_t len, cap; unsigned char data[]; } Msg;
+typedef struct Msg { struct Msg *next; int32_t op, err; uint32_t len; unsigned char data[]; } Msg;
 typedef struct Job { struct Job *next; send_cb cb; uint32_t op, seg, len; unsigned char data[]; } Job;
 
 typedef struct S {
@@ -228,8 +228,6 @@ static int frame_locked(S *s, int b0, const unsigned char *d, uint32_t n)
 {
     unsigned char b[8192], m[4];
     size_t k = 0;
-    if (s->dead)
-        return send_err(s);
     b[k++] = b0;
     if (n < 126)
         b[k++] = 0x80 | n;
@@ -282,12 +280,14 @@ static int write_segment(S *s, const void *d, uint32_t n, uint32_t op, int seg)
     return r;
 }
 
+/* Queues m (if any) and wakes every waiter. */
 static void push_msg(S *s, Msg *m)
 {
     pthread_mutex_lock(&s->mu);
-    m->next = NULL;
-    *s->mq_tail = m;
-    s->mq_tail = &m->next;
+    if (m) {
+        *s->mq_tail = m;
+        s->mq_tail = &m->next;
+    }
     pthread_cond_broadcast(&s->cv);
     pthread_mutex_unlock(&s->mu);
 }
@@ -324,20 +324,12 @@ static void *reader(void *arg)
                 cur = NULL;
             }
             uint64_t have = cur ? cur->len : 0;
-            if (have + n > INT32_MAX)
+            Msg *m = have + n > INT32_MAX ? NULL : realloc(cur, sizeof *m + have + n);
+            if (!m)
                 break;
-            if (!cur || cur->cap < have + n) {
-                Msg *m = realloc(cur, sizeof *m + have + n);
-                if (!m)
-                    break;
-                if (!cur) {
-                    m->op = op;
-                    m->err = 0;
-                    m->len = 0;
-                }
-                cur = m;
-                cur->cap = have + n;
-            }
+            if (!cur)
+                *m = (Msg){ NULL, op, 0, 0 };
+            cur = m;
             p = cur->data + have;
         } else if (op > 10 || n > 125 || !fin)
             break;
@@ -361,25 +353,21 @@ static void *reader(void *arg)
         } else if (op < 8) {
             cur->len += n;
             if (fin) {
+                cur->next = NULL;
                 push_msg(s, cur);
                 cur = NULL;
             }
         }
     }
     free(cur);
+    shutdown(s->fd, SHUT_RDWR);
     pthread_mutex_lock(&s->mu);
     s->dead = 1;
-    int report = !s->stop;
-    pthread_cond_broadcast(&s->cv);
+    Msg *m = s->stop ? NULL : malloc(sizeof *m);
     pthread_mutex_unlock(&s->mu);
-    shutdown(s->fd, SHUT_RDWR);
-    Msg *m = calloc(1, sizeof *m);
-    if (report && m) {
-        m->op = end_op;
-        m->err = E_RECV;
-        push_msg(s, m);
-    } else
-        free(m);
+    if (m)
+        *m = (Msg){ NULL, end_op, E_RECV, 0 };
+    push_msg(s, m);
     put(s);
     return NULL;
 }
@@ -531,11 +519,12 @@ static int start_tls(S *s, const char *host, int verify)
     return verify && SSL_get_verify_result(s->ssl) != X509_V_OK ? E_CERT : E_SSL_CONNECT;
 }
 
-static int send_text(S *s, FILE *f, char *buf, size_t n)
+/* Sends what was written to an open_memstream stream (buf and n are set by fclose). */
+static int send_text(S *s, FILE *f, char **buf, size_t *n)
 {
     fclose(f);
-    int r = buf && io_all(s, 1, buf, n) == 0 ? OK : send_err(s);
-    free(buf);
+    int r = *buf && io_all(s, 1, *buf, *n) == 0 ? OK : send_err(s);
+    free(*buf);
     return r;
 }
 
@@ -552,7 +541,7 @@ static int proxy_connect(S *s, Req *q, const char *hostport)
         fprintf(f, "Proxy-Authorization: Basic %s\r\n", b64);
     }
     fputs("\r\n", f);
-    int r = send_text(s, f, buf, n);
+    int r = send_text(s, f, &buf, &n);
     if (r)
         return r;
     if (read_head(s, head, sizeof head) < 0)
@@ -584,7 +573,7 @@ static int handshake(S *s, Req *q, const char *path, const char *hostport)
         fputs("\r\n", f);
     }
     fputs("\r\n", f);
-    int r = send_text(s, f, buf, n);
+    int r = send_text(s, f, &buf, &n);
     if (r)
         return r;
     if (read_head(s, head, sizeof head) < 0)
