@@ -1,6 +1,6 @@
 /* Stand-in for the host's native file-transfer client library: HTTP(S), FTP and SMTP transfers
  * over libcurl, one easy handle per client. Strings arrive as UTF-16 (an empty string counts as
- * none). Every call returns 0 or a libcurl error code, which GetLastClientError and
+ * none). Calls return 0 or a libcurl error code, which GetLastClientError and
  * GetLastClientStrError report until the next call. */
 #include <curl/curl.h>
 #include <ctype.h>
@@ -43,23 +43,16 @@ static char *utf8(const char16_t *s)
     size_t n = 0;
     while (s[n])
         n++;
+    static const unsigned char lead[] = { 0, 0xC0, 0xE0, 0xF0 };
     char *out = malloc(n * 3 + 1), *o = out;
     for (size_t i = 0; i < n; i++) {
         unsigned c = s[i];
         if (c >= 0xD800 && c < 0xDC00 && s[i + 1] >= 0xDC00 && s[i + 1] < 0xE000)
             c = 0x10000 + ((c - 0xD800) << 10) + (s[++i] - 0xDC00);
-        if (c < 0x80)
-            *o++ = c;
-        else if (c < 0x800)
-            *o++ = 0xC0 | c >> 6;
-        else if (c < 0x10000)
-            *o++ = 0xE0 | c >> 12;
-        else
-            *o++ = 0xF0 | c >> 18, *o++ = 0x80 | (c >> 12 & 0x3F);
-        if (c >= 0x10000 || (c >= 0x800 && c < 0x10000))
-            *o++ = 0x80 | (c >> 6 & 0x3F);
-        if (c >= 0x80)
-            *o++ = 0x80 | (c & 0x3F);
+        int k = c < 0x80 ? 0 : c < 0x800 ? 1 : c < 0x10000 ? 2 : 3; /* continuation bytes */
+        *o++ = lead[k] | c >> 6 * k;
+        while (k--)
+            *o++ = 0x80 | (c >> 6 * k & 0x3F);
     }
     *o = 0;
     return out;
@@ -97,6 +90,11 @@ static size_t on_write(char *p, size_t n, size_t m, void *cl)
     return r < 0 ? 0 : (size_t)r;
 }
 
+static size_t discard(char *p, size_t n, size_t m, void *cl)
+{
+    return n * m;
+}
+
 static size_t on_read(char *p, size_t n, size_t m, void *cl)
 {
     Client *c = cl;
@@ -130,12 +128,13 @@ static CURLcode on_sslctx(CURL *curl, void *ssl_ctx, void *cl)
     return c->stopped || c->sslctx(curl, ssl_ctx, c->sslctx_data) ? CURLE_ABORTED_BY_CALLBACK : CURLE_OK;
 }
 
-/* Runs one transfer: the body goes to and comes from the library's callbacks, or from file when
- * given. The method follows cmd; headers and post field size are used up by it. */
+/* Runs one transfer: the body goes to and comes from the library's callbacks, or else to or from
+ * file (an upload's reply is dropped). The method follows cmd; headers and post field size are
+ * used up by it. */
 static int run(Client *c, int cmd, FILE *file)
 {
     CURL *h = c->curl;
-    curl_easy_setopt(h, CURLOPT_WRITEFUNCTION, file ? NULL : on_write);
+    curl_easy_setopt(h, CURLOPT_WRITEFUNCTION, !file ? on_write : cmd == CMD_GET ? NULL : discard);
     curl_easy_setopt(h, CURLOPT_WRITEDATA, file ? (void *)file : (void *)c);
     curl_easy_setopt(h, CURLOPT_READFUNCTION, file ? NULL : on_read);
     curl_easy_setopt(h, CURLOPT_READDATA, file ? (void *)file : (void *)c);
@@ -180,8 +179,10 @@ static int file_transfer(Client *c, const char16_t *url, const char16_t *path, i
         return ret(c, cmd == CMD_GET ? CURLE_WRITE_ERROR : CURLE_READ_ERROR);
     int r = set_str(c, CURLOPT_URL, url);
     if (!r) {
-        if (cmd != CMD_GET && !fseek(f, 0, SEEK_END))
-            c->postsize = ftell(f), rewind(f);
+        if (cmd != CMD_GET && !fseek(f, 0, SEEK_END)) {
+            c->postsize = ftell(f);
+            rewind(f);
+        }
         r = run(c, cmd, f);
     }
     fclose(f);
@@ -339,7 +340,7 @@ int SetSslCtxData(Client *c, void *d) { c->sslctx_data = d; return ret(c, CURLE_
 int SetSslCtxFunction(Client *c, sslctx_fn f)
 {
     c->sslctx = f;
-    int r = curl_easy_setopt(c->curl, CURLOPT_SSL_CTX_FUNCTION, f ? on_sslctx : NULL);
+    CURLcode r = curl_easy_setopt(c->curl, CURLOPT_SSL_CTX_FUNCTION, f ? on_sslctx : NULL);
     return ret(c, r ? r : curl_easy_setopt(c->curl, CURLOPT_SSL_CTX_DATA, c));
 }
 
@@ -394,8 +395,8 @@ int SendMailMessage(Client *c, stream_fn rd, void *data)
     return r;
 }
 
-/* The streaming path: body out through in, body in through out, headers through head, with the
- * data pointers set by Set*CallBackData and the URL by SetUrl. */
+/* The streaming path: the response body goes to in, the request body comes from out and header
+ * lines go to head, with the data pointers set by Set*CallBackData and the URL set by SetUrl. */
 int DoCmd(Client *c, stream_fn in, stream_fn out, stream_fn head, int cmd)
 {
     c->wr = in;

@@ -1,6 +1,7 @@
 /* Stand-in for the host's native LinuxUtil library: answers the calls the library makes
  * from the host's settings, which live in Mono's file-backed registry
- * ($MONO_REGISTRY_PATH, else /etc/mono/registry). */
+ * ($MONO_REGISTRY_PATH, else /etc/mono/registry), and hands PKCS#12 parsing on to OpenSSL. */
+#include <openssl/pkcs12.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -21,4 +22,10 @@ unsigned short getRSysLogEnabled(void)
     if (!v || !(v = strchr(v, '>')))
         return 0;
     return (unsigned short)(atoi(v + 1) != 0 || strncmp(v + 1, "True", 4) == 0);
+}
+
+/* The FIPS build's PKCS#12 parser: hands on to OpenSSL's. */
+int PKCS12_parse_fips(PKCS12 *p12, const char *pass, EVP_PKEY **pkey, X509 **cert, STACK_OF(X509) **ca)
+{
+    return PKCS12_parse(p12, pass, pkey, cert, ca);
 }
