@@ -681,6 +681,8 @@ namespace Crestron.SimplSharp
                     Logger.Error(String.Format("ExtendedServiceBackend {0}: Unable to send response to CIP.\r\n", m_appNumber));
                     result = false;
                 }
+                else
+                    result = true;
             }
             finally
             {
@@ -719,6 +721,8 @@ namespace Crestron.SimplSharp
                                 m_appNumber, statusType.ToString()));
                     result = false;
                 }
+                else
+                    result = true;
             }
             finally
             {
