@@ -15,6 +15,10 @@ namespace Crestron.Infrastructure
         SERVICE_STATUS_MESSAGE = 4
     }
 
+    /// <summary>
+    /// The program's statuses; a status from the stack is read by the program as 0: the device is
+    /// off line, 2: its request is received.
+    /// </summary>
     public enum EX_SERVICE_INTERFACE_STATUS_TYPES : uint
     {
         NO_USER_IN_DEV_GROUP = 0,
