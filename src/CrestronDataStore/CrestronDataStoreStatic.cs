@@ -2310,7 +2310,7 @@ namespace Crestron.SimplSharp.CrestronDataStore
         const string MUTEX_NAME = "CdsaMutex";
         private static IntPtr muxHan = IntPtr.Zero;
         private static CMutex gateKeeper;
-        private static CCriticalSection m_InitCriticalSection = new CCriticalSection();
+        private static Crestron.SimplSharp.CCriticalSection m_InitCriticalSection = new Crestron.SimplSharp.CCriticalSection();
         private static string friendlyName;
         private static int appNumber;
         /// <summary>
