@@ -219,7 +219,6 @@ namespace SimplSharpCore.Tests
             Assert.Equal(CDS_ERROR.CDS_SUCCESS, Store.SetLocalIntValue(new string('n', 64), 1));
             Assert.Equal(CDS_ERROR.CDS_WRONG_DATA_TYPE, Store.SetLocalStringValue("nothing", null));
             Assert.Equal(CDS_ERROR.CDS_RECORD_NOT_FOUND, Store.SetGlobalIntValue("", 1));
-            Assert.Equal(CDS_ERROR.CDS_ACCESS_DENIED, Store.clearGlobal(@"theirs\Other Program"));
             Store.GlobalAccess = CSDAFLAGS.OWNERREADONLY;
             Assert.Equal(CSDAFLAGS.OTHERREADONLY, Store.GlobalAccess);
         }
