@@ -120,7 +120,8 @@ namespace NativeInterop
         public static IntPtr CreateMutexWithErrorCode(int mutexAttributes, bool initialOwner, string name, ref int errorCode)
         {
             IntPtr handle = CreateMutex(mutexAttributes, initialOwner, name);
-            errorCode = Marshal.GetLastWin32Error();
+            // This form reports a mutex that already existed as -5.
+            errorCode = Marshal.GetLastWin32Error() == ERROR_ALREADY_EXISTS ? -5 : 0;
             return handle;
         }
 
