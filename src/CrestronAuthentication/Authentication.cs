@@ -1772,10 +1772,10 @@ namespace Crestron.SimplSharp.CrestronAuthentication
                                 if (retFlag)
                                 {
                                     LogoutAndFreeContext(tempToken);
-                                }
 
-                                // utoken.ADConnect expects >= 0, just get any >= 0 , in the ActiveDirectoryLogout will be replaced for another valid number
-                                adconnect = AA_SERVICE_AD_LOGIN_FOR_LOCAL;
+                                    // utoken.ADConnect expects >= 0, just get any >= 0 , in the ActiveDirectoryLogout will be replaced for another valid number
+                                    adconnect = AA_SERVICE_AD_LOGIN_FOR_LOCAL;
+                                }
                             }
                             else
                             {
