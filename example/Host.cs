@@ -43,6 +43,7 @@ namespace SimplSharpExample
                 { @"Crestron\System\NumExternEthernetDevs", 0 },
                 { @"Crestron\System\NumInternEthernetDevs", 0 },
                 { @"Crestron\System\Authentication", 0 },
+                { @"Comm\Security\UserAccounts\PasswordRules", 0 },
                 { @"Drivers\Builtin\CRESLOG\LogRemoteSystemEnable", 0 },
                 { app + "FriendName", "Example Program" },
                 { app + "StartedFrom", programDirectory },

@@ -1,0 +1,324 @@
+using System;
+using System.Collections.Generic;
+using Crestron.Infrastructure;
+using Crestron.SimplSharp;
+using Crestron.SimplSharp.CrestronAuthentication;
+using SimplSharpExample;
+using Xunit;
+using static Crestron.SimplSharp.CrestronAuthentication.Authentication;
+using R = Crestron.SimplSharp.CrestronAuthentication.Authentication.eAuthenticationEnabledDisabledResponse;
+
+namespace SimplSharpCore.Tests
+{
+    public class AuthenticationTests
+    {
+        private const string Admin = "admin", AdminPassword = "Adm1n!pass";
+
+        public AuthenticationTests() { TestHost.Start(); }
+
+        /// <summary>
+        /// An administrator's token. Program 1 may not turn authentication on, so the host does it
+        /// through its own service, as its console does.
+        /// </summary>
+        private static UserToken AdminToken()
+        {
+            if (!Enabled)
+                Assert.Equal(1, AuthenticationInterface.AuthOnCSOnLinux.EnableAuthentication(Admin, AdminPassword));
+            return GetAuthenticationToken(Admin, AdminPassword);
+        }
+
+        /// <summary>Runs the rest of the test as the host's ship-with program, for which Enable and Disable open.</summary>
+        private static void AsShipWith(Action action)
+        {
+            InitialParametersClass.InShipWith = true;
+            try { action(); }
+            finally { InitialParametersClass.InShipWith = false; Host.Set(@"Crestron\System\SecurityMode", 0); }
+        }
+
+        [Fact]
+        public void EnableThenDisableWithAnAdministratorToken()
+        {
+            AsShipWith(() =>
+            {
+                if (Enabled)
+                    Assert.Equal(R.Disabled, Disable(AdminToken(), false, true));
+                Assert.False(AdministratorExist);
+                Assert.Equal(R.Enabled, Enable(Admin, AdminPassword));
+                Assert.True(Enabled);
+                Assert.True(AdministratorExist);
+
+                var admin = GetAuthenticationToken(Admin, AdminPassword);
+                Assert.True(AddUserToSystem(ref admin, "eve", "Eve!pass1"));
+                Assert.Equal(R.ExistingNonAdministratorUser, Disable(GetAuthenticationToken("eve", "Eve!pass1")));
+                Assert.Equal(R.Disabled, Disable(admin));
+                Assert.False(Enabled);
+                Assert.False(InitialParametersClass.IsAuthenticationEnabled);
+                Assert.Throws<InvalidOperationException>(() => GetAuthenticationToken(Admin, AdminPassword));
+            });
+        }
+
+        [Fact]
+        public void OnlyProgramZeroOrShipWithTurnsAuthenticationOnOrOff()
+        {
+            var admin = AdminToken();
+            Assert.Throws<NotSupportedException>(() => Enable(Admin, AdminPassword));
+            Assert.Throws<NotSupportedException>(() => Disable(admin));
+        }
+
+        [Fact]
+        public void EnableAndDisableKeepTheirGates()
+        {
+            var admin = AdminToken();
+            AddUserToSystem(ref admin, "ivy", "Ivy!pass1");
+            AsShipWith(() =>
+            {
+                Host.Set(@"Crestron\System\SecurityMode", 2);
+                Assert.Equal(R.UnableToChange, Disable(admin));
+                Host.Set(@"Crestron\System\SecurityMode", 1);
+                Assert.Equal(R.UnableToChange, Disable(admin));
+                Host.Set(@"Crestron\System\SecurityMode", 0);
+                Assert.Equal(R.Disabled, Disable(admin));
+
+                Host.Set(@"Crestron\System\SecurityMode", 1);
+                Assert.Equal(R.UnableToChange, Enable(Admin, AdminPassword));
+                Host.Set(@"Crestron\System\SecurityMode", 0);
+                Assert.Equal(R.InvalidAdministratorCredentials, Enable(Admin, "wrong"));
+                Assert.Equal(R.ExistingNonAdministratorUser, Enable("ivy", "Ivy!pass1"));
+                Assert.False(Enabled);
+            });
+        }
+
+        [Fact]
+        public void TokenCarriesTheUsersAccessAndGroups()
+        {
+            var admin = AdminToken();
+            Assert.True(admin.Valid);
+            Assert.Equal(eTokenAuthenticatedState.Authenticated, admin.State);
+            Assert.Equal(UserAuthenticationLevelEnum.Administrator, admin.Access);
+            Assert.Equal(new List<string> { "Administrators" }, admin.Groups);
+            Assert.False(GetAuthenticationToken(Admin, "wrong").Valid);
+
+            AddUserToSystem(ref admin, "tina", "Tina!pass1");
+            var tina = GetAuthenticationToken("tina", "Tina!pass1");
+            Assert.True(tina.Valid);
+            Assert.Equal(UserAuthenticationLevelEnum.NoAccess, tina.Access);
+            Assert.True(ReleaseAuthenticationToken(tina));
+            Assert.False(ReleaseAuthenticationToken(tina));
+        }
+
+        [Fact]
+        public void ValidateUserInformationForGoodAndBadPasswords()
+        {
+            AdminToken();
+            var info = ValidateUserInformation(Admin, AdminPassword);
+            Assert.True(info.Authenticated);
+            Assert.Equal(Admin, info.UserName);
+            Assert.Equal("Administrator", info.Access);
+            Assert.Equal(new List<string> { "Administrators" }, info.Groups);
+            Assert.False(ValidateUserInformation(Admin, "wrong").Authenticated);
+        }
+
+        [Fact]
+        public void AdministratorManagesUsersAndGroups()
+        {
+            var admin = AdminToken();
+            string log = TestHost.Capture(() =>
+            {
+                Assert.True(AddUserToSystem(ref admin, "bob", "Bob!pass1"));
+                Assert.True(AddGroupToSystem(ref admin, "Ops", UserAuthenticationLevelEnum.Operator));
+                Assert.True(AddUserToGroup(ref admin, "bob", "Ops"));
+            }, err: true);
+            Assert.Contains("GROUP 'Ops' SUCCESSFULLY CREATED", log);
+            Assert.Contains("'bob' WAS SUCCESSFULLY ADDED TO GROUP 'Ops'", log);
+
+            Assert.Contains("bob", GetUsers(admin));
+            // Mono's registry keeps key names in lower case.
+            Assert.Contains(GetGroups(admin), g => g.Name.Equals("Ops", StringComparison.OrdinalIgnoreCase) && g.AccessLevel == UserAuthenticationLevelEnum.Operator);
+            Assert.Equal(new List<string> { "Ops" }, GetGroupsForSpecifiedUser(admin, "bob"));
+            Assert.Equal(UserAuthenticationLevelEnum.Operator, GetAccessLevelForSpecifiedUser(admin, "bob"));
+
+            var bob = GetAuthenticationToken("bob", "Bob!pass1");
+            Assert.Equal(UserAuthenticationLevelEnum.Operator, bob.Access);
+            Assert.Throws<PrivilegeException>(() => GetUsers(bob));
+            Assert.Throws<PrivilegeException>(() => AddUserToSystem(ref bob, "mallory", "Mal!pass1"));
+
+            Assert.True(RemoveUserFromGroup(ref admin, "bob", "Ops"));
+            Assert.True(RemoveGroupFromSystem(ref admin, "Ops"));
+            Assert.True(RemoveUserFromSystem(ref admin, "bob"));
+            Assert.DoesNotContain("bob", GetUsers(admin));
+            Assert.DoesNotContain(GetGroups(admin), g => g.Name.Equals("Ops", StringComparison.OrdinalIgnoreCase));
+        }
+
+        [Fact]
+        public void PasswordsFollowTheCurrentRules()
+        {
+            var admin = AdminToken();
+            AddUserToSystem(ref admin, "carol", "Carol!pass1");
+            Host.Set(@"Comm\Security\UserAccounts\PasswordRules", 0x1F);
+            Host.Set(@"Comm\Security\UserAccounts\MinPasswordLen", 8);
+            try
+            {
+                var rules = CurrentPasswordRules;
+                Assert.Equal(8u, rules.Length);
+                Assert.True(rules.MixedCharacterCasing && rules.DigitRequired && rules.SpecialCharacterRequired);
+
+                ePasswordRules errors;
+                string text;
+                Assert.True(ValidatePassword("Good!pass9", out errors, out text));
+                Assert.False(ValidatePassword("short", out errors, out text));
+                Assert.Equal(ePasswordRules.Length | ePasswordRules.Upper | ePasswordRules.Digit | ePasswordRules.Special, errors);
+
+                Assert.True(UpdatePassword(ref admin, "carol", "New!pass22"));
+                Assert.True(GetAuthenticationToken("carol", "New!pass22").Valid);
+                Assert.Throws<ArgumentException>(() => UpdatePassword(ref admin, "carol", "weak"));
+                Assert.False(GetAuthenticationToken("carol", "weak").Valid);
+            }
+            finally
+            {
+                Host.Set(@"Comm\Security\UserAccounts\PasswordRules", 0);
+                Host.Set(@"Comm\Security\UserAccounts\MinPasswordLen", 6);
+            }
+        }
+
+        [Fact]
+        public void NewPasswordMustDifferEnoughFromTheOld()
+        {
+            Host.Set(@"Comm\Security\UserAccounts\PasswordRules", 0x40);
+            Host.Set(@"Comm\Security\UserAccounts\MinPasswordChange", 3);
+            try
+            {
+                ePasswordRules errors;
+                string text;
+                Assert.False(ValidatePassword("Secret12", "Secret11", out errors, out text));
+                Assert.Equal(ePasswordRules.Change, errors);
+                Assert.True(ValidatePassword("Other!99", "Secret11", out errors, out text));
+            }
+            finally
+            {
+                Host.Set(@"Comm\Security\UserAccounts\PasswordRules", 0);
+                Host.Set(@"Comm\Security\UserAccounts\MinPasswordChange", 0);
+            }
+        }
+
+        [Fact]
+        public void ActiveDirectoryLoginAndLogout()
+        {
+            var admin = AdminToken();
+            AddUserToSystem(ref admin, "dave@corp.example", "Dave!pass1");
+            Assert.False(ActiveDirectoryLogin(ref admin, "corp.example", "dave", "wrong"));
+            Assert.True(ActiveDirectoryLogin(ref admin, "corp.example", "dave", "Dave!pass1"));
+            Assert.True(admin.ADConnect >= 0);
+            Assert.True(ActiveDirectoryLogout(ref admin));
+            Assert.Throws<InvalidOperationException>(() => ActiveDirectoryLogout(ref admin));
+        }
+
+        [Fact]
+        public void UserPageAuthenticationInForcedAuthenticationMode()
+        {
+            var admin = AdminToken();
+            Host.Set(@"Crestron\System\SecurityMode", 2);
+            try
+            {
+                Assert.True(SetUserPageAuthentication(admin, true));
+                Assert.True(UserPageAuthEnabled);
+                Assert.True(SetUserPageAuthentication(admin, false));
+                Assert.False(UserPageAuthEnabled);
+            }
+            finally
+            {
+                Host.Set(@"Crestron\System\SecurityMode", 0);
+            }
+            Assert.Throws<InvalidOperationException>(() => SetUserPageAuthentication(admin, true));
+        }
+
+        [Fact]
+        public void CloudInControlLeavesLocalAccountsAlone()
+        {
+            var admin = AdminToken();
+            Host.Set(@"Crestron\System\CloudAuthentication", 1);
+            try
+            {
+                Assert.True(InCloudSync);
+                Assert.False(AddUserToSystem(ref admin, "hal", "Hal!pass1"));
+                Assert.Null(GetUsers(admin));
+            }
+            finally
+            {
+                Host.Set(@"Crestron\System\CloudAuthentication", 0);
+            }
+            Assert.DoesNotContain("hal", GetUsers(admin));
+        }
+
+        /// <summary>
+        /// The host's sign-in service is fixed when the library loads, so a host with it on is a
+        /// fresh application domain over the same host folder and accounts.
+        /// </summary>
+        private static void WithSignInService(Action job)
+        {
+            AdminToken();
+            AppDomain domain = AppDomain.CreateDomain("aaservice", null, new AppDomainSetup { ApplicationBase = System.IO.Path.GetDirectoryName(typeof(AuthenticationTests).Assembly.Location) });
+            try
+            {
+                domain.SetData("folder", Host.Folder);
+                domain.SetData("job", job);
+                domain.DoCallBack(RunJob);
+                Assert.Null(domain.GetData("failure"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                Host.Set(@"Crestron\System\SupportsAAService", 0);
+            }
+        }
+
+        private static void RunJob()
+        {
+            try { ((Action)AppDomain.CurrentDomain.GetData("job"))(); }
+            catch (Exception e) { AppDomain.CurrentDomain.SetData("failure", e.ToString()); }
+        }
+
+        private static UserToken StartWithSignInService()
+        {
+            Host.Start(1, (string)AppDomain.CurrentDomain.GetData("folder"), new Dictionary<string, object> { { @"Crestron\System\SupportsAAService", 1 } });
+            Assert.Equal(1, AuthenticationInterface.AuthOnCSOnLinux.EnableAuthentication(Admin, AdminPassword));
+            return GetAuthenticationToken(Admin, AdminPassword);
+        }
+
+        [Fact]
+        public void OneTimeCodeChallengeWithTheSignInService()
+        {
+            WithSignInService(() =>
+            {
+                var admin = StartWithSignInService();
+                AddUserToSystem(ref admin, "frank", "Frank!pass1");
+                Host.Set(@"Comm\Security\UserAccounts\frank\OneTimeCode", "482913");
+
+                var frank = GetAuthenticationToken("frank", "Frank!pass1");
+                Assert.Equal(eTokenAuthenticatedState.ChallengeRequested, frank.State);
+                Assert.Equal(UserAuthenticationLevelEnum.NoAccess, frank.Access);
+                Assert.Contains("one-time code", frank.ChallengeMessage);
+                frank.ChallengeResponse = "000000";
+                Assert.Equal(eTokenAuthenticatedState.ChallengeRequested, frank.State);
+                frank.ChallengeResponse = "482913";
+                Assert.Equal(eTokenAuthenticatedState.Authenticated, frank.State);
+                Assert.Equal("frank", frank.UserName);
+                Assert.True(ReleaseAuthenticationToken(frank));
+                Assert.Equal(eTokenAuthenticatedState.Invalid, frank.State);
+                Assert.Equal(eTokenAuthenticatedState.Invalid, GetAuthenticationToken("frank", "wrong").State);
+            });
+        }
+
+        [Fact]
+        public void WrongDomainCredentialsFailWithTheSignInService()
+        {
+            WithSignInService(() =>
+            {
+                var admin = StartWithSignInService();
+                AddUserToSystem(ref admin, "gina@corp.example", "Gina!pass1");
+                Assert.False(ActiveDirectoryLogin(ref admin, "corp.example", "gina", "wrong"));
+                Assert.True(ActiveDirectoryLogin(ref admin, "corp.example", "gina", "Gina!pass1"));
+                Assert.True(ActiveDirectoryLogout(ref admin));
+            });
+        }
+    }
+}
