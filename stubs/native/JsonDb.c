@@ -38,6 +38,7 @@ static pthread_t watcher;
 static int watching;
 static atomic_int stop, ignore_own, log_level;
 static unsigned long long seen; /* last change-log sequence number the watcher handled */
+static __thread int in_callback;
 static unsigned timeout_ms = 5000, attempts = 1, delay_s = 1;
 
 static void say(int level, const char *fmt, ...)
@@ -260,21 +261,30 @@ void JsonDbFreeReply(void **reply)
     free(reply);
 }
 
-/* Calls back each subscriber whose key the logged set touches; the caller holds mu. Looks at
- * nsubs anew each time, as a callback may subscribe. */
-static void deliver(json_t *entry)
+/* Calls back each subscriber whose key a set in the list touches. Runs on a thread of its own
+ * that ends afterwards: a thread that has called into the managed runtime would hold up its exit.
+ * Looks at nsubs anew each time, as a callback may subscribe. */
+static void *deliver(void *list)
 {
-    json_t *set = json_object_get(entry, "set");
-    if (ignore_own && json_integer_value(json_object_get(entry, "pid")) == getpid())
-        return;
-    for (size_t i = 0; i < nsubs && !stop; i++) {
-        json_t *part = subs[i].cb ? pick(set, subs[i].key, TOUCH) : NULL;
-        char *text = part ? json_dumps(part, JSON_COMPACT) : NULL;
-        if (text)
-            subs[i].cb(text);
-        free(text);
-        json_decref(part);
+    size_t k;
+    json_t *entry;
+    in_callback = 1;
+    pthread_mutex_lock(&mu);
+    json_array_foreach((json_t *)list, k, entry) {
+        json_t *set = json_object_get(entry, "set");
+        if (ignore_own && json_integer_value(json_object_get(entry, "pid")) == getpid())
+            continue;
+        for (size_t i = 0; i < nsubs && !stop; i++) {
+            json_t *part = subs[i].cb ? pick(set, subs[i].key, TOUCH) : NULL;
+            char *text = part ? json_dumps(part, JSON_COMPACT) : NULL;
+            if (text)
+                subs[i].cb(text);
+            free(text);
+            json_decref(part);
+        }
     }
+    pthread_mutex_unlock(&mu);
+    return NULL;
 }
 
 static void *watch(void *unused)
@@ -284,16 +294,19 @@ static void *watch(void *unused)
         usleep(POLL_MS * 1000);
         unsigned long long before = seen;
         json_t *list = read_log(&seen);
-        size_t n = json_array_size(list), j = 0;
+        size_t j = 0;
+        pthread_t t;
         pthread_mutex_lock(&mu);
         for (size_t i = 0; i < nsubs; i++)
             if (subs[i].cb)
                 subs[j++] = subs[i];
         nsubs = j;
-        /* the last seen - before entries are new; all of them if the log started over */
-        for (size_t i = seen - before < n ? n - (seen - before) : 0; i < n; i++)
-            deliver(json_array_get(list, i));
         pthread_mutex_unlock(&mu);
+        /* the last seen - before entries are new; all of them if the log started over */
+        while (seen - before < json_array_size(list))
+            json_array_remove(list, 0);
+        if (json_array_size(list) && !pthread_create(&t, NULL, deliver, list))
+            pthread_join(t, NULL);
         json_decref(list);
     }
     return NULL;
@@ -373,8 +386,8 @@ void JsonDbShutdown(void)
     subs = NULL;
     nsubs = 0;
     pthread_mutex_unlock(&mu);
-    if (was && pthread_equal(watcher, pthread_self()))
-        pthread_detach(watcher); /* called from a callback */
+    if (was && in_callback)
+        pthread_detach(watcher); /* the watcher waits for this callback to end */
     else if (was)
         pthread_join(watcher, NULL);
 }
