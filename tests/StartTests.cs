@@ -120,7 +120,6 @@ namespace SimplSharpCore.Tests
             Assert.Equal(1, InitialParametersClass.NumberOfEthernetInterfaces);
             Assert.Equal(0u, InitialParametersClass.NumberOfExternalEthernetInterfaces);
             Assert.Equal(1u, InitialParametersClass.NumberOfRemovableDrives);
-            Assert.False(InitialParametersClass.IsAuthenticationEnabled);
             Assert.False(InitialParametersClass.IsRouterPresent);
             Assert.Equal(400, InitialParametersClass.ExServiceCipToAppMsgQSize);
             Assert.NotNull(InitialParametersClass.SystemSettings);

@@ -22,7 +22,7 @@
 /* Result codes, as the library's eJsonDbResult numbers them. */
 enum { OK = 0, FAIL = -1, INVALID_KEY = -2, INVALID_JSON = -4, TIMEOUT = -5, NULL_OBJECT = -14, INVALID_CALLBACK = -23, DUPLICATE = -24 };
 /* Log levels, as eLoggingLevel numbers them. */
-enum { ERROR, WARNING, NOTICE, INFO };
+enum { ERROR, WARNING, INFO = 3 };
 /* How pick() treats the skeleton: all parts must exist, some may, or which parts a set touches. */
 enum { ALL, SOME, TOUCH };
 #define LOG_KEEP 64 /* sets kept in the change log */
