@@ -179,11 +179,11 @@ namespace Crestron.SimplSharp.CrestronSockets
 
                     switch (m_eEthernetAdapter)
                     {
-                        case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INTERNAL_ADAPTER:
+                        case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_INTERNAL:
                             DSTcpSocketInfo.InterfaceType =
                                 (uint)EthernetCommandUtilityNativeInterface.INTERFACE_TYPE.TYPE_ETHERNET;
                             break;
-                        case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INTERNAL_WIFI_ADAPTER:
+                        case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_WIFI:
                             DSTcpSocketInfo.InterfaceType =
                                 (uint)EthernetCommandUtilityNativeInterface.INTERFACE_TYPE.TYPE_WIRELESS;
                             break;
@@ -234,14 +234,14 @@ namespace Crestron.SimplSharp.CrestronSockets
             {
                 switch (m_eEthernetAdapter)
                 {
-                    case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INTERNAL_ADAPTER:
-                    case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INTERNAL_ADAPTER_PRIMARY:
+                    case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_INTERNAL:
+                    case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN:
                         return EthernetAdapterType.EthernetLANAdapter;
-                    case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_CS_ADAPTER:
+                    case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_CS:
                         return EthernetAdapterType.EthernetCSAdapter;
-                    case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INTERNAL_WIFI_ADAPTER:
+                    case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_WIFI:
                         return EthernetAdapterType.EthernetWIFIAdapter;
-                    case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INTERNAL_SECONDARY_ADAPTER:
+                    case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN2:
                         return EthernetAdapterType.EthernetLAN2Adapter;
                     default:
                         return EthernetAdapterType.EthernetUnknownAdapter;
@@ -301,7 +301,7 @@ namespace Crestron.SimplSharp.CrestronSockets
             m_iPortNumber = 0;
             m_oClientConnectCriticalSection = new CCriticalSection();
             m_pTCPClientSocket = new TCPClientSocketForCustomApp();
-            m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_UNSPECIFIED_ADAPTER;
+            m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INVALID;
             m_iSocketIdForDumpingPurpose = SocketIdClassForReportingPurposes.GetInvalidSocketId();
             m_pIncomingDataPacket = new byte[4096];
             LocalPortNumberOfClient = 0;
@@ -327,7 +327,7 @@ namespace Crestron.SimplSharp.CrestronSockets
             m_iPortNumber = portNumber;
             m_oClientConnectCriticalSection = new CCriticalSection();
             m_pTCPClientSocket = new TCPClientSocketForCustomApp();
-            m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_UNSPECIFIED_ADAPTER;
+            m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INVALID;
             m_iSocketIdForDumpingPurpose = SocketIdClassForReportingPurposes.GetInvalidSocketId();
             LocalPortNumberOfClient = 0;
             LocalAddressOfClient = string.Empty;
@@ -472,7 +472,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                 Logger.Info(string.Format("SecureTCPClient checking adapters for '{0}'", addressToConnectTo));
             }
 
-            if (m_eEthernetAdapter == EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_UNSPECIFIED_ADAPTER)
+            if (m_eEthernetAdapter == EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INVALID)
             {
                 if (InitialParametersClass.NumberOfExternalEthernetInterfaces != 0)
                 {

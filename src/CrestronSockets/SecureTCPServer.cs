@@ -79,7 +79,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                 this.eSocketStatus = SocketStatus.SOCKET_STATUS_NO_CONNECT;
                 this.IncomingDataPacket = new byte[bufferSize];
                 this.connectTime = CrestronEnvironment.GetLocalTime();
-                this.eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_VIRTUALADAPTER;
+                this.eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INVALID;
                 openedPortOnWanSide = false;
                 this.iPortNumberClientConnectedfrom = 0;
                 this.sendOrReceiveTimedout = false;
@@ -276,18 +276,18 @@ namespace Crestron.SimplSharp.CrestronSockets
                     case EthernetAdapterType.EthernetLANAdapter:
                         if (InitialParametersClass.NumberOfExternalEthernetInterfaces == 0)
                         {
-	                        SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_LAN2);
+	                        SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_INTERNAL);
                         }
                         else
                         {
-                            SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_LAN);
+                            SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN);
                         }
                         break;
                     case EthernetAdapterType.EthernetCSAdapter:
-	                    SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_CSLAN);
+	                    SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_CS);
                         break;
                     case EthernetAdapterType.EthernetLAN2Adapter:
-	                    SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_EXT);
+	                    SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN2);
                         break;
                 }
             }
@@ -619,7 +619,7 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
                     {
                         if (errorUpdateConnectionFailed == 2)
                         {
-                            secureTCPServer.UpdateDSMemoryRegion(callbackObject.m_iClientIndex, null, SocketStatus.SOCKET_STATUS_CONNECT_FAILED, CrestronEnvironment.GetLocalTime(), ETHERNET_ADAPTERS.ETHERNET_UNKNOWN);
+                            secureTCPServer.UpdateDSMemoryRegion(callbackObject.m_iClientIndex, null, SocketStatus.SOCKET_STATUS_CONNECT_FAILED, CrestronEnvironment.GetLocalTime(), ETHERNET_ADAPTERS.ETHERNET_INVALID);
                         }
 
                         if (callbackObject.m_pSendOrReceiveFunctionCallback != null)
@@ -651,7 +651,7 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
                             if (secureTCPServer.alwaysAccept)
                             {
                                 callbackObject.m_iClientIndex = SocketIdClassForReportingPurposes.GetNextSimplSharpSocketId();
-                                secureTCPServer.UpdateDSMemoryRegion(callbackObject.m_iClientIndex, callbackObject.m_sAddressToConnectTo, SocketStatus.SOCKET_STATUS_WAITING, CrestronEnvironment.GetLocalTime(), ETHERNET_ADAPTERS.ETHERNET_VIRTUALADAPTER);
+                                secureTCPServer.UpdateDSMemoryRegion(callbackObject.m_iClientIndex, callbackObject.m_sAddressToConnectTo, SocketStatus.SOCKET_STATUS_WAITING, CrestronEnvironment.GetLocalTime(), ETHERNET_ADAPTERS.ETHERNET_INVALID);
                                 secureTCPServer.m_pActiveSecureListener.Server.Server.BeginAccept(new AsyncCallback(WaitForConnectFunctionCallback), new AsyncCallbackObject<Socket>(callbackObject.m_UDPTCPServerOrTCPClient, callbackObject.m_iNumBytesToSend,
 callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, callbackObject.m_sAddressToConnectTo, callbackObject.m_userSpecifiedObject, secureTCPServer.m_pActiveSecureListener.Server.Server, null));
 
@@ -691,7 +691,7 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
 
         private SocketErrorCodes doPreConnectErrorChecking(string addressToAcceptConnectionFrom, out bool portOnWanSide, out string addressToConnectTo, out bool isHostName)
         {
-            Crestron.Infrastructure.EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS whichExternalAdapterBasedOnAddress = Crestron.Infrastructure.EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_VIRTUALADAPTER;
+            Crestron.Infrastructure.EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS whichExternalAdapterBasedOnAddress = Crestron.Infrastructure.EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INVALID;
             System.Text.StringBuilder resolveHostNameIfItWas = new System.Text.StringBuilder();
             SocketErrorCodes errCode = SocketErrorCodes.SOCKET_OK;
             string sLocalOfServerConnection = null;
@@ -761,12 +761,12 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
                     }
                     else
                     {
-                        whichExternalAdapterBasedOnAddress = ETHERNET_ADAPTERS.ETHERNET_CSLAN;
+                        whichExternalAdapterBasedOnAddress = ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_CS;
                     }
                 }
                 else if (myAddressToConnectToAddress.IsLoopback())
                 {
-                    whichExternalAdapterBasedOnAddress = ETHERNET_ADAPTERS.ETHERNET_CSLAN;
+                    whichExternalAdapterBasedOnAddress = ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_CS;
                 }
                 else
                 {
@@ -777,28 +777,28 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
                 {
                     if (m_eEthernetAdapterToBindToEnum == EthernetAdapterType.EthernetLANAdapter)
                     {
-                        if (whichExternalAdapterBasedOnAddress != ETHERNET_ADAPTERS.ETHERNET_LAN)
+                        if (whichExternalAdapterBasedOnAddress != ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN)
                         {
                             return SocketErrorCodes.SOCKET_INVALID_ADDRESS_ADAPTER_BINDING;
                         }
                     }
                     else if (m_eEthernetAdapterToBindToEnum == EthernetAdapterType.EthernetCSAdapter)
                     {
-                        if (whichExternalAdapterBasedOnAddress != ETHERNET_ADAPTERS.ETHERNET_CSLAN)
+                        if (whichExternalAdapterBasedOnAddress != ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_CS)
                         {
                             return SocketErrorCodes.SOCKET_INVALID_ADDRESS_ADAPTER_BINDING;
                         }
                     }
                     else if (m_eEthernetAdapterToBindToEnum == EthernetAdapterType.EthernetLAN2Adapter)
                     {
-                        if (whichExternalAdapterBasedOnAddress != ETHERNET_ADAPTERS.ETHERNET_EXT)
+                        if (whichExternalAdapterBasedOnAddress != ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN2)
                         {
                             return SocketErrorCodes.SOCKET_INVALID_ADDRESS_ADAPTER_BINDING;
                         }
                     }
                 }
                 
-                if (bCheckSwappingFrom255Error || (whichExternalAdapterBasedOnAddress == ETHERNET_ADAPTERS.ETHERNET_LAN) || whichExternalAdapterBasedOnAddress == ETHERNET_ADAPTERS.ETHERNET_VIRTUALADAPTER)
+                if (bCheckSwappingFrom255Error || (whichExternalAdapterBasedOnAddress == ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN) || whichExternalAdapterBasedOnAddress == ETHERNET_ADAPTERS.ETHERNET_INVALID)
                 {
                     //Now open the port on the external port forwarding list
 
@@ -853,7 +853,7 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
                         // Get the subnet Mask on the cs side
                         if (netMasks == null || netMasks.Count == 0)
                         {
-		                    SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_CSLAN);
+		                    SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_CS);
                         }
                         bVerifyAdapter = true;
                         break;
@@ -861,14 +861,14 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
                         // Get the subnet mask on the LAN side
                         if (netMasks == null || netMasks.Count == 0)
                         {
-		                    SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_LAN);
+		                    SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN);
                         }
                         break;
                     case EthernetAdapterType.EthernetLAN2Adapter:
                         // Get the subnet mask on the second LAN side
                         if (netMasks == null || netMasks.Count == 0)
                         {
-		                    SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_EXT);
+		                    SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN2);
                         }
                         bVerifyAdapter = true;
                         break;
@@ -1089,7 +1089,7 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
                         //Once we call listen, the server will stop if a Stop() function is not called.
                          State = (State | ServerState.SERVER_LISTENING) & ~ServerState.SERVER_NOT_LISTENING;
                         socketWaitingIndex = SocketIdClassForReportingPurposes.GetNextSimplSharpSocketId();
-                        UpdateDSMemoryRegion(socketWaitingIndex, addressToConnectTo, SocketStatus.SOCKET_STATUS_WAITING, CrestronEnvironment.GetLocalTime(), ETHERNET_ADAPTERS.ETHERNET_VIRTUALADAPTER);
+                        UpdateDSMemoryRegion(socketWaitingIndex, addressToConnectTo, SocketStatus.SOCKET_STATUS_WAITING, CrestronEnvironment.GetLocalTime(), ETHERNET_ADAPTERS.ETHERNET_INVALID);
                         waitingOrConnected = SocketStatus.SOCKET_STATUS_WAITING;
 
 
@@ -1193,7 +1193,7 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
 
                 if (waitingOrConnected == SocketStatus.SOCKET_STATUS_WAITING)
                 {
-                    UpdateDSMemoryRegion(socketWaitingIndex, null, SocketStatus.SOCKET_STATUS_CONNECT_FAILED, CrestronEnvironment.GetLocalTime(), ETHERNET_ADAPTERS.ETHERNET_VIRTUALADAPTER);
+                    UpdateDSMemoryRegion(socketWaitingIndex, null, SocketStatus.SOCKET_STATUS_CONNECT_FAILED, CrestronEnvironment.GetLocalTime(), ETHERNET_ADAPTERS.ETHERNET_INVALID);
                     errCode = SocketErrorCodes.SOCKET_NOT_CONNECTED;
                 }
                 if (errCode != SocketErrorCodes.SOCKET_CONNECTION_IN_PROGRESS)
@@ -1295,7 +1295,7 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
                         State = (State | ServerState.SERVER_LISTENING) & ~ServerState.SERVER_NOT_LISTENING;
 
                         socketWaitingIndex = SocketIdClassForReportingPurposes.GetNextSimplSharpSocketId();
-                        UpdateDSMemoryRegion(socketWaitingIndex, addressToConnectTo, SocketStatus.SOCKET_STATUS_WAITING, CrestronEnvironment.GetLocalTime(), ETHERNET_ADAPTERS.ETHERNET_VIRTUALADAPTER);
+                        UpdateDSMemoryRegion(socketWaitingIndex, addressToConnectTo, SocketStatus.SOCKET_STATUS_WAITING, CrestronEnvironment.GetLocalTime(), ETHERNET_ADAPTERS.ETHERNET_INVALID);
 
                         
                         m_pActiveSecureListener.Server.Server.BeginAccept(new AsyncCallback(WaitForConnectFunctionCallback), new AsyncCallbackObject<Socket>(this, Convert.ToInt32(openedPortOnWanSide), socketWaitingIndex, clientConnectedCallbackHandler, addressToConnectTo, null, m_pActiveSecureListener.Server.Server, null));
@@ -1422,7 +1422,7 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
                         }
 
                         socketWaitingIndex = SocketIdClassForReportingPurposes.GetNextSimplSharpSocketId();
-                        UpdateDSMemoryRegion(socketWaitingIndex, addressToConnectTo, SocketStatus.SOCKET_STATUS_WAITING, CrestronEnvironment.GetLocalTime(), ETHERNET_ADAPTERS.ETHERNET_VIRTUALADAPTER);
+                        UpdateDSMemoryRegion(socketWaitingIndex, addressToConnectTo, SocketStatus.SOCKET_STATUS_WAITING, CrestronEnvironment.GetLocalTime(), ETHERNET_ADAPTERS.ETHERNET_INVALID);
 
                         
                         m_pActiveSecureListener.Server.Server.BeginAccept(new AsyncCallback(WaitForConnectFunctionCallback), new AsyncCallbackObject<Socket>(this, Convert.ToInt32(openedPortOnWanSide), socketWaitingIndex, clientConnectedCallbackHandler, addressToConnectTo, userSpecifiedObject,m_pActiveSecureListener.Server.Server, null));
@@ -1510,12 +1510,12 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
 
                     switch (adapter)
                     {
-                        case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_CSLAN:
+                        case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_CS:
                             {
                                 serverSocketForReporting.InterfaceType = InterfaceTypeCs;
                                 break;
                             }
-                        case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_EXT:
+                        case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN2:
                             {
                                 serverSocketForReporting.InterfaceType = InterfaceTypeLan2;
                                 break;

@@ -87,7 +87,7 @@ namespace Crestron.SimplSharp.CrestronSockets
         private TCPClientSocketForCustomApp m_pTCPClientSocket;          // Client socket to be used for synchronous operations.
 
         /// <summary>
-        /// Chosen only once, on the first connect that finds it ETHERNET_INVALID_TYPE. Later
+        /// Chosen only once, on the first connect that finds it ETHERNET_INVALID. Later
         /// connects keep it even if the address changes. It feeds EthernetAdapter and the interface
         /// type written to DS memory.
         /// </summary>
@@ -289,16 +289,16 @@ namespace Crestron.SimplSharp.CrestronSockets
                     structToBeDumped.SocketStatus = (UInt32)currentValue;
                     structToBeDumped.SocketPort = (UInt32)m_iPortNumber;
                     structToBeDumped.SocketConnectTime = m_iSocketConnectTime.ToString();
-                    // Interface type stays 0 for any adapter other than internal and USB, for
-                    // example LAN1 or WiFi.
+                    // Interface type stays 0 for any adapter other than CS and USB, for
+                    // example LAN or WiFi.
                     structToBeDumped.InterfaceType = 0;
                     switch (m_eEthernetAdapter)
                     {
-                        case ETHERNET_ADAPTERS.ETHERNET_INTERNAL:
+                        case ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_CS:
                             structToBeDumped.InterfaceType = 1u;
                             break;
 
-                        case ETHERNET_ADAPTERS.ETHERNET_USB:
+                        case ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_USBTOETHERNET:
                             structToBeDumped.InterfaceType = 2u;
                             break;
                     }						
@@ -345,18 +345,18 @@ namespace Crestron.SimplSharp.CrestronSockets
         {
             get
             {
-                // LAN1 and ALT both report as the LAN adapter. USB, and ETHERNET_INVALID_TYPE
+                // The LAN and internal LAN both report as the LAN adapter. USB, and ETHERNET_INVALID
                 // before any connect has picked an adapter, fall through to unknown.
                 switch (m_eEthernetAdapter)
                 {
-                    case ETHERNET_ADAPTERS.ETHERNET_LAN1:
-                    case ETHERNET_ADAPTERS.ETHERNET_ALT:
+                    case ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN:
+                    case ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_INTERNAL:
                         return EthernetAdapterType.EthernetLANAdapter;
-                    case ETHERNET_ADAPTERS.ETHERNET_INTERNAL:
+                    case ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_CS:
                         return EthernetAdapterType.EthernetCSAdapter;
-                    case ETHERNET_ADAPTERS.ETHERNET_WIFI:
+                    case ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_WIFI:
                         return EthernetAdapterType.EthernetWIFIAdapter;
-                    case ETHERNET_ADAPTERS.ETHERNET_LAN2:
+                    case ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN2:
                         return EthernetAdapterType.EthernetLAN2Adapter;
                     default:
                         return EthernetAdapterType.EthernetUnknownAdapter;
@@ -380,7 +380,7 @@ namespace Crestron.SimplSharp.CrestronSockets
             m_iDisposeFlag = 0;
             m_oClientConnectCriticalSection = new CCriticalSection();
             m_pTCPClientSocket = new TCPClientSocketForCustomApp();
-            m_eEthernetAdapter = ETHERNET_ADAPTERS.ETHERNET_INVALID_TYPE;
+            m_eEthernetAdapter = ETHERNET_ADAPTERS.ETHERNET_INVALID;
             m_iSocketIdForDumpingPurpose = SocketIdClassForReportingPurposes.GetInvalidSocketId();
             // Default buffer of 4096 bytes, so each receive reads at most 4096 minus the offset.
             m_pIncomingDataPacket = new byte[4096];
@@ -418,7 +418,7 @@ namespace Crestron.SimplSharp.CrestronSockets
             m_iDisposeFlag = 0;
             m_oClientConnectCriticalSection = new CCriticalSection();
             m_pTCPClientSocket = new TCPClientSocketForCustomApp();
-            m_eEthernetAdapter = ETHERNET_ADAPTERS.ETHERNET_INVALID_TYPE;
+            m_eEthernetAdapter = ETHERNET_ADAPTERS.ETHERNET_INVALID;
             m_iSocketIdForDumpingPurpose = SocketIdClassForReportingPurposes.GetInvalidSocketId();
             LocalPortNumberOfClient = 0;
             LocalAddressOfClient = string.Empty;
@@ -534,7 +534,7 @@ namespace Crestron.SimplSharp.CrestronSockets
             // Adapter lookup runs only on the first connect. On units with external interfaces,
             // the choice is between the external and USB adapters; otherwise the internal adapter
             // lookup is used.
-            if (m_eEthernetAdapter == ETHERNET_ADAPTERS.ETHERNET_INVALID_TYPE)
+            if (m_eEthernetAdapter == ETHERNET_ADAPTERS.ETHERNET_INVALID)
             {
                 if (InitialParametersClass.NumberOfExternalEthernetInterfaces != 0)
                 {

@@ -56,7 +56,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                 eSocketStatus = SocketStatus.SOCKET_STATUS_NO_CONNECT;
                 IncomingDataPacket = new byte[bufferSize];
                 connectTime = CrestronEnvironment.GetLocalTime();
-                eEthernetAdapter = ETHERNET_ADAPTERS.ETHERNET_UNKNOWN;
+                eEthernetAdapter = ETHERNET_ADAPTERS.ETHERNET_INVALID;
                 openedPortOnWanSide = false;
                 iPortNumberClientConnectedfrom = 0;
                 sendOrReceiveTimedout = false;
@@ -301,18 +301,18 @@ namespace Crestron.SimplSharp.CrestronSockets
                     case EthernetAdapterType.EthernetLANAdapter:
                         if (InitialParametersClass.NumberOfExternalEthernetInterfaces != 0)
                         {
-                            SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_LAN);
+                            SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN);
                         }
                         else
                         {
-                            SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_INTERNAL);
+                            SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_INTERNAL);
                         }
                         break;
                     case EthernetAdapterType.EthernetCSAdapter:
-                        SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_CS);
+                        SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_CS);
                         break;
                     case EthernetAdapterType.EthernetLAN2Adapter:
-                        SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_LAN_2);
+                        SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN2);
                         break;
                 }
             }
@@ -323,7 +323,7 @@ namespace Crestron.SimplSharp.CrestronSockets
         /// default buffer size =4096
         ///</summary> 
         public TCPServer(int portNumber, int numberOfConnections)
-            : this(String.Empty, portNumber, 4096, EthernetAdapterType.EthernetUnknownAdapter, numberOfConnections)
+            : this(InitialParametersClass.AnyAddress.ToString(), portNumber, 4096, EthernetAdapterType.EthernetUnknownAdapter, numberOfConnections)
         {
         }
 
@@ -440,7 +440,7 @@ namespace Crestron.SimplSharp.CrestronSockets
         /// Constructor for a server that Accepts the connection from any client
         ///</summary> 
         public TCPServer(int portNumber)
-            : this(String.Empty, portNumber, 4096, EthernetAdapterType.EthernetUnknownAdapter, 1)
+            : this(InitialParametersClass.AnyAddress.ToString(), portNumber, 4096, EthernetAdapterType.EthernetUnknownAdapter, 1)
         {
         }   
 
@@ -448,7 +448,7 @@ namespace Crestron.SimplSharp.CrestronSockets
         /// Constructor for a server that Accepts the connection from any client
         ///</summary> 
         public TCPServer()
-            : this(String.Empty, 0, 4096, EthernetAdapterType.EthernetUnknownAdapter, 1)
+            : this(InitialParametersClass.AnyAddress.ToString(), 0, 4096, EthernetAdapterType.EthernetUnknownAdapter, 1)
         {
         }
 
@@ -734,7 +734,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                     // Update for failure, success case is updated in called function
                     if (rescheduleAccept == 2)
                     {
-                        tcpServer.UpdateDSMemoryRegion(callbackObject.m_iClientIndex, null, SocketStatus.SOCKET_STATUS_CONNECT_FAILED, CrestronEnvironment.GetLocalTime(), ETHERNET_ADAPTERS.NONE);
+                        tcpServer.UpdateDSMemoryRegion(callbackObject.m_iClientIndex, null, SocketStatus.SOCKET_STATUS_CONNECT_FAILED, CrestronEnvironment.GetLocalTime(), ETHERNET_ADAPTERS.ETHERNET_INVALID);
                     }
 
                     if (callbackObject.m_pSendOrReceiveFunctionCallback != null)
@@ -778,7 +778,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                             // Get a new clientIndex because the same one was used when re-scheduling the Accept call.
                             callbackObject.m_iClientIndex = SocketIdClassForReportingPurposes.GetNextSimplSharpSocketId();
                             tcpServer.UpdateDSMemoryRegion(callbackObject.m_iClientIndex, callbackObject.m_sAddressToConnectTo,
-                                SocketStatus.SOCKET_STATUS_WAITING, CrestronEnvironment.GetLocalTime(), ETHERNET_ADAPTERS.ETHERNET_UNKNOWN);
+                                SocketStatus.SOCKET_STATUS_WAITING, CrestronEnvironment.GetLocalTime(), ETHERNET_ADAPTERS.ETHERNET_INVALID);
 
                             callbackObject.m_ActualSocket.BeginAccept(WaitForConnectFunctionCallback, new AsyncCallbackObject<Socket>(callbackObject.m_UDPTCPServerOrTCPClient, callbackObject.m_iNumBytesToSend, callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, callbackObject.m_sAddressToConnectTo, callbackObject.m_userSpecifiedObject, tcpServer.m_pActivelistener.Server));
                         }
@@ -839,7 +839,7 @@ namespace Crestron.SimplSharp.CrestronSockets
         {
             UInt32 clientIndex = 0;
             bool portOnWanSide = false;
-            ETHERNET_ADAPTERS adapter = ETHERNET_ADAPTERS.ETHERNET_UNKNOWN;
+            ETHERNET_ADAPTERS adapter = ETHERNET_ADAPTERS.ETHERNET_INVALID;
             string addressToConnectTo = null;
             SocketErrorCodes socketConnectReturnCode = SocketErrorCodes.SOCKET_OPERATION_PENDING;
 
@@ -960,7 +960,7 @@ namespace Crestron.SimplSharp.CrestronSockets
         {
             UInt32 clientIndex = 0;
             bool portOnWanSide = false;
-            ETHERNET_ADAPTERS adapter = ETHERNET_ADAPTERS.ETHERNET_UNKNOWN;
+            ETHERNET_ADAPTERS adapter = ETHERNET_ADAPTERS.ETHERNET_INVALID;
             string addressToConnectTo = null;
             SocketErrorCodes socketConnectReturnCode = SocketErrorCodes.SOCKET_OPERATION_PENDING;
 
@@ -989,6 +989,9 @@ namespace Crestron.SimplSharp.CrestronSockets
                         {
                             m_pActivelistener.Start();
                         }
+
+                        State &= ~ServerState.SERVER_NOT_LISTENING;
+                        State |= ServerState.SERVER_LISTENING;
 
                         clientIndex = SocketIdClassForReportingPurposes.GetNextSimplSharpSocketId();
 
@@ -1070,20 +1073,20 @@ namespace Crestron.SimplSharp.CrestronSockets
                     case EthernetAdapterType.EthernetCSAdapter:
                         if (this.netMasks == null || this.netMasks.Count == 0)
                         {
-                            this.SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_CS);
+                            this.SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_CS);
                         }
                         isAnyIp = true;
                         break;
                     case EthernetAdapterType.EthernetLANAdapter:
                         if (this.netMasks == null || this.netMasks.Count == 0)
                         {
-                            this.SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_LAN);
+                            this.SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN);
                         }
                         break;
                     case EthernetAdapterType.EthernetLAN2Adapter:
                         if (this.netMasks == null || this.netMasks.Count == 0)
                         {
-                            this.SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_LAN_2);
+                            this.SetSpecificSubnetMask(ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN2);
                         }
                         isAnyIp = true;
                         break;
@@ -1174,7 +1177,7 @@ namespace Crestron.SimplSharp.CrestronSockets
 
         private SocketErrorCodes doPreConnectErrorChecking(string addressToAcceptConnectionFrom, out bool portOnWanSide, out string addressToConnectTo)
         {
-            ETHERNET_ADAPTERS adapter = ETHERNET_ADAPTERS.ETHERNET_UNKNOWN;
+            ETHERNET_ADAPTERS adapter = ETHERNET_ADAPTERS.ETHERNET_INVALID;
             StringBuilder hostnameOrIpAddress = new StringBuilder();
             SocketErrorCodes socketConnectReturnCode = SocketErrorCodes.SOCKET_OK;
             string sLocalAddress = null;
@@ -1246,12 +1249,12 @@ namespace Crestron.SimplSharp.CrestronSockets
                     }
                     else
                     {
-                        adapter = ETHERNET_ADAPTERS.ETHERNET_CS;
+                        adapter = ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_CS;
                     }
                 }
                 else if (ipAddressToAcceptConnectionFrom.IsLoopback())
                 {
-                    adapter = ETHERNET_ADAPTERS.ETHERNET_CS;
+                    adapter = ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_CS;
                 }
                 else
                 {
@@ -1262,21 +1265,21 @@ namespace Crestron.SimplSharp.CrestronSockets
                 {
                     if (m_eEthernetAdapterToBindToEnum == EthernetAdapterType.EthernetLANAdapter)
                     {
-                        if (adapter != ETHERNET_ADAPTERS.ETHERNET_LAN)
+                        if (adapter != ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN)
                         {
                             return SocketErrorCodes.SOCKET_INVALID_ADDRESS_ADAPTER_BINDING;
                         }
                     }
                     else if (m_eEthernetAdapterToBindToEnum == EthernetAdapterType.EthernetCSAdapter)
                     {
-                        if (adapter != ETHERNET_ADAPTERS.ETHERNET_CS)
+                        if (adapter != ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_CS)
                         {
                             return SocketErrorCodes.SOCKET_INVALID_ADDRESS_ADAPTER_BINDING;
                         }
                     }
                     else if (m_eEthernetAdapterToBindToEnum == EthernetAdapterType.EthernetLAN2Adapter)
                     {
-                        if (adapter != ETHERNET_ADAPTERS.ETHERNET_LAN_2)
+                        if (adapter != ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN2)
                         {
                             return SocketErrorCodes.SOCKET_INVALID_ADDRESS_ADAPTER_BINDING;
                         }
@@ -1284,7 +1287,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                 }
 
 
-                if (bPortOnLanSide || adapter == ETHERNET_ADAPTERS.ETHERNET_LAN || adapter == ETHERNET_ADAPTERS.ETHERNET_UNKNOWN)
+                if (bPortOnLanSide || adapter == ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN || adapter == ETHERNET_ADAPTERS.ETHERNET_INVALID)
                 {
                     if (!EthernetCommandUtilityNativeInterface.iMXPATAdd((UInt32)m_iPortNumber, "TCP"))
                     {
@@ -1327,7 +1330,7 @@ namespace Crestron.SimplSharp.CrestronSockets
             UInt32 createdSocket = 0;
             bool portOnWanSide = false;
             SocketStatus sTatus = SocketStatus.SOCKET_STATUS_NO_CONNECT;
-            ETHERNET_ADAPTERS adapter = ETHERNET_ADAPTERS.ETHERNET_UNKNOWN;
+            ETHERNET_ADAPTERS adapter = ETHERNET_ADAPTERS.ETHERNET_INVALID;
             UInt32 clientIndexForParticularServer = 0;
             string addressToConnectTo= null;
             SocketErrorCodes socketConnectReturnCode = SocketErrorCodes.SOCKET_OK;
@@ -1529,10 +1532,10 @@ namespace Crestron.SimplSharp.CrestronSockets
 
                     switch (adapter)
                     {
-                        case ETHERNET_ADAPTERS.ETHERNET_CS:
+                        case ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_CS:
                             directSocketStruct.InterfaceType = 1;
                             break;
-                        case ETHERNET_ADAPTERS.ETHERNET_LAN_2:
+                        case ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN2:
                             directSocketStruct.InterfaceType = 2;
                             break;
                     }

@@ -129,7 +129,7 @@ namespace Crestron.SimplSharp.CrestronSockets
 
         /// <summary>
         /// Adapter chosen from the address during EnableUDPServer. When external interfaces exist
-        /// it is worked out only while it is still ETHERNET_UNKNOWN, so the first choice is kept
+        /// it is worked out only while it is still ETHERNET_INVALID, so the first choice is kept
         /// across later re-enables of the same object.
         /// </summary>
         private EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS m_eEthernetAdapter;
@@ -276,18 +276,18 @@ namespace Crestron.SimplSharp.CrestronSockets
                 switch (m_eEthernetAdapterToBindToEnum)
                 {
                     case EthernetAdapterType.EthernetLANAdapter:
-                        // With external Ethernet interfaces the LAN adapter maps to ETHERNET_LAN;
-                        // without them it maps to ETHERNET_LAN2.
+                        // With external Ethernet interfaces the LAN adapter maps to ETHERNET_ADAPTERID_LAN;
+                        // without them it maps to ETHERNET_ADAPTERID_INTERNAL.
                         if (InitialParametersClass.NumberOfExternalEthernetInterfaces != 0)
-                            SetSpecificSubnetMask(EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_LAN);
+                            SetSpecificSubnetMask(EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN);
                         else
-                            SetSpecificSubnetMask(EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_LAN2);
+                            SetSpecificSubnetMask(EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_INTERNAL);
                         break;
                     case EthernetAdapterType.EthernetCSAdapter:
-                        SetSpecificSubnetMask(EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_CIP);
+                        SetSpecificSubnetMask(EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_CS);
                         break;
                     case EthernetAdapterType.EthernetLAN2Adapter:
-                        SetSpecificSubnetMask(EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_LAN3);
+                        SetSpecificSubnetMask(EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN2);
                         break;
                     default:
                         break;
@@ -380,7 +380,7 @@ namespace Crestron.SimplSharp.CrestronSockets
             m_iRemotePortNumber = 0;
             m_eSocketStatus = SocketStatus.SOCKET_STATUS_NO_CONNECT;
             m_oServerConnectCriticalSection = new CCriticalSection();
-            m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_UNKNOWN;
+            m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INVALID;
             m_bOpenedPortOnWanSide = false;
             m_iPortNumberLastMessageReceivedFrom = 0;
             // The only constructor with a fixed buffer size; the others take bufferSize from the
@@ -416,7 +416,7 @@ namespace Crestron.SimplSharp.CrestronSockets
             this.m_pIncomingDataPacket = new byte[bufferSize];
             this.m_eSocketStatus = SocketStatus.SOCKET_STATUS_NO_CONNECT;
             m_oServerConnectCriticalSection = new CCriticalSection();
-            m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_UNKNOWN;
+            m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INVALID;
             m_bOpenedPortOnWanSide = false;
             m_iPortNumberLastMessageReceivedFrom = 0;
             this.EthernetAdapterToBindTo = EthernetAdapterType.EthernetUnknownAdapter;
@@ -461,7 +461,7 @@ namespace Crestron.SimplSharp.CrestronSockets
             this.m_pIncomingDataPacket = new byte[bufferSize];
             this.m_eSocketStatus = SocketStatus.SOCKET_STATUS_NO_CONNECT;
             m_oServerConnectCriticalSection = new CCriticalSection();
-            m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_UNKNOWN;
+            m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INVALID;
             m_bOpenedPortOnWanSide = false;
             m_iPortNumberLastMessageReceivedFrom = 0;
             this.EthernetAdapterToBindTo = EthernetAdapterType.EthernetUnknownAdapter;
@@ -498,7 +498,7 @@ namespace Crestron.SimplSharp.CrestronSockets
             this.m_pIncomingDataPacket = new byte[bufferSize];
             this.m_eSocketStatus = SocketStatus.SOCKET_STATUS_NO_CONNECT;
             m_oServerConnectCriticalSection = new CCriticalSection();
-            m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_UNKNOWN;
+            m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INVALID;
             m_bOpenedPortOnWanSide = false;
             m_iPortNumberLastMessageReceivedFrom = 0;
             // Assigned through the setter so the adapter selection and subnet-mask lookup run
@@ -540,7 +540,7 @@ namespace Crestron.SimplSharp.CrestronSockets
             this.m_pIncomingDataPacket = new byte[bufferSize];
             this.m_eSocketStatus = SocketStatus.SOCKET_STATUS_NO_CONNECT;
             m_oServerConnectCriticalSection = new CCriticalSection();
-            m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_UNKNOWN;
+            m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INVALID;
             m_bOpenedPortOnWanSide = false;
             m_iPortNumberLastMessageReceivedFrom = 0;
             this.EthernetAdapterToBindTo = ethernetAdapterToBindTo;
@@ -733,7 +733,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                 // opened.
                 if (InitialParametersClass.NumberOfExternalEthernetInterfaces != 0)
                 {
-                    if (m_eEthernetAdapter == EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_UNKNOWN)
+                    if (m_eEthernetAdapter == EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INVALID)
                     {
                         m_eEthernetAdapter = EthernetAdapterFiguringOutClass.GetExternalOrUsbAdapterBasedOnAddress(ipAddress, out adapterToUse);
                     }
@@ -747,7 +747,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                                 bIsBroadcastOrAny = true;
                             }
                         }
-                        if (m_eEthernetAdapter == EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_LAN || bIsBroadcastOrAny)
+                        if (m_eEthernetAdapter == EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN || bIsBroadcastOrAny)
                         {
                             // The result is remembered so that DisableUDPServer and HandleLinkLoss
                             // remove only a mapping that was actually opened.
@@ -1293,13 +1293,13 @@ namespace Crestron.SimplSharp.CrestronSockets
                     case EthernetAdapterType.EthernetCSAdapter:
                         if ((netMasks == null) || (netMasks.Count == 0))
                         {
-                            SetSpecificSubnetMask(EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_CIP);
+                            SetSpecificSubnetMask(EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_CS);
                         }
                         break;
                     case EthernetAdapterType.EthernetLANAdapter:
                         if ((netMasks == null) || (netMasks.Count == 0))
                         {
-                            SetSpecificSubnetMask(EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_LAN);
+                            SetSpecificSubnetMask(EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN);
                         }
                         break;
                     case EthernetAdapterType.EthernetUnknownAdapter:

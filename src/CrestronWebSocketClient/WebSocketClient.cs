@@ -674,7 +674,7 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
 			// may still call it. The handle is freed in Dispose, ConnectAsyncCB or the finalizer.
 			pWebSocketConnectAsyncCB = new WebSocketClientConnectCallback(ConnectAsyncCB);
 			gch_WebSocketConnectAsyncCallBack = GCHandle.Alloc(pWebSocketConnectAsyncCB, GCHandleType.Pinned);
-			m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.UNKNOWN_ADAPTER;
+			m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INVALID;
 			if (InitialParametersClass.IsRunningOnMonoOrDotNet())
 			{
 				bminOpenSessionWithHostFirmware = true;
@@ -759,7 +759,7 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
 					result = ((Int32)result) > 0 ? WEBSOCKET_RESULT_CODES.WEBSOCKET_CLIENT_SUCCESS : result;
 					if (result != WEBSOCKET_RESULT_CODES.WEBSOCKET_CLIENT_SUCCESS)
 					{
-						m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.UNKNOWN_ADAPTER;
+						m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INVALID;
 					}
 					else
 					{
@@ -776,7 +776,7 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
 							}
 							else
 							{
-							    m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.UNKNOWN_ADAPTER;
+							    m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INVALID;
 							}
 						}
 					}
@@ -826,7 +826,7 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
                     result = ((Int32)result) > 0 ? WEBSOCKET_RESULT_CODES.WEBSOCKET_CLIENT_SUCCESS : result;
                     if (result != WEBSOCKET_RESULT_CODES.WEBSOCKET_CLIENT_SUCCESS)
                     {
-                        m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.UNKNOWN_ADAPTER;
+                        m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INVALID;
                     }
                     else
                     {
@@ -840,7 +840,7 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
                             }
                             else
                             {
-                                m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.UNKNOWN_ADAPTER;
+                                m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INVALID;
                             }
                         }
                     }
@@ -970,7 +970,7 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
                         }
                         else
                         {
-                            m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.UNKNOWN_ADAPTER;
+                            m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INVALID;
                         }
                     }
 				}
@@ -1288,7 +1288,7 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
 				try
 				{
 					retResult = (WEBSOCKET_RESULT_CODES)WebSocketClientCloseSession(Handle, (UInt32)WEBSOCKET_CLOSE_REASONS.WEBSOCKET_NORMAL_CLOSE);
-				    m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.UNKNOWN_ADAPTER;
+				    m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INVALID;
 				}
 				catch (Exception ex)
 				{
@@ -1346,7 +1346,7 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
 	        {
 	            retResult =
 	                (WEBSOCKET_RESULT_CODES) WebSocketClientCloseSession(Handle, (uint) WEBSOCKET_CLOSE_REASONS.WEBSOCKET_NORMAL_CLOSE);
-                m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.UNKNOWN_ADAPTER;
+                m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INVALID;
                 // Connected is cleared before the callback so the handler already sees the client
                 // as disconnected. When there is no callback, the finally block clears it instead.
                 if (DisconnectCallBack != null)
@@ -1382,14 +1382,14 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
             {
                 switch (m_eEthernetAdapter)
                 {
-                    case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.LAN_ADAPTER:
-                    case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.LAN_INTERNAL_ADAPTER:
+                    case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN:
+                    case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_INTERNAL:
                         return EthernetAdapterType.EthernetLANAdapter;
-                    case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.CS_ADAPTER:
+                    case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_CS:
                         return EthernetAdapterType.EthernetCSAdapter; 
-                    case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.USBWIRELESS_ADAPTER:
+                    case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_WIFI:
                         return EthernetAdapterType.EthernetWIFIAdapter;
-                    case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.EXTRA_ADAPTER:
+                    case EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN2:
                         return EthernetAdapterType.EthernetLAN2Adapter;
                     default:
                         return EthernetAdapterType.EthernetUnknownAdapter;

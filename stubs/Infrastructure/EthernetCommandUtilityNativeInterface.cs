@@ -7,9 +7,25 @@ namespace Crestron.Infrastructure
 {
     public static partial class EthernetCommandUtilityNativeInterface
     {
+        /// <summary>
+        /// The adapters as the utility numbers them (its interface argument). The library's
+        /// files all use these names.
+        /// </summary>
         public enum ETHERNET_ADAPTERS
         {
-            ETHERNET_BUILTIN_LAN = 0,
+            /// <summary>The LAN port of a unit with a control subnet (external interfaces).</summary>
+            ETHERNET_ADAPTERID_LAN = 0,
+            /// <summary>The control subnet.</summary>
+            ETHERNET_ADAPTERID_CS = 1,
+            /// <summary>The built-in LAN of a unit without external interfaces.</summary>
+            ETHERNET_ADAPTERID_INTERNAL = 2,
+            /// <summary>A second internal LAN adapter.</summary>
+            ETHERNET_ADAPTERID_LAN2 = 3,
+            /// <summary>A wireless adapter.</summary>
+            ETHERNET_ADAPTERID_WIFI = 4,
+            /// <summary>A USB to Ethernet adapter.</summary>
+            ETHERNET_ADAPTERID_USBTOETHERNET = 5,
+            /// <summary>No adapter.</summary>
             ETHERNET_INVALID = 256
         }
 
