@@ -1,5 +1,6 @@
 using Crestron.SimplSharp.CrestronXml;
 using System;
+using System.Xml;
 using Crestron.SimplSharp;
 
 namespace Crestron.SimplSharp.CrestronXml

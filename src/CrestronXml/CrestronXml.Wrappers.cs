@@ -522,6 +522,7 @@ namespace Crestron.SimplSharp.CrestronXml
                 if (value != null)
                 {
                     _nodeChanged += value;
+                    ((System.Xml.XmlDocument)_xmlnode).NodeChanged -= new global::System.Xml.XmlNodeChangedEventHandler(NodeChangedEventHandler);
                     ((System.Xml.XmlDocument)_xmlnode).NodeChanged += new global::System.Xml.XmlNodeChangedEventHandler(NodeChangedEventHandler);
                 }
             }
@@ -530,7 +531,8 @@ namespace Crestron.SimplSharp.CrestronXml
                 if ((_nodeChanged != null) && (value != null))
                 {
                     _nodeChanged -= value;
-                    ((System.Xml.XmlDocument)_xmlnode).NodeChanged -= new global::System.Xml.XmlNodeChangedEventHandler(NodeChangedEventHandler);
+                    if (_nodeChanged == null)
+                        ((System.Xml.XmlDocument)_xmlnode).NodeChanged -= new global::System.Xml.XmlNodeChangedEventHandler(NodeChangedEventHandler);
                 }
             }
         }
@@ -550,6 +552,7 @@ namespace Crestron.SimplSharp.CrestronXml
                 if (value != null)
                 {
                     _nodeChanging += value;
+                    ((System.Xml.XmlDocument)_xmlnode).NodeChanging -= new global::System.Xml.XmlNodeChangedEventHandler(NodeChangingEventHandler);
                     ((System.Xml.XmlDocument)_xmlnode).NodeChanging += new global::System.Xml.XmlNodeChangedEventHandler(NodeChangingEventHandler);
                 }
             }
@@ -558,7 +561,8 @@ namespace Crestron.SimplSharp.CrestronXml
                 if ((_nodeChanging != null) && (value != null))
                 {
                     _nodeChanging -= value;
-                    ((System.Xml.XmlDocument)_xmlnode).NodeChanging -= new global::System.Xml.XmlNodeChangedEventHandler(NodeChangingEventHandler);
+                    if (_nodeChanging == null)
+                        ((System.Xml.XmlDocument)_xmlnode).NodeChanging -= new global::System.Xml.XmlNodeChangedEventHandler(NodeChangingEventHandler);
                 }
             }
         }
@@ -578,6 +582,7 @@ namespace Crestron.SimplSharp.CrestronXml
                 if (value != null)
                 {
                     _nodeInserted += value;
+                    ((System.Xml.XmlDocument)_xmlnode).NodeInserted -= new global::System.Xml.XmlNodeChangedEventHandler(NodeInsertedEventHandler);
                     ((System.Xml.XmlDocument)_xmlnode).NodeInserted += new global::System.Xml.XmlNodeChangedEventHandler(NodeInsertedEventHandler);
                 }
             }
@@ -586,7 +591,8 @@ namespace Crestron.SimplSharp.CrestronXml
                 if ((_nodeInserted != null) && (value != null))
                 {
                     _nodeInserted -= value;
-                    ((System.Xml.XmlDocument)_xmlnode).NodeInserted -= new global::System.Xml.XmlNodeChangedEventHandler(NodeInsertedEventHandler);
+                    if (_nodeInserted == null)
+                        ((System.Xml.XmlDocument)_xmlnode).NodeInserted -= new global::System.Xml.XmlNodeChangedEventHandler(NodeInsertedEventHandler);
                 }
             }
         }
@@ -606,6 +612,7 @@ namespace Crestron.SimplSharp.CrestronXml
                 if (value != null)
                 {
                     _nodeInserting += value;
+                    ((System.Xml.XmlDocument)_xmlnode).NodeInserting -= new global::System.Xml.XmlNodeChangedEventHandler(NodeInsertingEventHandler);
                     ((System.Xml.XmlDocument)_xmlnode).NodeInserting += new global::System.Xml.XmlNodeChangedEventHandler(NodeInsertingEventHandler);
                 }
             }
@@ -614,7 +621,8 @@ namespace Crestron.SimplSharp.CrestronXml
                 if ((_nodeInserting != null) && (value != null))
                 {
                     _nodeInserting -= value;
-                    ((System.Xml.XmlDocument)_xmlnode).NodeInserting -= new global::System.Xml.XmlNodeChangedEventHandler(NodeInsertingEventHandler);
+                    if (_nodeInserting == null)
+                        ((System.Xml.XmlDocument)_xmlnode).NodeInserting -= new global::System.Xml.XmlNodeChangedEventHandler(NodeInsertingEventHandler);
                 }
             }
         }
@@ -634,6 +642,7 @@ namespace Crestron.SimplSharp.CrestronXml
                 if (value != null)
                 {
                     _nodeRemoved += value;
+                    ((System.Xml.XmlDocument)_xmlnode).NodeRemoved -= new global::System.Xml.XmlNodeChangedEventHandler(NodeRemovedEventHandler);
                     ((System.Xml.XmlDocument)_xmlnode).NodeRemoved += new global::System.Xml.XmlNodeChangedEventHandler(NodeRemovedEventHandler);
                 }
             }
@@ -642,7 +651,8 @@ namespace Crestron.SimplSharp.CrestronXml
                 if ((_nodeRemoved != null) && (value != null))
                 {
                     _nodeRemoved -= value;
-                    ((System.Xml.XmlDocument)_xmlnode).NodeRemoved -= new global::System.Xml.XmlNodeChangedEventHandler(NodeRemovedEventHandler);
+                    if (_nodeRemoved == null)
+                        ((System.Xml.XmlDocument)_xmlnode).NodeRemoved -= new global::System.Xml.XmlNodeChangedEventHandler(NodeRemovedEventHandler);
                 }
             }
         }
@@ -662,6 +672,7 @@ namespace Crestron.SimplSharp.CrestronXml
                 if (value != null)
                 {
                     _nodeRemoving += value;
+                    ((System.Xml.XmlDocument)_xmlnode).NodeRemoving -= new global::System.Xml.XmlNodeChangedEventHandler(NodeRemovingEventHandler);
                     ((System.Xml.XmlDocument)_xmlnode).NodeRemoving += new global::System.Xml.XmlNodeChangedEventHandler(NodeRemovingEventHandler);
                 }
             }
@@ -670,7 +681,8 @@ namespace Crestron.SimplSharp.CrestronXml
                 if ((_nodeRemoving != null) && (value != null))
                 {
                     _nodeRemoving -= value;
-                    ((System.Xml.XmlDocument)_xmlnode).NodeRemoving -= new global::System.Xml.XmlNodeChangedEventHandler(NodeRemovingEventHandler);
+                    if (_nodeRemoving == null)
+                        ((System.Xml.XmlDocument)_xmlnode).NodeRemoving -= new global::System.Xml.XmlNodeChangedEventHandler(NodeRemovingEventHandler);
                 }
             }
         }

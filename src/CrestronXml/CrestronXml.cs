@@ -172,7 +172,7 @@ namespace Crestron.SimplSharp.CrestronXml
             {
                 if (xmlFragment == null) throw new System.ArgumentNullException("xmlFragment", "xmlFragment is null");
                 if (context == null) throw new System.ArgumentNullException("context");
-                _reader = new System.Xml.XmlTextReader(xmlFragment.GetSystemStream(), fragType, context._parsercontext);
+                _reader = new System.Xml.XmlTextReader(xmlFragment.GetSystemStream(), (System.Xml.XmlNodeType)fragType, context._parsercontext);
                 base._reader = _reader;
             }
             catch (Exception e) { throw e.LogAndProcessException("Unable to create XmlTextReader"); }
@@ -205,7 +205,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                _reader = new System.Xml.XmlTextReader(xmlFragment, fragType, (context == null ? null : context._parsercontext));
+                _reader = new System.Xml.XmlTextReader(xmlFragment, (System.Xml.XmlNodeType)fragType, (context == null ? null : context._parsercontext));
                 base._reader = _reader;
             }
             catch (Exception e) { throw e.LogAndProcessException("Unable to create XmlTextReader for '{0}', {1}, {2}", xmlFragment, fragType, context); }
@@ -305,7 +305,7 @@ namespace Crestron.SimplSharp.CrestronXml
 
         public override XmlNodeType NodeType
         {
-            get { return _reader.NodeType; }
+            get { return (XmlNodeType)_reader.NodeType; }
         }
 
         public bool Normalization

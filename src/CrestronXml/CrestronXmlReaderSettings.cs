@@ -10,6 +10,7 @@
 using System;
 using System.Text;
 using System.Xml;
+using System.Xml.Schema;
 
 namespace Crestron.SimplSharp.CrestronXml
 {

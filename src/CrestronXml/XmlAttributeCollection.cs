@@ -53,13 +53,13 @@ namespace Crestron.SimplSharp.CrestronXml
             {
                 throw new ArgumentNullException("array");
             }
-            if (index < 0 && index >= array.Length)
+            if (index < 0 || index >= array.Length)
             {
                 throw new ArgumentOutOfRangeException("array");
             }
             System.Xml.XmlAttribute[] tmpArray = new System.Xml.XmlAttribute[array.Length];
             ((System.Xml.XmlAttributeCollection)_xmlnodemap).CopyTo(tmpArray, index);
-            for (uint i = 0; i < tmpArray.Length; i++)
+            for (int i = index; i < index + Count; i++)
             {
                 if (tmpArray[i] != null)
                 {

@@ -70,7 +70,7 @@ namespace Crestron.SimplSharp.CrestronXml
 	{ 
 		get
 		{ 
-		  return _xmlnode.NodeType;
+		  return (XmlNodeType)_xmlnode.NodeType;
 		} 
 	}
 

@@ -32,7 +32,7 @@ namespace Crestron.SimplSharp.CrestronXml
 
                 if (ctor != null)
                 {
-                    _xmlnode = (System.Xml.XmlDeclaration)ctor.Invoke(new object[] { version, encoding, standalone, doc._xmlnode.OwnerDocument });
+                    _xmlnode = (System.Xml.XmlDeclaration)ctor.Invoke(new object[] { version, encoding, standalone, doc._xmlnode });
                 }
                 else
                 {
@@ -108,7 +108,7 @@ namespace Crestron.SimplSharp.CrestronXml
         /// </summary>
         public override XmlNodeType NodeType
         {
-            get { return _xmlnode.NodeType; }
+            get { return (XmlNodeType)_xmlnode.NodeType; }
         }
             
         /// <summary>

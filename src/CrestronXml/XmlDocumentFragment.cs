@@ -118,7 +118,7 @@ namespace Crestron.SimplSharp.CrestronXml
         /// </summary>
         public override XmlNodeType NodeType
         {
-            get { return _xmlnode.NodeType; }
+            get { return (XmlNodeType)_xmlnode.NodeType; }
         }
 
         /// <summary>

@@ -75,7 +75,7 @@ namespace Crestron.SimplSharp.CrestronXml
         /// Gets the node type, which is XmlNodeType.EntityReference for an entity reference node.
         /// </summary>
         public override XmlNodeType NodeType
-        { get { return _xmlnode.NodeType; } }
+        { get { return (XmlNodeType)_xmlnode.NodeType; } }
 
         /// <summary>
         /// Gets or sets the value of the node.

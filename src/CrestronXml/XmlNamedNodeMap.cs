@@ -24,7 +24,7 @@ namespace Crestron.SimplSharp.CrestronXml
         /// </returns>
         public virtual IEnumerator GetEnumerator()
         {
-            return _xmlnodemap.GetEnumerator();
+            return new XmlNodeListEnumerator(_xmlnodemap.GetEnumerator());
         }
 
         /// <summary>

@@ -340,7 +340,7 @@ namespace Crestron.SimplSharp.CrestronXml
 
         public virtual XmlNodeType NodeType
         {
-            get { return _xmlnode.NodeType; }
+            get { return (XmlNodeType)_xmlnode.NodeType; }
         }
 
         public virtual string OuterXml

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Xml;
 using Crestron.SimplSharp;
 
 namespace Crestron.SimplSharp.CrestronXml
@@ -344,7 +345,7 @@ namespace Crestron.SimplSharp.CrestronXml
 		public virtual XmlNodeType NodeType
 		{
 			get{
-                return _reader.NodeType;
+                return (XmlNodeType)_reader.NodeType;
 
 			}
 		}
@@ -497,7 +498,7 @@ namespace Crestron.SimplSharp.CrestronXml
 		{
 			try
 			{
-                return _reader.MoveToContent();
+                return (XmlNodeType)_reader.MoveToContent();
 			}
 			catch (Exception e)
 			{

@@ -76,7 +76,8 @@ namespace EldaNor
 
         public override bool Equals(object paramOther)
         {
-            return ActualXmlQualifiedName.Equals(paramOther);
+            var other = paramOther as CrestronXmlQualifiedName;
+            return ActualXmlQualifiedName.Equals(other != null ? other.ActualXmlQualifiedName : paramOther);
         }
 
         public override int GetHashCode()

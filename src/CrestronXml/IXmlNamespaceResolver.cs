@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace Crestron.SimplSharp.CrestronXml
+{
+    /// <summary>
+    /// Looks up namespaces and prefixes in scope.
+    /// </summary>
+    public interface IXmlNamespaceResolver
+    {
+        IDictionary<string, string> GetNamespacesInScope(System.Xml.XmlNamespaceScope scope);
+        string LookupPrefix(string namespaceName);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Crestron.SimplSharp.Scripting
+{
+    // Files import this namespace without using anything in it; a namespace exists only with a member.
+    internal static class ScriptingNamespace
+    {
+    }
+}
