@@ -5,6 +5,7 @@ using System.Threading;
 using Crestron.SimplSharp.CrestronIO;
 using IAsyncResult = Crestron.SimplSharp.CrestronIO.IAsyncResult;
 using AsyncCallback = Crestron.SimplSharp.CrestronIO.AsyncCallback;
+using SeekOrigin = System.IO.SeekOrigin;
 
 namespace Crestron.SimplSharp
 {

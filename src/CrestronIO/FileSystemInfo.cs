@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Crestron.SimplSharp;
 
 namespace Crestron.SimplSharp.CrestronIO

@@ -8,6 +8,7 @@
  */
 using System;
 using System.Linq;
+using System.IO;
 
 namespace Crestron.SimplSharp.CrestronIO
 {

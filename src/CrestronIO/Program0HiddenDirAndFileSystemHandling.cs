@@ -104,7 +104,7 @@ namespace Crestron.SimplSharp.CrestronIO
             return HiddenDirectories.IsAddDeleteDirectoryOperationPermitted(directoryName);
         }
 
-        internal static bool IsFileHidden(FileInfo fileInfo)
+        internal static bool IsFileHidden(System.IO.FileInfo fileInfo)
         {
             if (InitialParametersClass.ApplicationNumber == 0)
             {
@@ -126,7 +126,7 @@ namespace Crestron.SimplSharp.CrestronIO
             return HiddenDirectories.IsDirHidden(directoryPath);
         }
 
-        internal static bool IsFileDeleteable(FileInfo fileToBeDeleted)
+        internal static bool IsFileDeleteable(System.IO.FileInfo fileToBeDeleted)
         {
             if (InitialParametersClass.ApplicationNumber == 0)
             {

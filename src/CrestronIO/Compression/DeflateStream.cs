@@ -9,6 +9,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.IO;
+using System.IO.Compression;
 
 namespace Crestron.SimplSharp.CrestronIO.Compression
 {
