@@ -112,7 +112,7 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
         /// <example>xCData.Annotations<XmlReader>()</example>
         public new T Annotations<T>() where T : class
         {
-            return (T)((System.Xml.Linq.XCData)_xobject).Annotations<T>();
+            return ((System.Xml.Linq.XCData)_xobject).Annotation<T>();
         }
 
     }

@@ -84,7 +84,7 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
         {
             get
             {
-                return ((System.Xml.Linq.XDocumentType)this._xobject).NodeType;
+                return (XmlNodeType)((System.Xml.Linq.XDocumentType)this._xobject).NodeType;
             }
         }
 

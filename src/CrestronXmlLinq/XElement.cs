@@ -8,6 +8,7 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
     using Crestron.SimplSharp.CrestronXml;
     using Crestron.SimplSharpCustomAttributes;
     using Crestron.SimplSharp.CrestronSockets;
+    using System.Xml.Linq;
 
     public class XElement : XContainer
     {
@@ -204,6 +205,8 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
 				default:
 					if (content is XObject) {
 						_content = (content as XObject)._xobject;
+					} else {
+						_content = content;
 					}
 					break;
 				}

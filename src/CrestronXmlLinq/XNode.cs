@@ -40,7 +40,7 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
         /// <example>Debug.Console(2, "NodeType: {0}", _node.NodeType);</example>
         public override Crestron.SimplSharp.CrestronXml.XmlNodeType NodeType
         {
-            get { return _xobject.NodeType; }
+            get { return (Crestron.SimplSharp.CrestronXml.XmlNodeType)_xobject.NodeType; }
 
         }
 
@@ -528,7 +528,7 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
             }
             catch (System.Exception ex)
             {
-                ex.LogAndProcessException("Unable to WriteTo for XmlWriter");
+                throw ex.LogAndProcessException("Unable to WriteTo for XmlWriter");
             }
         }
 

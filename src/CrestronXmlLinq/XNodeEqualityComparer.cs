@@ -57,7 +57,7 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
 		
 		bool System.Collections.IEqualityComparer.Equals(object a, object b)
 		{
-            return ((System.Collections.IEqualityComparer)this._nodeequalitycomparer).Equals(a, b);
+            return ((System.Collections.IEqualityComparer)this._nodeequalitycomparer).Equals(a is XNode ? ((XNode)a)._xobject : a, b is XNode ? ((XNode)b)._xobject : b);
 		}
 
         /// <summary>Returns a hash code for the specified XObject.</summary>
@@ -75,7 +75,7 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
 
 		int System.Collections.IEqualityComparer.GetHashCode(object o)
 		{
-            return ((System.Collections.IEqualityComparer)this._nodeequalitycomparer).GetHashCode(o);
+            return ((System.Collections.IEqualityComparer)this._nodeequalitycomparer).GetHashCode(o is XNode ? ((XNode)o)._xobject : o);
 		}
     }
 }

@@ -74,7 +74,7 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
         /// <returns>The node type. For XProcessingInstruction nodes, this value is XmlNodeType.ProcessingInstruction.</returns>
         public override XmlNodeType NodeType
         {
-            get { return ((System.Xml.Linq.XProcessingInstruction)_xobject).NodeType; }
+            get { return (XmlNodeType)((System.Xml.Linq.XProcessingInstruction)_xobject).NodeType; }
         }
 
         /// <summary>Gets or sets the target application for this XProcessingInstruction.</summary>

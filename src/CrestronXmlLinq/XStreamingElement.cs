@@ -5,6 +5,8 @@
  * rethrown unchanged. Text output and equality both delegate to the wrapped element, and two
  * wrappers are equal only when they hold the very same library instance.
  */
+using System.Xml.Linq;
+
 namespace Crestron.SimplSharp.CrestronXmlLinq
 {
     public class XStreamingElement
