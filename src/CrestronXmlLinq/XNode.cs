@@ -489,19 +489,16 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
             {
                 if ((content is IEnumerable) && !(content is string))
                 {
-                    var list = new List<object>();
-
                     var enurable = content as IEnumerable;
-                    foreach (var item in enurable)
+                    _content = enurable.Cast<object>().Select(item =>
                     {
                         object converted = item;
                         if (converted != null)
                         {
                             XElement.CrestronToSystem(item.GetType(), item, ref converted);
                         }
-                        list.Add(converted);
-                    }
-                    _content = list;
+                        return converted;
+                    });
                 }
                 else
                 {
