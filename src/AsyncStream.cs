@@ -92,10 +92,11 @@ namespace Crestron.SimplSharp
 			_eos = true;
 			if (_closed)
 				return;
-			_EosEvent.Set();
 			try
 			{
 				_asyncStreamThreadCriticalSection.Enter();
+				_eos = true; // again under the lock: a read that found no data may have just reset it
+				_EosEvent.Set();
 				ProcessReads();
 			}
 			finally

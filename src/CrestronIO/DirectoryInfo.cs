@@ -48,11 +48,10 @@ namespace Crestron.SimplSharp.CrestronIO
 		//     The last directory specified in path.
 		public DirectoryInfo CreateSubdirectory(string dirPath)
 		{
-			Program0HiddenDirAndFileSystemHandling.AdjustPathForMono(ref dirPath);
 			DirectoryInfo tempDir = null;
 			try
 			{
-				if (Program0HiddenDirAndFileSystemHandling.IsDirHidden(System.IO.Path.GetFullPath(dirPath)))
+				if (Program0HiddenDirAndFileSystemHandling.IsDirHidden(System.IO.Path.Combine(_diretoryInfo.FullName, dirPath)))
 					throw new InvalidDirectoryLocationException();
 				tempDir = new DirectoryInfo(_diretoryInfo.CreateSubdirectory(dirPath).FullName);
 			}
@@ -83,7 +82,7 @@ namespace Crestron.SimplSharp.CrestronIO
 				{
 					if (!Program0HiddenDirAndFileSystemHandling.IsDirHidden(System.IO.Path.GetFullPath(fsi.FullName))
 						&& !Program0HiddenDirAndFileSystemHandling.IsFileHidden(new System.IO.FileInfo(fsi.FullName)))
-						retList.Add(new DirectoryInfo(fsi.FullName));
+						retList.Add(fsi is System.IO.FileInfo ? (FileSystemInfo)new FileInfo(fsi.FullName) : new DirectoryInfo(fsi.FullName));
 				}
 			}
 			catch (System.Exception e)
@@ -116,7 +115,7 @@ namespace Crestron.SimplSharp.CrestronIO
 				{
 					if (!Program0HiddenDirAndFileSystemHandling.IsDirHidden(System.IO.Path.GetFullPath(fsi.FullName))
 						&&  !Program0HiddenDirAndFileSystemHandling.IsFileHidden(new System.IO.FileInfo(fsi.FullName)))
-						retList.Add(new DirectoryInfo(fsi.FullName));
+						retList.Add(fsi is System.IO.FileInfo ? (FileSystemInfo)new FileInfo(fsi.FullName) : new DirectoryInfo(fsi.FullName));
 				}
 			}
 			catch (System.Exception e)

@@ -61,10 +61,12 @@ namespace Crestron.SimplSharp.CrestronIO
             using (var fileStream = new FileStream(fileToRead, FileMode.Open, FileAccess.Read))
             {
                 var buffer = new byte[1024];
+                var decoder = stringEncoding.GetDecoder();
+                var chars = new char[stringEncoding.GetMaxCharCount(buffer.Length)];
                 var read = fileStream.Read(buffer, 0, buffer.Length);
                 while (read > 0)
                 {
-                    sb.Append(stringEncoding.GetString(buffer, 0, read));
+                    sb.Append(chars, 0, decoder.GetChars(buffer, 0, read, chars, 0));
                     read = fileStream.Read(buffer, 0, buffer.Length);
                 }
             }
@@ -91,7 +93,7 @@ namespace Crestron.SimplSharp.CrestronIO
                 if (Program0HiddenDirAndFileSystemHandling.IsDirHidden(dir.FullName)) 
                     throw new InvalidDirectoryLocationException();
 
-                var file = new System.IO.FileInfo(dir.FullName);
+                var file = new System.IO.FileInfo(fileName);
                 // is file hidden?
                 if (Program0HiddenDirAndFileSystemHandling.IsFileHidden(file))
                     throw new System.Security.SecurityException();

@@ -28,8 +28,15 @@ namespace Crestron.SimplSharp.CrestronIO
 
         public FileStream(string path, FileMode mode, FileAccess access, FileShare share)
         {
-            CreateDirAndCheckFile(ref path, (System.IO.FileMode)mode);
-            InternalStream = new System.IO.FileStream(path, (System.IO.FileMode)mode, (System.IO.FileAccess)access, (System.IO.FileShare)share);
+            try
+            {
+                CreateDirAndCheckFile(ref path, (System.IO.FileMode)mode);
+                InternalStream = new System.IO.FileStream(path, (System.IO.FileMode)mode, (System.IO.FileAccess)access, (System.IO.FileShare)share);
+            }
+            catch (Exception e)
+            {
+                throw e.LogAndProcessException("Unable to open file '{0}'", path);
+            }
         }
 
         /// <summary>

@@ -9,6 +9,11 @@ namespace Crestron.SimplSharp.CrestronIO
     /// </summary>
     public abstract class Stream : IDisposable
     {
+        /// <summary>
+        /// A stream with no backing store.
+        /// </summary>
+        public static readonly Stream Null = new MemoryStream(System.IO.Stream.Null);
+
         internal virtual System.IO.Stream InternalStream { get; set; }
 
         /// <summary>
