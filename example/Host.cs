@@ -57,6 +57,7 @@ namespace SimplSharpExample
                 Set(setting.Key, setting.Value);
 
             InitialParametersClass.ReadInInitialParameters(appNumber);
+            SimulatedDevices.Register();
             _console = new HostConsole();
             typeof(CrestronConsole).GetMethod("InitializeConsole", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
                 .Invoke(null, new object[] { _console });

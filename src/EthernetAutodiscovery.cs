@@ -133,7 +133,7 @@ namespace Crestron.SimplSharp
 
                 m_AutoDiscoveredElementList.Clear();
                 if (InitialParametersClass.NumberOfExternalEthernetInterfaces > 0 && 
-                    string.Compare(InitialParametersClass.FirmwareVersion, "1.502.0018") >= 0)
+                    InitialParametersClass.m_FirmwareVersionAsVersion >= new Version("1.502.0018"))
                 {
                     string tempOut = "AUTODISCOVERY ADAPTER";
                     string devNull = string.Empty;

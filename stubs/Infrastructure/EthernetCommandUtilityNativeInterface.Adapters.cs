@@ -16,12 +16,6 @@ namespace Crestron.Infrastructure
 {
     public static partial class EthernetCommandUtilityNativeInterface
     {
-        public enum ETHERNET_OPERATION_TO_PERFORM
-        {
-            GET_CURRENT_IP_ADDRESS = 3,
-            GET_CURRENT_IP_MASK = 4
-        }
-
         /// <summary>The comma-separated addresses or masks of an adapter; false if it has no interface or the answer is too long.</summary>
         public static bool GetEthernetInformationByIF(short operation, short adapter, StringBuilder result, int maxLength)
         {
