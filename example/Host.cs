@@ -29,6 +29,7 @@ namespace SimplSharpExample
             Folder = Path.GetFullPath(folder);
             string programDirectory = Path.Combine(Folder, string.Format("simpl/app{0:00}", appNumber));
             Directory.CreateDirectory(programDirectory);
+            Crestron.Infrastructure.RemovableMedia.Mount(Folder);
             if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
                 Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Folder, "registry"));
 
