@@ -29,7 +29,10 @@ namespace SimplSharpExample
             Folder = Path.GetFullPath(folder);
             string programDirectory = Path.Combine(Folder, string.Format("simpl/app{0:00}", appNumber));
             Directory.CreateDirectory(programDirectory);
-            Crestron.Infrastructure.RemovableMedia.Mount(Folder);
+            // The removable media: the processor mounts it at /rm, where the library looks for it
+            // (its /RM, lower-cased by AdjustPathForMono); without the right to make it, the host has none.
+            try { Directory.CreateDirectory("/rm"); }
+            catch (UnauthorizedAccessException) { }
             if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
                 Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Folder, "registry"));
 

@@ -939,8 +939,8 @@ namespace Crestron.SimplSharp.CrestronLogger
             
         }//End of ClearFunction
 
-        private static string defaultFileLocation = "\\RM\\Log\\App";
-        private static string defaultBacFileLocation = "\\RM\\Log\\App";
+        private static string defaultFileLocation = string.Format(@"{0}RM{0}Log{0}App", Path.DirectorySeparatorChar);
+        private static string defaultBacFileLocation = string.Format(@"{0}RM{0}Log{0}App", Path.DirectorySeparatorChar);
         private static bool m_bLogging_Initialized = false;
         private static bool m_bRM_Present = false;
         private static bool m_bLogOnlyOneLevel = false;
