@@ -25,10 +25,9 @@ namespace Crestron.SimplSharp
 			{
 				try
 				{
-					int length = json == IntPtr.Zero ? 0 : NativeInterop.CoreDLL.strlen(json);
+					int length = NativeInterop.CoreDLL.strlen(json);
 					byte[] data = new byte[length];
-					if (length > 0)
-						Marshal.Copy(json, data, 0, length);
+					Marshal.Copy(json, data, 0, length);
 					Usercallback(_Utf8Encoding.GetString(data, 0, length));
 				}
 				catch (Exception e)
