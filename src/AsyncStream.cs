@@ -5,6 +5,7 @@ using System.Threading;
 using Crestron.SimplSharp.CrestronIO;
 using IAsyncResult = Crestron.SimplSharp.CrestronIO.IAsyncResult;
 using AsyncCallback = Crestron.SimplSharp.CrestronIO.AsyncCallback;
+using SeekOrigin = System.IO.SeekOrigin;
 
 namespace Crestron.SimplSharp
 {
@@ -91,10 +92,11 @@ namespace Crestron.SimplSharp
 			_eos = true;
 			if (_closed)
 				return;
-			_EosEvent.Set();
 			try
 			{
 				_asyncStreamThreadCriticalSection.Enter();
+				_eos = true; // again under the lock: a read that found no data may have just reset it
+				_EosEvent.Set();
 				ProcessReads();
 			}
 			finally

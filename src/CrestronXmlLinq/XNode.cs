@@ -40,7 +40,7 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
         /// <example>Debug.Console(2, "NodeType: {0}", _node.NodeType);</example>
         public override Crestron.SimplSharp.CrestronXml.XmlNodeType NodeType
         {
-            get { return _xobject.NodeType; }
+            get { return (Crestron.SimplSharp.CrestronXml.XmlNodeType)_xobject.NodeType; }
 
         }
 
@@ -489,19 +489,16 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
             {
                 if ((content is IEnumerable) && !(content is string))
                 {
-                    var list = new List<object>();
-
                     var enurable = content as IEnumerable;
-                    foreach (var item in enurable)
+                    _content = enurable.Cast<object>().Select(item =>
                     {
                         object converted = item;
                         if (converted != null)
                         {
                             XElement.CrestronToSystem(item.GetType(), item, ref converted);
                         }
-                        list.Add(converted);
-                    }
-                    _content = list;
+                        return converted;
+                    });
                 }
                 else
                 {
@@ -528,7 +525,7 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
             }
             catch (System.Exception ex)
             {
-                ex.LogAndProcessException("Unable to WriteTo for XmlWriter");
+                throw ex.LogAndProcessException("Unable to WriteTo for XmlWriter");
             }
         }
 
