@@ -35,6 +35,8 @@ namespace SimplSharpExample
             catch (UnauthorizedAccessException) { }
             if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
                 Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Folder, "registry"));
+            if (Environment.GetEnvironmentVariable("JSONDB_PATH") == null)
+                Environment.SetEnvironmentVariable("JSONDB_PATH", Path.Combine(Folder, "jsondb.json"));
 
             string app = string.Format(@"Crestron\Start\LogicEngine\App{0:00}\", appNumber);
             var all = new Dictionary<string, object>

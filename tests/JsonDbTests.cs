@@ -11,11 +11,7 @@ namespace SimplSharpCore.Tests
 {
     public class JsonDbTests
     {
-        public JsonDbTests()
-        {
-            TestHost.Start();
-            Environment.SetEnvironmentVariable("JSONDB_PATH", Path.Combine(TestHost.Folder, "jsondb.json"));
-        }
+        public JsonDbTests() { TestHost.Start(); }
 
         /// <summary>Another program of this machine sets json (partial, stored) through the same native library.</summary>
         private static void SetFromAnotherProgram(string json)
