@@ -1092,7 +1092,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                     m_SocketTimeOutTimer.Reset(m_iSocketSendOrReceiveTimeOutInMs);
                 }
 
-                m_pTCPClientSocket.GetNetworkStream.BeginRead(
+                m_pTCPClientSocket.TCPClientSecureSocket.GetStream().BeginRead(
                         m_pIncomingDataPacket, offset, m_pIncomingDataPacket.Length - offset,
                         ReceiveDataAsyncCallback, new AsyncCallbackObject<CrestronSecureSockets.SecureTcpClient>(this, 0, 0, pReceiveCallback, string.Empty, userSpecifiedCallbackObject, m_pTCPClientSocket.TCPClientSecureSocket, m_pTCPClientSocket.GetNetworkStream));
 

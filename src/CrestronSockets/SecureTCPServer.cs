@@ -303,7 +303,7 @@ namespace Crestron.SimplSharp.CrestronSockets
         /// <param name="numberOfConnections">number of connections to be supported by this server instance</param>
         public SecureTCPServer(int portNumber, int numberOfConnections)
             :
-            this(String.Empty, portNumber, 4096, EthernetAdapterType.EthernetUnknownAdapter, numberOfConnections)
+            this(InitialParametersClass.AnyAddress.ToString(), portNumber, 4096, EthernetAdapterType.EthernetUnknownAdapter, numberOfConnections)
         { 
         }
 
@@ -419,7 +419,7 @@ namespace Crestron.SimplSharp.CrestronSockets
         /// <param name="portNumber">port number on which the server will listen for connect requests</param>
         public SecureTCPServer(int portNumber)
             :
-            this(String.Empty, portNumber, 4096, EthernetAdapterType.EthernetUnknownAdapter, 1)
+            this(InitialParametersClass.AnyAddress.ToString(), portNumber, 4096, EthernetAdapterType.EthernetUnknownAdapter, 1)
         { 
         }
 
@@ -427,7 +427,7 @@ namespace Crestron.SimplSharp.CrestronSockets
         /// Constructor. This is a Simpl+ helper constructor. This is NOT recommended by Crestron.
         /// </summary> 
         public SecureTCPServer() :
-            this(String.Empty, 0, 4096, EthernetAdapterType.EthernetUnknownAdapter, 1)
+            this(InitialParametersClass.AnyAddress.ToString(), 0, 4096, EthernetAdapterType.EthernetUnknownAdapter, 1)
         {
         }
 
@@ -823,7 +823,8 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
         {
             try
             {
-                m_iSocketStatusChange(this, socketIndex, status);
+                if (m_iSocketStatusChange != null)
+                    m_iSocketStatusChange(this, socketIndex, status);
             }
             catch (Exception e)
             {

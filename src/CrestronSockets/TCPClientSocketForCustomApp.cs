@@ -35,13 +35,15 @@ namespace Crestron.SimplSharp.CrestronSockets
             GetNetworkStream.Write(buffer, offset, count);
         }
 
-        /// <summary>Closes the stream and the socket, if there are any.</summary>
+        /// <summary>Closes the streams and the sockets, if there are any.</summary>
         public void Disconnect()
         {
             if (GetNetworkStream != null)
                 GetNetworkStream.Close();
             if (TCPClientSocket != null)
                 TCPClientSocket.Close();
+            if (TCPClientSecureSocket != null)
+                TCPClientSecureSocket.Close();
         }
 
         public void Dispose()

@@ -1,0 +1,224 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Crestron.SimplSharp;
+using Crestron.SimplSharp.CrestronSockets;
+using Xunit;
+using CrestronCertificate = Crestron.SimplSharp.Cryptography.X509Certificates.X509Certificate;
+
+namespace SimplSharpCore.Tests
+{
+    /// <summary>Test certificates in tls/: a CA (ca.pem) that signed "localhost" (server.*) and "Test Client" (client.*).</summary>
+    public class SecureSocketTests
+    {
+        private static readonly string Tls = Path.Combine(Path.GetDirectoryName(typeof(SecureSocketTests).Assembly.Location), "tls");
+        private const SocketErrorCodes OK = SocketErrorCodes.SOCKET_OK, PENDING = SocketErrorCodes.SOCKET_OPERATION_PENDING;
+        private readonly SemaphoreSlim _done = new SemaphoreSlim(0);
+
+        public SecureSocketTests()
+        {
+            TestHost.Start();
+            Environment.SetEnvironmentVariable("DEVICE_CA_FILE", Path.Combine(Tls, "ca.pem"));
+            InitialParametersClass.ResolveHostName = (string name, ref StringBuilder address) =>
+            {
+                address.Append(System.Net.Dns.GetHostAddresses(name).First(each => each.AddressFamily == AddressFamily.InterNetwork));
+                return true;
+            };
+        }
+
+        private static byte[] Bytes(string text) { return Encoding.ASCII.GetBytes(text); }
+
+        private static string Text(byte[] buffer, int count) { return Encoding.ASCII.GetString(buffer, 0, count); }
+
+        private static byte[] File(string name) { return System.IO.File.ReadAllBytes(Path.Combine(Tls, name)); }
+
+        private void Wait() { Assert.True(_done.Wait(5000)); }
+
+        private static string Read(Stream stream, int count)
+        {
+            var buffer = new byte[count];
+            for (int got = 0; got < count; )
+                got += stream.Read(buffer, got, count - got);
+            return Text(buffer, count);
+        }
+
+        /// <summary>A TLS server on loopback with the "localhost" certificate; it runs serve on each accepted stream.</summary>
+        private static int Listen(bool askForClientCertificate, Action<SslStream> serve, int connections)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var certificate = new X509Certificate2(Path.Combine(Tls, "server.p12"), "");
+            Task.Run(() =>
+            {
+                for (int i = 0; i < connections; i++)
+                    using (var ssl = new SslStream(listener.AcceptTcpClient().GetStream(), false, (s, c, ch, e) => true))
+                    {
+                        ssl.ReadTimeout = 5000;
+                        ssl.AuthenticateAsServer(certificate, askForClientCertificate, SslProtocols.Tls12, false);
+                        serve(ssl);
+                    }
+                listener.Stop();
+            });
+            return ((IPEndPoint)listener.LocalEndpoint).Port;
+        }
+
+        /// <summary>True when the peer closes the connection (rather than the read timing out).</summary>
+        private static bool ClosedByPeer(Stream stream)
+        {
+            stream.ReadTimeout = 5000;
+            try
+            {
+                while (stream.Read(new byte[100], 0, 100) > 0) { }
+                return true;
+            }
+            catch (IOException e)
+            {
+                var socketError = e.InnerException as SocketException;
+                return socketError == null || (socketError.SocketErrorCode != SocketError.TimedOut && socketError.SocketErrorCode != SocketError.WouldBlock);
+            }
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void SecureClientConnectsSendsReceivesAndDisconnects()
+        {
+            int port = Listen(false, ssl =>
+            {
+                string got = Read(ssl, 4);
+                ssl.Write(Bytes(got.ToUpperInvariant()));
+                ssl.Write(Bytes("more"));
+                ssl.Write(Bytes("last"));
+                ssl.Read(new byte[1], 0, 1);
+            }, 2);
+            var client = new SecureTCPClient("127.0.0.1", port, 100);
+            Assert.Equal(OK, client.ConnectToServer());
+            Assert.Equal(OK, client.SendData(Bytes("ping"), 4));
+            Assert.Equal(4, client.ReceiveData());
+            Assert.Equal("PING", Text(client.IncomingDataBuffer, 4));
+            int count = 0;
+            Assert.Equal(PENDING, client.ReceiveDataAsync((c, n) => { count = n; _done.Release(); }));
+            Wait();
+            Assert.Equal("more", Text(client.IncomingDataBuffer, count));
+            Assert.Equal(PENDING, client.ReceiveDataAsync((c, n, o) => { count = n; Assert.Equal("me", o); _done.Release(); }, "me"));
+            Wait();
+            Assert.Equal("last", Text(client.IncomingDataBuffer, count));
+            Assert.Equal(OK, client.DisconnectFromServer());
+
+            Assert.Equal(PENDING, client.ConnectToServerAsync(c => _done.Release()));
+            Wait();
+            Assert.Equal(SocketStatus.SOCKET_STATUS_CONNECTED, client.ClientStatus);
+            Assert.Equal(PENDING, client.SendDataAsync(Bytes("abcd"), 4, (c, n) => { count = n; _done.Release(); }));
+            Wait();
+            Assert.Equal(4, count);
+            Assert.Equal(4, client.ReceiveData());
+            Assert.Equal("ABCD", Text(client.IncomingDataBuffer, 4));
+            client.Dispose();
+        }
+
+        [Fact]
+        public void SecureClientRefusesAServerItCannotVerify()
+        {
+            var server = new SecureTCPServer(FreePort(), 1);
+            Assert.Equal(PENDING, server.WaitForConnectionAsync((s, i) => { }));
+            var client = new SecureTCPClient("127.0.0.1", server.PortNumber, 100);
+            Assert.Equal(SocketErrorCodes.SOCKET_NOT_CONNECTED, client.ConnectToServer());
+            Assert.Equal(SocketStatus.SOCKET_STATUS_NO_CONNECT, client.ClientStatus);
+            server.DisconnectAll();
+        }
+
+        [Fact]
+        public void SecureClientShowsItsCertificateToAServerThatAsks()
+        {
+            string seen = null;
+            int port = Listen(true, ssl => { seen = ssl.RemoteCertificate == null ? "none" : ssl.RemoteCertificate.Subject; ssl.Write(Bytes("k")); }, 1);
+            var client = new SecureTCPClient("localhost", port, 100);
+            client.SetClientCertificate(new CrestronCertificate(File("client.der")));
+            client.SetClientPrivateKey(File("client.key.der"));
+            Assert.Equal(OK, client.ConnectToServer());
+            Assert.Equal(1, client.ReceiveData());
+            Assert.Equal("CN=Test Client", seen);
+            client.Dispose();
+        }
+
+        [Fact]
+        public void SecureServerServesItsOwnOrTheHostsCertificate()
+        {
+            int port = FreePort();
+            var server = new SecureTCPServer(port, 2);
+            server.SetServerCertificate(new CrestronCertificate(File("server.der")));
+            server.SetServerPrivateKey(File("server.key.der"));
+            Assert.Equal(PENDING, server.WaitForConnectionsAlways((s, i) => { if (i != 0) _done.Release(); }));
+
+            using (var junk = new TcpClient("127.0.0.1", port))
+            {
+                junk.GetStream().Write(Bytes("not tls\r\n\r\n"), 0, 11);
+                Assert.True(ClosedByPeer(junk.GetStream()));
+            }
+            Assert.Equal(0, server.NumberOfClientsConnected);
+
+            using (var tcp = new TcpClient("127.0.0.1", port))
+            using (var ssl = new SslStream(tcp.GetStream(), false, (s, c, ch, e) => true))
+            {
+                ssl.AuthenticateAsClient("localhost");
+                Wait();
+                Assert.Equal("CN=localhost", ssl.RemoteCertificate.Subject);
+                ssl.Write(Bytes("hello"));
+                Assert.Equal(5, server.ReceiveData(1));
+                Assert.Equal("hello", Text(server.GetIncomingDataBufferForSpecificClient(1), 5));
+                Assert.Equal(OK, server.SendData(1, Bytes("world"), 5));
+                Assert.Equal("world", Read(ssl, 5));
+                Assert.Equal(OK, server.Disconnect(1));
+                Assert.True(ClosedByPeer(ssl));
+            }
+            server.DisconnectAll();
+
+            var plain = new SecureTCPServer(FreePort(), 1);
+            Assert.Equal(PENDING, plain.WaitForConnectionAsync((s, i) => _done.Release()));
+            using (var tcp = new TcpClient("127.0.0.1", plain.PortNumber))
+            using (var ssl = new SslStream(tcp.GetStream(), false, (s, c, ch, e) => true))
+            {
+                ssl.AuthenticateAsClient("localhost");
+                Assert.Equal("CN=CP-SIM", ssl.RemoteCertificate.Subject);
+                Wait();
+            }
+            plain.DisconnectAll();
+        }
+
+        [Fact]
+        public void SecureClientTalksToSecureServer()
+        {
+            int port = FreePort();
+            var server = new SecureTCPServer(port, 1);
+            server.SetServerCertificate(new CrestronCertificate(File("server.der")));
+            server.SetServerPrivateKey(File("server.key.der"));
+            uint index = 0;
+            Assert.Equal(PENDING, server.WaitForConnectionAsync((s, i) => { index = i; _done.Release(); }));
+            var client = new SecureTCPClient("localhost", port, 100);
+            Assert.Equal(OK, client.ConnectToServer());
+            Wait();
+            Assert.Equal(OK, client.SendData(Bytes("hi"), 2));
+            Assert.Equal(2, server.ReceiveData(index));
+            Assert.Equal(OK, server.SendData(index, Bytes("yo"), 2));
+            Assert.Equal(2, client.ReceiveData());
+            Assert.Equal("yo", Text(client.IncomingDataBuffer, 2));
+            Assert.Equal(OK, client.DisconnectFromServer());
+            Assert.DoesNotContain("Exception", TestHost.Capture(server.DisconnectAll, err: true));
+        }
+    }
+}
