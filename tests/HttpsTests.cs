@@ -1,0 +1,108 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading;
+using Crestron.SimplSharp;
+using Crestron.SimplSharp.Net.Https;
+using Xunit;
+
+namespace SimplSharpCore.Tests
+{
+    /// <summary>A server on loopback run by Debian's python3: "https" and "http" answer every method with what they got, "ftp" serves a folder.</summary>
+    public sealed class LoopbackServer : IDisposable
+    {
+        const string Script = """
+import base64, http.server, ssl, sys, time
+mode, certs = sys.argv[1], sys.argv[2]
+class H(http.server.BaseHTTPRequestHandler):
+    protocol_version = "HTTP/1.1"
+    def log_message(self, *a): pass
+    def body(self):
+        if self.headers.get("Transfer-Encoding") == "chunked":
+            data = b""
+            while True:
+                n = int(self.rfile.readline().strip(), 16)
+                data += self.rfile.read(n); self.rfile.readline()
+                if n == 0: return data
+        return self.rfile.read(int(self.headers.get("Content-Length") or 0))
+    def reply(self, code, text, *headers):
+        data = text.encode()
+        self.send_response(code)
+        for h in headers: self.send_header(*h)
+        self.send_header("Content-Type", "text/plain; charset=utf-8")
+        self.send_header("Content-Length", str(len(data)))
+        self.end_headers()
+        if self.command != "HEAD": self.wfile.write(data)
+    def do_GET(self):
+        p, data = self.path, self.body()
+        if p.startswith("/redir/"):
+            n = int(p[7:])
+            return self.reply(302, "", ("Location", "/redir/%d" % (n - 1) if n > 1 else "/echo"))
+        if p == "/auth" and self.headers.get("Authorization") != "Basic " + base64.b64encode(b"user:pass").decode():
+            return self.reply(401, "who?", ("WWW-Authenticate", 'Basic realm="t"'))
+        if p == "/slow": time.sleep(4)
+        cert = self.connection.getpeercert() if mode == "https" else None
+        who = dict(x[0] for x in cert["subject"])["commonName"] if cert else "-"
+        self.reply(200, "%s %s [%s] x=%s cert=%s" % (self.command, p, data.decode(), self.headers.get("X-Test"), who), ("X-Reply", "yes"))
+    do_POST = do_PUT = do_DELETE = do_PATCH = do_HEAD = do_GET
+if mode == "ftp":
+    from pyftpdlib.authorizers import DummyAuthorizer
+    from pyftpdlib.handlers import FTPHandler
+    from pyftpdlib.servers import FTPServer
+    a = DummyAuthorizer(); a.add_user("user", "pass", sys.argv[3], perm="elradfmw")
+    FTPHandler.authorizer = a
+    srv = FTPServer(("127.0.0.1", 0), FTPHandler)
+    print(srv.address[1], flush=True); srv.serve_forever()
+srv = http.server.ThreadingHTTPServer(("127.0.0.1", 0), H)
+if mode == "https":
+    ctx = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
+    ctx.load_cert_chain(certs + "/server.pem"); ctx.load_verify_locations(certs + "/ca.pem"); ctx.verify_mode = ssl.CERT_OPTIONAL
+    srv.socket = ctx.wrap_socket(srv.socket, server_side=True)
+print(srv.server_address[1], flush=True); srv.serve_forever()
+""";
+        public static readonly string Certs = Path.Combine(Path.GetDirectoryName(typeof(LoopbackServer).Assembly.Location), "certs");
+        readonly Process _process;
+        public readonly int Port;
+
+        public LoopbackServer(string mode, string folder = "")
+        {
+            string script = Path.Combine(Path.GetTempPath(), "loopback-server.py");
+            File.WriteAllText(script, Script);
+            _process = Process.Start(new ProcessStartInfo("/usr/bin/python3", $"{script} {mode} {Certs} {folder}") { RedirectStandardOutput = true, UseShellExecute = false });
+            Port = int.Parse(_process.StandardOutput.ReadLine());
+        }
+
+        public string Url(string path, string scheme = "https") => $"{scheme}://127.0.0.1:{Port}{path}";
+
+        public void Dispose()
+        {
+            _process.Kill();
+            _process.WaitForExit();
+        }
+    }
+
+    public class HttpsTests : IDisposable
+    {
+        readonly LoopbackServer _server = new LoopbackServer("https");
+        readonly HttpsClient _client;
+
+        public HttpsTests()
+        {
+            TestHost.Start();
+            _client = new HttpsClient { PeerVerification = false, HostVerification = false, IncludeHeaders = false };
+        }
+
+        public void Dispose()
+        {
+            _client.Dispose();
+            _server.Dispose();
+        }
+
+        [Fact]
+        public void GetReturnsTheBody()
+        {
+            Assert.Equal("GET /echo [] x=None cert=-", _client.Get(_server.Url("/echo")));
+        }
+    }
+}
