@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
@@ -99,10 +100,106 @@ print(srv.server_address[1], flush=True); srv.serve_forever()
             _server.Dispose();
         }
 
+        HttpsClientRequest Request(RequestType type, string path = "/echo")
+        {
+            var request = new HttpsClientRequest { RequestType = type };
+            request.Url.Parse(_server.Url(path));
+            request.Header.SetHeaderValue("X-Test", "t1");
+            return request;
+        }
+
         [Fact]
         public void GetReturnsTheBody()
         {
             Assert.Equal("GET /echo [] x=None cert=-", _client.Get(_server.Url("/echo")));
+        }
+
+        [Theory]
+        [InlineData(RequestType.Post, "bytes")]
+        [InlineData(RequestType.Post, "string")]
+        [InlineData(RequestType.Post, "stream")]
+        [InlineData(RequestType.Put, "string")]
+        [InlineData(RequestType.Patch, "bytes")]
+        [InlineData(RequestType.Delete, null)]
+        public void DispatchSendsTheMethodContentAndHeaders(RequestType type, string source)
+        {
+            HttpsClientRequest request = Request(type);
+            if (source == "bytes") request.ContentBytes = Encoding.UTF8.GetBytes("b\u00e9");
+            if (source == "string") request.ContentString = "b\u00e9";
+            if (source == "stream") request.ContentStream = new Crestron.SimplSharp.CrestronIO.MemoryStream(Encoding.UTF8.GetBytes("b\u00e9"));
+            HttpsClientResponse response = _client.Dispatch(request);
+            Assert.Equal(200, response.Code);
+            Assert.Equal("yes", response.Header.GetHeaderValue("X-Reply"));
+            Assert.Equal($"{type.ToString().ToUpper()} /echo [{(source == null ? "" : "b\u00e9")}] x=t1 cert=-", response.ContentString);
+        }
+
+        [Fact]
+        public void HeadGetsTheHeaderOnly()
+        {
+            HttpsClientResponse response = _client.Dispatch(Request(RequestType.Head));
+            Assert.Equal(200, response.Code);
+            Assert.Equal("text/plain; charset=utf-8", response.Header.ContentType);
+            Assert.Equal("", response.ContentString);
+        }
+
+        [Fact]
+        public void AsyncFormsCallBackWithTheAnswer()
+        {
+            var done = new BlockingCollection<string>();
+            Assert.Equal(HttpsClient.DISPATCHASYNC_ERROR.PENDING, _client.GetAsync(_server.Url("/a"), (text, error) => done.Add(error + " " + text)));
+            Assert.Equal("COMPLETED GET /a [] x=None cert=-", Take(done));
+            _client.PostAsyncEx(_server.Url("/b"), Encoding.ASCII.GetBytes("p"), (text, error, user) => done.Add(user + " " + text), "u");
+            Assert.Equal("u POST /b [p] x=None cert=-", Take(done));
+            _client.GetBytesAsyncEx(_server.Url("/c"), (bytes, error, user) => done.Add(user + " " + Encoding.ASCII.GetString(bytes)), "v");
+            Assert.Equal("v GET /c [] x=None cert=-", Take(done));
+            _client.DispatchAsync(Request(RequestType.Put), (response, error) => done.Add(response.Code + " " + response.ContentString));
+            Assert.Equal("200 PUT /echo [] x=t1 cert=-", Take(done));
+        }
+
+        static string Take(BlockingCollection<string> done)
+        {
+            string text;
+            Assert.True(done.TryTake(out text, 10000));
+            return text;
+        }
+
+        [Fact]
+        public void RedirectsAreFollowedUpToTheLimit()
+        {
+            HttpsClientResponse response = _client.GetResponse(_server.Url("/redir/3"));
+            Assert.Equal("GET /echo [] x=None cert=-", response.ContentString);
+            Assert.Equal(_server.Url("/echo"), _client.GetResponse(_server.Url("/redir/1")).ResponseUrl);
+            _client.MaximumAutomaticRedirections = 2;
+            Assert.Throws<HttpsException>(() => _client.GetResponse(_server.Url("/redir/5")));
+            Assert.Equal("GET /echo [] x=None cert=-", _client.Get(_server.Url("/redir/2")));
+        }
+
+        [Fact]
+        public void BasicAuthenticationSendsTheCredentials()
+        {
+            Assert.Equal(401, _client.GetResponse(_server.Url("/auth")).Code);
+            _client.UserName = "user";
+            _client.Password = "pass";
+            Assert.Equal(200, _client.GetResponse(_server.Url("/auth")).Code);
+        }
+
+        [Fact]
+        public void TimeoutAndAbortEndASlowRequest()
+        {
+            _client.Timeout = 1;
+            Assert.Equal(28, _client.GetResponse(_server.Url("/slow")).Code);
+            var done = new BlockingCollection<string>();
+            _client.Timeout = 60;
+            _client.GetAsync(_server.Url("/slow"), (text, error) => done.Add(error + " " + text));
+            Thread.Sleep(500);
+            _client.Abort();
+            Assert.Equal("COMPLETED ", Take(done));
+        }
+
+        [Fact]
+        public void PlainUrlIsRefused()
+        {
+            Assert.Throws<HttpsException>(() => _client.Get(_server.Url("/echo", "http")));
         }
     }
 }
