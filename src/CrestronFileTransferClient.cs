@@ -775,6 +775,7 @@ namespace Crestron.SimplSharp {
          }
          BufferSize = size * nmemb;
          streamBuffer = buffer;
+         bytesSent = 0;
          waitOnData.Reset();
          dataAccept.Set();
          if (!waitOnData.Wait(DefaultAsyncWaitTime))
@@ -783,7 +784,6 @@ namespace Crestron.SimplSharp {
       }
 
       internal void StreamClose() {
-         bytesSent = 0;
          dataAccept.Reset();
          waitOnData.Set();
       }
@@ -1192,6 +1192,7 @@ namespace Crestron.SimplSharp {
                StreamCallBack thePostStream = new StreamCallBack(PostStream);
                StreamCallBack theHeadStream = new StreamCallBack(HeadStream);
                rv = DoCmd(theGetStream, thePostStream, theHeadStream, cmdRequest);
+               GC.KeepAlive(theGetStream); GC.KeepAlive(thePostStream); GC.KeepAlive(theHeadStream);
             }
             if (!_headerStream.Eos) {
                _headerStream.SetEos();

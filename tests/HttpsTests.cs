@@ -111,6 +111,7 @@ print(srv.server_address[1], flush=True); srv.serve_forever()
         [Fact]
         public void GetReturnsTheBody()
         {
+            _client.IncludeHeaders = true;
             Assert.Equal("GET /echo [] x=None cert=-", _client.Get(_server.Url("/echo")));
         }
 
@@ -194,6 +195,82 @@ print(srv.server_address[1], flush=True); srv.serve_forever()
             Thread.Sleep(500);
             _client.Abort();
             Assert.Equal("COMPLETED ", Take(done));
+        }
+
+        string Streamed(HttpsClientRequest request, string body)
+        {
+            var step = new AutoResetEvent(false);
+            Assert.Equal(HttpsClient.DISPATCHASYNC_ERROR.PENDING, _client.BeginGetRequestStream((r, e, u) => step.Set(), request, null));
+            Assert.True(step.WaitOne(5000));
+            Crestron.SimplSharp.CrestronIO.Stream stream = _client.EndGetRequestStream(request);
+            stream.Write(Encoding.ASCII.GetBytes(body), 0, body.Length);
+            stream.Close();
+            var error = HTTPS_CALLBACK_ERROR.INVALID_PARAM;
+            _client.BeginGetResponseStream((r, e, u) => { error = e; step.Set(); }, request, null);
+            Assert.True(step.WaitOne(5000));
+            HttpsClientResponse response = _client.EndGetResponseStream(request);
+            var text = new StringBuilder();
+            var buffer = new byte[100];
+            for (int n; (n = response.ContentStream.Read(buffer, 0, buffer.Length)) > 0;)
+                text.Append(Encoding.ASCII.GetString(buffer, 0, n));
+            return error + " " + response.Code + " " + text;
+        }
+
+        [Fact]
+        public void StreamsWriteTheRequestAndReadTheResponse()
+        {
+            HttpsClientRequest request = Request(RequestType.Post);
+            request.Header.SetHeaderValue("Content-Length", "5");
+            Assert.Equal("COMPLETED 200 POST /echo [hello] x=t1 cert=-", Streamed(request, "hello"));
+        }
+
+        [Fact]
+        public void StreamedRequestsAreNotCountedAsRedirects()
+        {
+            for (int i = 0; i < 22; i++)
+                Assert.Equal("COMPLETED 200 GET /echo [] x=t1 cert=-", Streamed(Request(RequestType.Get, i == 0 ? "/redir/2" : "/echo"), ""));
+        }
+
+        static string Cert(string name) => Path.Combine(LoopbackServer.Certs, name);
+
+        [Fact]
+        public void ClientCertificateAndKeyFromBytesReachTheServer()
+        {
+            _client.SetClientCertificate(File.ReadAllBytes(Cert("client.der")));
+            _client.SetClientPrivateKey(File.ReadAllBytes(Cert("client.key.der")));
+            Assert.Equal("GET /echo [] x=None cert=Test device", _client.Get(_server.Url("/echo")));
+            Assert.Equal("CN=localhost", _client.PeerCertificate.GetName());
+        }
+
+        [Theory]
+        [InlineData(HttpsClient.ClientCertificateType.PEM)]
+        [InlineData(HttpsClient.ClientCertificateType.P12)]
+        public void ClientCertificateAndKeyFromFilesReachTheServer(HttpsClient.ClientCertificateType type)
+        {
+            if (type == HttpsClient.ClientCertificateType.P12)
+                _client.SetClientCertificate(Cert("client.p12"), "secret", type);
+            else
+            {
+                _client.SetClientCertificate(Cert("client.crt"), null, type);
+                _client.SetClientPrivateKey(Cert("client.key"), null, HttpsClient.ClientKeyType.PEM);
+            }
+            Assert.Equal("GET /echo [] x=None cert=Test device", _client.Get(_server.Url("/echo")));
+        }
+
+        [Fact]
+        public void WrongP12PasswordIsRefused()
+        {
+            Assert.Throws<Crestron.SimplSharp.Cryptography.X509Certificates.CryptographicException>(() => _client.SetClientCertificate(Cert("client.p12"), "wrong", HttpsClient.ClientCertificateType.P12));
+        }
+
+        [Fact]
+        public void DeviceCAsVerifyTheServer()
+        {
+            _client.PeerVerification = _client.HostVerification = true;
+            Assert.Equal(60, _client.GetResponse(_server.Url("/echo")).Code);
+            Environment.SetEnvironmentVariable("DEVICE_CA_FILE", Cert("ca.pem"));
+            _client.UseDeviceCA = true;
+            Assert.Equal(200, _client.GetResponse(_server.Url("/echo")).Code);
         }
 
         [Fact]

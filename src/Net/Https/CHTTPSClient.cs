@@ -772,6 +772,7 @@ namespace Crestron.SimplSharp.Net.Https
                             {
                                 lResponse.Header.Clear();
                             }
+                            m_Request.ThisClient.CurrentNumberOfRedirects++;
 
 
 
@@ -779,9 +780,8 @@ namespace Crestron.SimplSharp.Net.Https
                         else
                         {
                             m_Request.ThisClient.ResponseStream.ResponseUrl = m_Request.Url.ToString();
+                            m_Request.ThisClient.CurrentNumberOfRedirects = 0;
                         }
-
-                        m_Request.ThisClient.CurrentNumberOfRedirects++;
 
                     } while (m_Request.ThisClient.AllowAutoRedirect && lResponse != null && lResponse.Code >= 300 && lResponse.Code <= 399 && m_Request.ThisClient.CurrentNumberOfRedirects <= m_Request.ThisClient.MaximumAutomaticRedirections);
 

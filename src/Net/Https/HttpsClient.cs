@@ -616,6 +616,7 @@ namespace Crestron.SimplSharp.Net.Https
         /// apply.
         /// </summary>
         private X509Certificate fPeerCertificate = null;
+        private CrestronFileTransferClient.SSL_verify_cb fVerifyCallback;
 
         /// <summary>
         /// The peer certificate for the current HTTPS session.
@@ -2266,7 +2267,7 @@ namespace Crestron.SimplSharp.Net.Https
                             fPeerCertificate = null;
                             // The verify callback returns the incoming ok value unchanged, so it
                             // only observes each check and never alters the verification outcome.
-                            CrestronFileTransferClient.SSL_CTX_set_verify(ssl_ctx, 0, new CrestronFileTransferClient.SSL_verify_cb((ok, x509_ctx) =>
+                            CrestronFileTransferClient.SSL_CTX_set_verify(ssl_ctx, 0, fVerifyCallback = new CrestronFileTransferClient.SSL_verify_cb((ok, x509_ctx) =>
                             {
                                 // X509_STORE_CTX_get1_chain returns its own copy of the chain.
                                 // Element 0 is the certificate being verified, which is serialized
