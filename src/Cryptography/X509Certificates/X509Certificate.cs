@@ -63,7 +63,7 @@ namespace Crestron.SimplSharp.Cryptography.X509Certificates
             get { return _x509certificate.Handle; }
         }
 
-        public override bool Equals(object obj) { return _x509certificate.Equals(obj); }
+        public override bool Equals(object obj) { return obj is X509Certificate && Equals((X509Certificate)obj); }
 
         public virtual bool Equals(X509Certificate other)
         {
@@ -232,7 +232,10 @@ namespace Crestron.SimplSharp.Cryptography.X509Certificates
 			byte[] rawCert = _x509certificate.GetRawCertData();
 			IntPtr x509Ptr = IntPtr.Zero;
 
-			IntPtr crt = CrestronFileTransferClient.d2i_X509(x509Ptr, ref rawCert, (uint)rawCert.Length);
+			GCHandle pinned = GCHandle.Alloc(rawCert, GCHandleType.Pinned);
+			IntPtr rawPtr = pinned.AddrOfPinnedObject();
+			IntPtr crt = CrestronFileTransferClient.d2i_X509(x509Ptr, ref rawPtr, (uint)rawCert.Length);
+			pinned.Free();
 			if (crt != IntPtr.Zero)
 			{
 				if (_deviceID == null)

@@ -69,7 +69,7 @@ namespace Crestron.SimplSharp.Cryptography.X509Certificates
 		{
 			// Find runs on the inner .NET collection, and its result is wrapped in a new
 			// collection whose wrappers are created fresh rather than taken from this one.
-			return new X509Certificate2Collection(((System.Security.Cryptography.X509Certificates.X509Certificate2Collection)InnerObject).Find(findType, findValue, validOnly));
+			return new X509Certificate2Collection(new System.Security.Cryptography.X509Certificates.X509Certificate2Collection(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Cast<System.Security.Cryptography.X509Certificates.X509Certificate2>(InnerObject))).Find(findType, findValue, validOnly));
 		}
 
 		public void Insert(int index, X509Certificate2 certificate)
