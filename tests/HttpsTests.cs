@@ -16,6 +16,7 @@ namespace SimplSharpCore.Tests
         const string Script = """
 import base64, http.server, ssl, sys, time
 mode, certs = sys.argv[1], sys.argv[2]
+last = b""
 class H(http.server.BaseHTTPRequestHandler):
     protocol_version = "HTTP/1.1"
     def log_message(self, *a): pass
@@ -36,7 +37,10 @@ class H(http.server.BaseHTTPRequestHandler):
         self.end_headers()
         if self.command != "HEAD": self.wfile.write(data)
     def do_GET(self):
+        global last
         p, data = self.path, self.body()
+        if p == "/last": return self.reply(200, last.decode())
+        last = self.command.encode() + b" " + data
         if p.startswith("/redir/"):
             n = int(p[7:])
             return self.reply(302, "", ("Location", "/redir/%d" % (n - 1) if n > 1 else "/echo"))
@@ -271,6 +275,52 @@ print(srv.server_address[1], flush=True); srv.serve_forever()
             Environment.SetEnvironmentVariable("DEVICE_CA_FILE", Cert("ca.pem"));
             _client.UseDeviceCA = true;
             Assert.Equal(200, _client.GetResponse(_server.Url("/echo")).Code);
+        }
+
+        [Fact]
+        public void FilesArePutPostedAndGot()
+        {
+            string up = Path.Combine(TestHost.Folder, "up.txt"), down = Path.Combine(TestHost.Folder, "down.txt");
+            File.WriteAllText(up, "file body");
+            Assert.Equal(0, _client.FputFile(_server.Url("/f"), up));
+            Assert.Equal(0, _client.FgetFile(_server.Url("/last"), down));
+            Assert.Equal("PUT file body", File.ReadAllText(down));
+            Assert.Equal(0, _client.FpostFile(_server.Url("/f"), up));
+            Assert.Equal(0, _client.FgetFile(_server.Url("/last"), down));
+            Assert.Equal("POST file body", File.ReadAllText(down));
+        }
+
+        [Fact]
+        public void TransferClientMovesFilesOverFtpAndHttp()
+        {
+            string root = Path.Combine(TestHost.Folder, "ftp"), up = Path.Combine(TestHost.Folder, "up.txt"), down = Path.Combine(TestHost.Folder, "down.txt");
+            Directory.CreateDirectory(root);
+            File.WriteAllText(up, "ftp body");
+            using (var ftp = new LoopbackServer("ftp", root))
+            using (var http = new LoopbackServer("http"))
+            using (var transfer = new CrestronFileTransferClient())
+            {
+                double now = -1;
+                transfer.SetProgressCallBack((total, done) => { now = done; return 0; }, 0);
+                string url = ftp.Url("/a.txt", "ftp");
+                transfer.SetUserName("user");
+                transfer.SetPassword("pass");
+                Assert.Equal(0, transfer.PutFile(url, up));
+                Assert.Equal("ftp body", File.ReadAllText(Path.Combine(root, "a.txt")));
+                Assert.Equal(0, transfer.GetFile(url, down));
+                Assert.Equal("ftp body", File.ReadAllText(down));
+                Assert.Equal(8, now);
+                string effective;
+                Assert.Equal(0, transfer.GetEffectiveUrl(out effective));
+                Assert.Equal(url, effective);
+                Assert.Equal(78, transfer.GetFile(ftp.Url("/missing.txt", "ftp"), down));
+                Assert.Equal(78u, transfer.GetLastClientError());
+                Assert.Equal("The file does not exist", transfer.GetLastClientStrError());
+                Assert.Equal(0, transfer.PutFile(http.Url("/h", "http"), up));
+                Assert.Equal(0, transfer.GetFile(http.Url("/last", "http"), down));
+                Assert.Equal("PUT ftp body", File.ReadAllText(down));
+                Assert.Equal(0, transfer.GetFile(_server.Url("/last"), down));
+            }
         }
 
         [Fact]
