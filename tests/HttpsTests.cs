@@ -63,6 +63,7 @@ srv = http.server.ThreadingHTTPServer(("127.0.0.1", 0), H)
 if mode == "https":
     ctx = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
     ctx.load_cert_chain(certs + "/server.pem"); ctx.load_verify_locations(certs + "/ca.pem"); ctx.verify_mode = ssl.CERT_OPTIONAL
+    ctx.load_verify_locations(certs + "/../security/sys/machine_cert.pem")
     srv.socket = ctx.wrap_socket(srv.socket, server_side=True)
 print(srv.server_address[1], flush=True); srv.serve_forever()
 """;
@@ -259,6 +260,14 @@ print(srv.server_address[1], flush=True); srv.serve_forever()
                 _client.SetClientPrivateKey(Cert("client.key"), null, HttpsClient.ClientKeyType.PEM);
             }
             Assert.Equal("GET /echo [] x=None cert=Test device", _client.Get(_server.Url("/echo")));
+        }
+
+        [Fact]
+        public void MachineCertificateIsTheDefault()
+        {
+            _client.SetClientCertificate("", null, HttpsClient.ClientCertificateType.PEM);
+            _client.SetClientPrivateKey("", null, HttpsClient.ClientKeyType.PEM);
+            Assert.Equal("GET /echo [] x=None cert=Control processor", _client.Get(_server.Url("/echo")));
         }
 
         [Fact]

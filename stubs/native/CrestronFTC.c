@@ -1,9 +1,12 @@
 /* Stand-in for the host's native file-transfer client library: HTTP(S), FTP and SMTP transfers
  * over libcurl, one easy handle per client. Strings arrive as UTF-16 (an empty string counts as
  * none). Calls return 0 or a libcurl error code, which GetLastClientError and
- * GetLastClientStrError report until the next call. */
+ * GetLastClientStrError report until the next call. The host's certificate files under
+ * /data/system/security/ are the settings files copied beside this library (security/). */
+#define _GNU_SOURCE
 #include <curl/curl.h>
 #include <ctype.h>
+#include <dlfcn.h>
 #include <net/if.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -64,9 +67,23 @@ static int ret(Client *c, CURLcode r)
     return c->last = r;
 }
 
+static char *host_path(char *p)
+{
+    static const char root[] = "/data/system/security/";
+    Dl_info self;
+    if (!p || strncmp(p, root, sizeof root - 1) || !dladdr((void *)host_path, &self))
+        return p;
+    const char *dir = strrchr(self.dli_fname, '/');
+    int n = dir ? (int)(dir - self.dli_fname) : 1;
+    char *out = malloc(n + strlen(p) + 16);
+    sprintf(out, "%.*s/security/%s", n, dir ? self.dli_fname : ".", p + sizeof root - 1);
+    free(p);
+    return out;
+}
+
 static int set_str(Client *c, CURLoption opt, const char16_t *s)
 {
-    char *v = utf8(s);
+    char *v = host_path(utf8(s));
     int r = ret(c, curl_easy_setopt(c->curl, opt, v));
     free(v);
     return r;
