@@ -2,7 +2,6 @@
 namespace Crestron.SimplSharp.Net.Http { }
 namespace Crestron.SimplSharpPro { }
 namespace Crestron.SimplSharp.Ssh.Common { }
-namespace Crestron.SimplSharp.CrestronSockets { }
 namespace Org.Mentalis.Security.Certificates { }
 
 namespace Crestron.SimplSharp.Net
