@@ -11,7 +11,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text;
+using System.Threading;
 using Crestron.Infrastructure;
 using NativeInterop;
 
@@ -127,17 +127,21 @@ namespace Crestron.Console
             return d == null ? "\r\n" : "\u0002" + string.Format(format, d.Tsid, d.Id, d.Model) + "\r\n";
         }
 
-        /// <summary>Lights the devices with the touch-settable id (or ALL); those that answer go in the user table, and the firmware's event tells the program.</summary>
+        /// <summary>Lights the devices with the touch-settable id (or ALL); as they answer they go in the user table, and the firmware's event tells the program.</summary>
         private static string LightByPpn(string args)
         {
             string[] words = args.Split(' ');
             bool all = words[0].Equals("ALL", StringComparison.OrdinalIgnoreCase);
             uint tsid = all ? 0 : Hex32(words[0]);
             List<Device> lit = Cresnet().Where(d => d.Tsid != 0 && (all || d.Tsid == tsid)).ToList();
-            lock (_userTable)
-                _userTable.AddRange(lit);
             if (lit.Count != 0)
-                Signal("__USER_BASED_LIGHTBYPPN__");
+                System.Threading.ThreadPool.QueueUserWorkItem(state =>
+                {
+                    Thread.Sleep(100);  // the devices answer a moment after the command
+                    lock (_userTable)
+                        _userTable.AddRange(lit);
+                    Signal("__USER_BASED_LIGHTBYPPN__");
+                });
             return "\r\n";
         }
 
