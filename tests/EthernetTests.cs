@@ -211,7 +211,9 @@ namespace SimplSharpCore.Tests
         [Fact]
         public void AutodiscoveryPicksTheAdapterFromFirmwareVersionsComparedAsNumbers()
         {
-            Version firmware = InitialParametersClass.m_FirmwareVersionAsVersion;
+            PropertyInfo version = typeof(InitialParametersClass).GetProperty("FirmwareVersion");
+            string firmware = InitialParametersClass.FirmwareVersion;
+            version.SetValue(null, "1.1000.0000");
             InitialParametersClass.m_FirmwareVersionAsVersion = new Version("1.1000.0000");
             try
             {
@@ -224,7 +226,11 @@ namespace SimplSharpCore.Tests
                     Assert.Equal(3, AD.DiscoveredElementsList.Count);
                 });
             }
-            finally { InitialParametersClass.m_FirmwareVersionAsVersion = firmware; }
+            finally
+            {
+                version.SetValue(null, firmware);
+                InitialParametersClass.m_FirmwareVersionAsVersion = new Version(firmware);
+            }
         }
     }
 }
