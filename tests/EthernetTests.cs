@@ -156,6 +156,7 @@ namespace SimplSharpCore.Tests
                 Assert.True(ModifyPortMap(true, 9000, ePortMapTransport.TCP));
                 Assert.True(ModifyPortMap(false, 9000, ePortMapTransport.TCP));
                 Assert.False(ModifyPortMap(false, 9000, ePortMapTransport.TCP));
+                Assert.True(ModifyPortMap(true, 9000, ePortMapTransport.TCP | ePortMapTransport.UDP));
 
                 Assert.True(IsControlSubnetInAutomaticMode);
                 Assert.True(SetEthernetParameter(ETHERNET_PARAMETER_TO_SET.SET_CONTROL_SUBNET_ROUTER_PREFIX, 1, "172.22.0.0/16", admin));

@@ -55,7 +55,7 @@ namespace Crestron.Infrastructure
 
         private static string PortKey(string address, uint port, string protocol)
         {
-            if (port == 0 || port > 65535 || !(string.Equals(protocol, "TCP", StringComparison.OrdinalIgnoreCase) || string.Equals(protocol, "UDP", StringComparison.OrdinalIgnoreCase)))
+            if (port == 0 || port > 65535 || !(string.Equals(protocol, "TCP", StringComparison.OrdinalIgnoreCase) || string.Equals(protocol, "UDP", StringComparison.OrdinalIgnoreCase) || string.Equals(protocol, "BOTH", StringComparison.OrdinalIgnoreCase)))
                 return null;
             return protocol.ToUpperInvariant() + " " + port + " " + address;
         }
