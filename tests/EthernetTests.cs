@@ -87,16 +87,14 @@ namespace SimplSharpCore.Tests
         }
 
         [Fact]
-        public void ValuesASettingDoesNotTakeLeaveItUnchanged()
+        public void EmptyValuesAbsentAdaptersAndRefusedValuesLeaveSettingsUnchanged()
         {
             var admin = Admin();
-            Assert.False(SetEthernetParameter(ETHERNET_PARAMETER_TO_SET.SET_WEB_PORT, 0, "0", admin));
-            Assert.False(SetEthernetParameter(ETHERNET_PARAMETER_TO_SET.SET_STATIC_IPADDRESS, 0, "10.0.0", admin));
-            Assert.False(SetEthernetParameter(ETHERNET_PARAMETER_TO_SET.SET_DHCP_STATE, 0, "MAYBE", admin));
-            Assert.False(SetEthernetParameter(ETHERNET_PARAMETER_TO_SET.REMOVE_DNS_SERVER, 0, "127.0.0.9", admin));
             Assert.False(SetEthernetParameter(ETHERNET_PARAMETER_TO_SET.SET_WEB_PORT, 0, "", admin));
+            Assert.False(SetEthernetParameter(ETHERNET_PARAMETER_TO_SET.SET_WEB_PORT, 1, "81", admin));
+            Assert.False(SetEthernetParameter(ETHERNET_PARAMETER_TO_SET.SET_WEB_PORT, 0, "0", admin));
+            Assert.Equal("Invalid Value", GetEthernetParameter(ETHERNET_PARAMETER_TO_GET.GET_WEB_PORT, 1));
             Assert.Equal("80", GetEthernetParameter(ETHERNET_PARAMETER_TO_GET.GET_WEB_PORT, 0));
-            Assert.Equal("0.0.0.0", GetEthernetParameter(ETHERNET_PARAMETER_TO_GET.GET_STATIC_IPADDRESS, 0));
         }
 
         [Fact]
@@ -137,12 +135,18 @@ namespace SimplSharpCore.Tests
         }
 
         [Fact]
-        public void PortForwardErrorsAreTheirCodes()
+        public void PortForwardsAreRefusedHalfGivenOrWhileNetworksAreIsolated()
         {
-            Assert.Equal(PortForwardingUserPatRetCodes.IpAddrErr, AddPortForwarding(8081, 80, "no-address", "TCP"));
-            Assert.Equal(PortForwardingUserPatRetCodes.ProtocolErr, AddPortForwarding(8081, 80, "127.0.0.5", "SCTP"));
-            Assert.Equal(PortForwardingUserPatRetCodes.ExtPortErr, AddPortForwarding(0, 80, "127.0.0.5", "TCP"));
             Assert.Equal(PortForwardingUserPatRetCodes.GenErr, AddPortForwarding(8081, 80, "127.0.0.5", ""));
+            Assert.Equal(PortForwardingUserPatRetCodes.ProtocolErr, AddPortForwarding(8081, 80, "127.0.0.5", "SCTP"));
+            SystemSettingsStorage settings = InitialParametersClass.SystemSettings;
+            InitialParametersClass.SystemSettings = new SystemSettingsStorage(true, settings.KeepAliveEnabled, false, 0, false);
+            try
+            {
+                Assert.Equal(PortForwardingUserPatRetCodes.IsolateNetworkModeActiveErr, AddPortForwarding(8081, 80, "127.0.0.5", "TCP"));
+                Assert.Equal(PortForwardingUserPatRetCodes.IsolateNetworkModeActiveErr, SetStartingPortForToolBoxCSConnection(50000));
+            }
+            finally { InitialParametersClass.SystemSettings = settings; }
         }
 
         [Fact]

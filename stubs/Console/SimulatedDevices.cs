@@ -30,6 +30,7 @@ namespace Crestron.Console
         internal static readonly List<Device> Devices = new List<Device>();
         private static readonly List<Device> _userTable = new List<Device>();
         private static string _adAdapter = "BOTH";
+        private static int _lighting;
 
         /// <summary>Reads the table and adds the device commands to the host's command processor.</summary>
         internal static void Register()
@@ -77,7 +78,10 @@ namespace Crestron.Console
             Add("stoplightbyppn", args =>
             {
                 lock (_userTable)
+                {
                     _userTable.Clear();
+                    _lighting++;
+                }
                 return "\r\n";
             });
             Add("AUTODISCOVERY", Autodiscovery);
@@ -134,12 +138,17 @@ namespace Crestron.Console
             bool all = words[0].Equals("ALL", StringComparison.OrdinalIgnoreCase);
             uint tsid = all ? 0 : Hex32(words[0]);
             List<Device> lit = Cresnet().Where(d => d.Tsid != 0 && (all || d.Tsid == tsid)).ToList();
+            int lighting = _lighting;
             if (lit.Count != 0)
                 System.Threading.ThreadPool.QueueUserWorkItem(state =>
                 {
-                    Thread.Sleep(100);  // the devices answer a moment after the command
+                    Thread.Sleep(100);  // the devices answer a moment after the command, unless the light was stopped
                     lock (_userTable)
+                    {
+                        if (lighting != _lighting)
+                            return;
                         _userTable.AddRange(lit);
+                    }
                     Signal("__USER_BASED_LIGHTBYPPN__");
                 });
             return "\r\n";
