@@ -16,7 +16,7 @@ using System.Runtime.InteropServices;
 using System.Net.Security;
 using Crestron.SimplSharp.Cryptography.X509Certificates;
 using Crestron.Infrastructure;
-using Crestron.Infrastructure.EthernetCommandUtilityNativeInterface;
+using static Crestron.Infrastructure.EthernetCommandUtilityNativeInterface;
 using Crestron.SimplSharp.CrestronSockets;
 
 namespace Crestron.SimplSharp.CrestronWebSocketClient
@@ -673,7 +673,7 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
 			// state. The GCHandle holds it so the collector does not reclaim it while native code
 			// may still call it. The handle is freed in Dispose, ConnectAsyncCB or the finalizer.
 			pWebSocketConnectAsyncCB = new WebSocketClientConnectCallback(ConnectAsyncCB);
-			gch_WebSocketConnectAsyncCallBack = GCHandle.Alloc(pWebSocketConnectAsyncCB, GCHandleType.Pinned);
+			gch_WebSocketConnectAsyncCallBack = GCHandle.Alloc(pWebSocketConnectAsyncCB, GCHandleType.Normal);
 			m_eEthernetAdapter = EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INVALID;
 			if (InitialParametersClass.IsRunningOnMonoOrDotNet())
 			{
@@ -770,7 +770,7 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
 						// the adapter stays unknown, but Connected remains true.
 						if (URL != null)
 						{
-							if (InitialParametersClass.ResolveHostName(URL, ref stringBuilder))
+							if (InitialParametersClass.ResolveHostName(_URL.DnsSafeHost, ref stringBuilder))
 							{
 								m_eEthernetAdapter = EthernetAdapterFiguringOutClass.GetExternalOrUsbAdapterBasedOnAddress(stringBuilder.ToString(), out LocalInterface);
 							}
@@ -834,7 +834,7 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
 
                         if (URL != null)
                         {
-                            if (InitialParametersClass.ResolveHostName(URL, ref stringBuilder))
+                            if (InitialParametersClass.ResolveHostName(_URL.DnsSafeHost, ref stringBuilder))
                             {
                                 m_eEthernetAdapter = EthernetAdapterFiguringOutClass.GetExternalOrUsbAdapterBasedOnAddress(stringBuilder.ToString(), out LocalInterface);
                             }
@@ -879,14 +879,19 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
                 // live session, so a caller cannot tell the two apart from the return value.
                 if (!Connected && !Connectpending )
                 {
+                    Connectpending = true;
                     retResult = _WebSocketClientOpenSessionAsync();
 
-                    // Only an exact 0 becomes PENDING. A positive native return is passed back
-                    // unchanged and does not set Connectpending.
+                    // Connectpending is set first, as the callback may run before the native call
+                    // returns. Only an exact 0 becomes PENDING. A positive native return is passed
+                    // back unchanged and clears Connectpending.
                     if (retResult == WEBSOCKET_RESULT_CODES.WEBSOCKET_CLIENT_SUCCESS)
                     {
                         retResult = WEBSOCKET_RESULT_CODES.WEBSOCKET_CLIENT_PENDING;
-                        Connectpending = true;
+                    }
+                    else
+                    {
+                        Connectpending = false;
                     }
                 }
                 else
@@ -896,6 +901,7 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
             }
             catch (Exception ex)
             {
+                Connectpending = false;
                 throw new Exception("Websocket async client connect: Exception Thrown = (" + ex.Message + ")");
             }
             return retResult;
@@ -923,12 +929,16 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
                         AddOnHeader = AddOnHeader.TrimEnd(new[] { '\r', '\n' });
                     }
 
+                    Connectpending = true;
                     retResult = _WebSocketClientOpenSessionAsyncEx();
 
                     if (retResult == WEBSOCKET_RESULT_CODES.WEBSOCKET_CLIENT_SUCCESS)
                     {
                         retResult = WEBSOCKET_RESULT_CODES.WEBSOCKET_CLIENT_PENDING;
-                        Connectpending = true;
+                    }
+                    else
+                    {
+                        Connectpending = false;
                     }
                 }
                 else
@@ -938,6 +948,7 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
             }
             catch (Exception ex)
             {
+                Connectpending = false;
                 throw new Exception("Websocket async client connect: Exception Thrown = (" + ex.Message + ")");
             }
             return retResult;
@@ -964,7 +975,7 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
 
                     if (URL != null)
                     {
-                        if (InitialParametersClass.ResolveHostName(URL, ref stringBuilder))
+                        if (InitialParametersClass.ResolveHostName(_URL.DnsSafeHost, ref stringBuilder))
                         {
                             m_eEthernetAdapter = EthernetAdapterFiguringOutClass.GetExternalOrUsbAdapterBasedOnAddress(stringBuilder.ToString(), out LocalInterface);
                         }
@@ -1352,7 +1363,7 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
                 if (DisconnectCallBack != null)
 	            {
 	                Connected = false;
-	                (DisconnectCallBack)(retResult,disconnectUsersObject);
+	                DisconnectCallBack(retResult,disconnectUsersObject);
 	            }
 	        }
 	        catch (Exception ex)
@@ -1848,8 +1859,8 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
 			pWebSocketReceiveAsyncCB = new WebSocketClientReceiveCallback(WebSocketClientAsyncReceiveCB);
 			pWebSocketSendAsyncCB = new WebSocketClientSendCallback(WebSocketClientAsyncSendCB);
 
-			gch_pWebSocketReceiveAsyncCallBack = GCHandle.Alloc(pWebSocketReceiveAsyncCB, GCHandleType.Pinned);
-			gch_pWebSocketSendAsyncCallBack = GCHandle.Alloc(pWebSocketSendAsyncCB, GCHandleType.Pinned);
+			gch_pWebSocketReceiveAsyncCallBack = GCHandle.Alloc(pWebSocketReceiveAsyncCB, GCHandleType.Normal);
+			gch_pWebSocketSendAsyncCallBack = GCHandle.Alloc(pWebSocketSendAsyncCB, GCHandleType.Normal);
 		}
 		#endregion
 
