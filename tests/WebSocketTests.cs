@@ -231,7 +231,7 @@ namespace SimplSharpCore.Tests
             {
                 Assert.Equal(WEBSOCKET_CLIENT_SOCKET_CONNECTION_FAILED, client.Connect());
                 Assert.False(client.Connected);
-                for (int i = 0; i < 2; i++)
+                for (int i = 0; i < 1000; i++)   // many rounds: a refused connect may report before ConnectAsync returns
                 {
                     Assert.Equal(WEBSOCKET_CLIENT_PENDING, client.ConnectAsync());
                     Assert.Equal("connect WEBSOCKET_CLIENT_SOCKET_CONNECTION_FAILED", Next());
