@@ -1848,7 +1848,7 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
 		/// <summary>
 		/// Sets up the state shared by every instance: the handle-to-client map, its lock, and one
 		/// receive and one send delegate whose function pointers are given to native code for all
-		/// sessions. Both delegates are held by pinned GCHandles so native code keeps a callable
+		/// sessions. Both delegates are held by GCHandles so native code keeps a callable
 		/// target.
 		/// </summary>
 		static WebSocketClient()
