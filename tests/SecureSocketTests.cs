@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Crestron.SimplSharp;
@@ -16,17 +17,17 @@ using CrestronCertificate = Crestron.SimplSharp.Cryptography.X509Certificates.X5
 
 namespace SimplSharpCore.Tests
 {
-    /// <summary>Test certificates in tls/: a CA (ca.pem) that signed "localhost" (server.*) and "Test Client" (client.*).</summary>
+    /// <summary>Test certificates in certs/: a CA (ca.pem) that signed "localhost" (server.pem) and "Test device" (client.*).</summary>
     public class SecureSocketTests
     {
-        private static readonly string Tls = Path.Combine(Path.GetDirectoryName(typeof(SecureSocketTests).Assembly.Location), "tls");
+        private static readonly string Certs = LoopbackServer.Certs;
         private const SocketErrorCodes OK = SocketErrorCodes.SOCKET_OK, PENDING = SocketErrorCodes.SOCKET_OPERATION_PENDING;
         private readonly SemaphoreSlim _done = new SemaphoreSlim(0);
 
         public SecureSocketTests()
         {
             TestHost.Start();
-            Environment.SetEnvironmentVariable("DEVICE_CA_FILE", Path.Combine(Tls, "ca.pem"));
+            Environment.SetEnvironmentVariable("DEVICE_CA_FILE", Path.Combine(Certs, "ca.pem"));
             InitialParametersClass.ResolveHostName = (string name, ref StringBuilder address) =>
             {
                 address.Append(System.Net.Dns.GetHostAddresses(name).First(each => each.AddressFamily == AddressFamily.InterNetwork));
@@ -38,7 +39,15 @@ namespace SimplSharpCore.Tests
 
         private static string Text(byte[] buffer, int count) { return Encoding.ASCII.GetString(buffer, 0, count); }
 
-        private static byte[] File(string name) { return System.IO.File.ReadAllBytes(Path.Combine(Tls, name)); }
+        private static byte[] File(string name) { return System.IO.File.ReadAllBytes(Path.Combine(Certs, name)); }
+
+        /// <summary>server.pem's certificate (DER) or private key (PKCS#1: its PKCS#8 block less the 26-byte header).</summary>
+        private static byte[] Server(bool key)
+        {
+            string pem = System.IO.File.ReadAllText(Path.Combine(Certs, "server.pem"));
+            byte[] der = Convert.FromBase64String(Regex.Matches(pem, "-----\\s+([^-]+)")[key ? 1 : 0].Groups[1].Value);
+            return key ? der.Skip(26).ToArray() : der;
+        }
 
         private void Wait() { Assert.True(_done.Wait(5000)); }
 
@@ -50,12 +59,12 @@ namespace SimplSharpCore.Tests
             return Text(buffer, count);
         }
 
-        /// <summary>A TLS server on loopback with the "localhost" certificate; it runs serve on each accepted stream.</summary>
+        /// <summary>A TLS server on loopback with the "Test device" certificate; it runs serve on each accepted stream.</summary>
         private static int Listen(bool askForClientCertificate, Action<SslStream> serve, int connections)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            var certificate = new X509Certificate2(Path.Combine(Tls, "server.p12"), "");
+            var certificate = new X509Certificate2(Path.Combine(Certs, "client.p12"), "secret");
             Task.Run(() =>
             {
                 for (int i = 0; i < connections; i++)
@@ -147,12 +156,12 @@ namespace SimplSharpCore.Tests
         {
             string seen = null;
             int port = Listen(true, ssl => { seen = ssl.RemoteCertificate == null ? "none" : ssl.RemoteCertificate.Subject; ssl.Write(Bytes("k")); }, 1);
-            var client = new SecureTCPClient("localhost", port, 100);
+            var client = new SecureTCPClient("127.0.0.1", port, 100);
             client.SetClientCertificate(new CrestronCertificate(File("client.der")));
             client.SetClientPrivateKey(File("client.key.der"));
             Assert.Equal(OK, client.ConnectToServer());
             Assert.Equal(1, client.ReceiveData());
-            Assert.Equal("CN=Test Client", seen);
+            Assert.Contains("CN=Test device", seen);
             client.Dispose();
         }
 
@@ -161,8 +170,8 @@ namespace SimplSharpCore.Tests
         {
             int port = FreePort();
             var server = new SecureTCPServer(port, 2);
-            server.SetServerCertificate(new CrestronCertificate(File("server.der")));
-            server.SetServerPrivateKey(File("server.key.der"));
+            server.SetServerCertificate(new CrestronCertificate(Server(false)));
+            server.SetServerPrivateKey(Server(true));
             Assert.Equal(PENDING, server.WaitForConnectionsAlways((s, i) => { if (i != 0) _done.Release(); }));
 
             using (var junk = new TcpClient("127.0.0.1", port))
@@ -205,8 +214,8 @@ namespace SimplSharpCore.Tests
         {
             int port = FreePort();
             var server = new SecureTCPServer(port, 1);
-            server.SetServerCertificate(new CrestronCertificate(File("server.der")));
-            server.SetServerPrivateKey(File("server.key.der"));
+            server.SetServerCertificate(new CrestronCertificate(Server(false)));
+            server.SetServerPrivateKey(Server(true));
             uint index = 0;
             Assert.Equal(PENDING, server.WaitForConnectionAsync((s, i) => { index = i; _done.Release(); }));
             var client = new SecureTCPClient("localhost", port, 100);
