@@ -509,7 +509,7 @@ namespace Crestron.SimplSharp
                 else if (!SmtpServer.Contains("smtp://") && prefixIsSecure != false)
                 {
                     {
-                        m_client.SetUrl("smtp://" + SmtpServer + ":" + (ushort)SmtpPort);
+                        m_client.SetUrl(SmtpServer + ":" + (ushort)SmtpPort);
                     }
                 }
                 else if (!prefixIsSecure)

@@ -1169,7 +1169,7 @@ namespace Crestron.SimplSharp {
       }
 
       internal int SendMailMessage(IntPtr pFunc, object response) {
-         GCHandle pResponse = GCHandle.Alloc(response, GCHandleType.Pinned);
+         GCHandle pResponse = GCHandle.Alloc(response, GCHandleType.Normal);
          int ret = SendMailMessage(_objClient, pFunc, (IntPtr)pResponse);
          if (ret != 0) {
             if (InitialParametersClass.IsShowExtraEnabled) {

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace SimplSharpCore.Tests
 {
-    /// <summary>A server on loopback run by Debian's python3: "https" and "http" answer every method with what they got, "ftp" serves a folder.</summary>
+    /// <summary>A server on loopback run by Debian's python3 (the script given, else one where "https" and "http" answer every method with what they got and "ftp" serves a folder).</summary>
     public sealed class LoopbackServer : IDisposable
     {
         const string Script = """
@@ -71,12 +71,19 @@ print(srv.server_address[1], flush=True); srv.serve_forever()
         readonly Process _process;
         public readonly int Port;
 
-        public LoopbackServer(string mode, string folder = "")
+        public LoopbackServer(string mode, string folder = "", string script = Script)
         {
-            string script = Path.Combine(Path.GetTempPath(), "loopback-server.py");
-            File.WriteAllText(script, Script);
-            _process = Process.Start(new ProcessStartInfo("/usr/bin/python3", $"{script} {mode} {Certs} {folder}") { RedirectStandardOutput = true, UseShellExecute = false });
+            string file = Path.Combine(Path.GetTempPath(), $"loopback-server-{script.GetHashCode():x}.py");
+            File.WriteAllText(file, script);
+            _process = Process.Start(new ProcessStartInfo("/usr/bin/python3", $"{file} {mode} {Certs} {folder}") { RedirectStandardOutput = true, UseShellExecute = false });
             Port = int.Parse(_process.StandardOutput.ReadLine());
+        }
+
+        /// <summary>The server's next line of output, or null when none comes in time.</summary>
+        public string Next(int ms = 5000)
+        {
+            var line = _process.StandardOutput.ReadLineAsync();
+            return line.Wait(ms) ? line.Result : null;
         }
 
         public string Url(string path, string scheme = "https") => $"{scheme}://127.0.0.1:{Port}{path}";
