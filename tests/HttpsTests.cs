@@ -125,6 +125,7 @@ print(srv.server_address[1], flush=True); srv.serve_forever()
         {
             _client.IncludeHeaders = true;
             Assert.Equal("GET /echo [] x=None cert=-", _client.Get(_server.Url("/echo")));
+            Assert.Equal("POST /echo [p] x=None cert=-", _client.Post(_server.Url("/echo"), Encoding.ASCII.GetBytes("p")));
         }
 
         [Theory]
@@ -167,6 +168,10 @@ print(srv.server_address[1], flush=True); srv.serve_forever()
             Assert.Equal("v GET /c [] x=None cert=-", Take(done));
             _client.DispatchAsync(Request(RequestType.Put), (response, error) => done.Add(response.Code + " " + response.ContentString));
             Assert.Equal("200 PUT /echo [] x=t1 cert=-", Take(done));
+            _client.GetBytesAsync(_server.Url("/d"), (bytes, error) => done.Add(Encoding.ASCII.GetString(bytes)));
+            Assert.Equal("GET /d [] x=None cert=-", Take(done));
+            _client.GetResponseAsyncEx(_server.Url("/e"), (response, error, user) => done.Add(user + " " + response.ContentString), "w");
+            Assert.Equal("w GET /e [] x=None cert=-", Take(done));
         }
 
         static string Take(BlockingCollection<string> done)
