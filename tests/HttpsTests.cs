@@ -10,7 +10,7 @@ using Xunit;
 
 namespace SimplSharpCore.Tests
 {
-    /// <summary>A server on loopback run by Debian's python3: "https" and "http" answer every method with what they got, "ftp" serves a folder.</summary>
+    /// <summary>A server on loopback run by Debian's python3 (the script given, else one where "https" and "http" answer every method with what they got and "ftp" serves a folder).</summary>
     public sealed class LoopbackServer : IDisposable
     {
         const string Script = """
@@ -71,12 +71,19 @@ print(srv.server_address[1], flush=True); srv.serve_forever()
         readonly Process _process;
         public readonly int Port;
 
-        public LoopbackServer(string mode, string folder = "")
+        public LoopbackServer(string mode, string folder = "", string script = Script)
         {
-            string script = Path.Combine(Path.GetTempPath(), "loopback-server.py");
-            File.WriteAllText(script, Script);
-            _process = Process.Start(new ProcessStartInfo("/usr/bin/python3", $"{script} {mode} {Certs} {folder}") { RedirectStandardOutput = true, UseShellExecute = false });
+            string file = Path.Combine(Path.GetTempPath(), $"loopback-server-{script.GetHashCode():x}.py");
+            File.WriteAllText(file, script);
+            _process = Process.Start(new ProcessStartInfo("/usr/bin/python3", $"{file} {mode} {Certs} {folder}") { RedirectStandardOutput = true, UseShellExecute = false });
             Port = int.Parse(_process.StandardOutput.ReadLine());
+        }
+
+        /// <summary>The server's next line of output, or null when none comes in time.</summary>
+        public string Next(int ms = 5000)
+        {
+            var line = _process.StandardOutput.ReadLineAsync();
+            return line.Wait(ms) ? line.Result : null;
         }
 
         public string Url(string path, string scheme = "https") => $"{scheme}://127.0.0.1:{Port}{path}";
@@ -118,6 +125,7 @@ print(srv.server_address[1], flush=True); srv.serve_forever()
         {
             _client.IncludeHeaders = true;
             Assert.Equal("GET /echo [] x=None cert=-", _client.Get(_server.Url("/echo")));
+            Assert.Equal("POST /echo [p] x=None cert=-", _client.Post(_server.Url("/echo"), Encoding.ASCII.GetBytes("p")));
         }
 
         [Theory]
@@ -160,6 +168,10 @@ print(srv.server_address[1], flush=True); srv.serve_forever()
             Assert.Equal("v GET /c [] x=None cert=-", Take(done));
             _client.DispatchAsync(Request(RequestType.Put), (response, error) => done.Add(response.Code + " " + response.ContentString));
             Assert.Equal("200 PUT /echo [] x=t1 cert=-", Take(done));
+            _client.GetBytesAsync(_server.Url("/d"), (bytes, error) => done.Add(Encoding.ASCII.GetString(bytes)));
+            Assert.Equal("GET /d [] x=None cert=-", Take(done));
+            _client.GetResponseAsyncEx(_server.Url("/e"), (response, error, user) => done.Add(user + " " + response.ContentString), "w");
+            Assert.Equal("w GET /e [] x=None cert=-", Take(done));
         }
 
         static string Take(BlockingCollection<string> done)
