@@ -73,28 +73,14 @@ namespace Crestron.SimplSharp.CrestronIO
             Write(new byte[] { value }, 0, 1);
         }
 
-        /// <summary>
-        /// Reads at once and completes the result before returning; the callback runs on the
-        /// calling thread.
-        /// </summary>
         public virtual IAsyncResult BeginRead(byte[] buffer, int offset, int count, AsyncCallback callback, object state)
         {
-            var ar = new AsyncStream.AsyncResultImpl(buffer, offset, count, callback, state, false);
-            ar.BytesRead = Read(buffer, offset, count);
-            ar.CompletedSynchronously = true;
-            ar.IsCompleted = true;
-            ar.SetAsyncWaitHandle();
-            if (callback != null)
-                callback(ar);
-            return ar;
+            throw new NotSupportedException();
         }
 
         public virtual int EndRead(IAsyncResult asyncResult)
         {
-            var ar = asyncResult as AsyncStream.AsyncResultImpl;
-            if (ar == null)
-                throw new ArgumentNullException("asyncResult");
-            return ar.BytesRead;
+            throw new NotSupportedException();
         }
 
         public virtual void Close()

@@ -8,11 +8,6 @@ namespace Crestron.SimplSharp.CrestronIO
     /// </summary>
     public abstract class TextWriter : IDisposable
     {
-        /// <summary>
-        /// TextWriter Constructor.
-        /// </summary>
-        protected TextWriter() { }
-
         protected abstract void Dispose(bool disposing);
 
         internal virtual object InternalObject

@@ -1,54 +1,20 @@
 /* Stand-in for the host's native Utilities library: the zip and unzip calls behind CrestronZIP,
- * over libzip. Paths and password arrive as NUL-terminated UTF-16 (LPWStr) strings; results are
- * CrestronZIP.ResultCode values. */
+ * over libzip. Paths arrive as NUL-terminated UTF-16 (LPWStr) strings; results are
+ * CrestronZIP.ResultCode values. CrestronZIP passes no password. */
 #define _GNU_SOURCE
 #include <zip.h>
 #include <dirent.h>
 #include <limits.h>
-#include <stdint.h>
 #include <stdio.h>
-#include <stdlib.h>
 #include <string.h>
 #include <sys/stat.h>
+#include "utf16.h"
 
 enum { ZR_OK = 0, ZR_NOFILE = 0x200, ZR_WRITE = 0x400, ZR_CORRUPT = 0x700, ZR_READ = 0x800,
-       ZR_PASSWORD = 0x1000, ZR_ARGS = 0x10000, ZR_FAILED = 0x40000 };
-
-/* The UTF-8 form of a UTF-16 string, to be freed; NULL for NULL. */
-static char *utf8(const uint16_t *s)
-{
-    if (!s)
-        return NULL;
-    size_t n = 0;
-    while (s[n])
-        n++;
-    char *out = malloc(3 * n + 1), *p = out;
-    for (size_t i = 0; i < n; i++) {
-        uint32_t c = s[i];
-        if (c >= 0xD800 && c < 0xDC00 && s[i + 1] >= 0xDC00 && s[i + 1] < 0xE000)
-            c = 0x10000 + ((c - 0xD800) << 10) + (s[++i] - 0xDC00);
-        if (c < 0x80)
-            *p++ = c;
-        else if (c < 0x800) {
-            *p++ = 0xC0 | c >> 6;
-            *p++ = 0x80 | (c & 0x3F);
-        } else if (c < 0x10000) {
-            *p++ = 0xE0 | c >> 12;
-            *p++ = 0x80 | (c >> 6 & 0x3F);
-            *p++ = 0x80 | (c & 0x3F);
-        } else {
-            *p++ = 0xF0 | c >> 18;
-            *p++ = 0x80 | (c >> 12 & 0x3F);
-            *p++ = 0x80 | (c >> 6 & 0x3F);
-            *p++ = 0x80 | (c & 0x3F);
-        }
-    }
-    *p = 0;
-    return out;
-}
+       ZR_ARGS = 0x10000, ZR_FAILED = 0x40000 };
 
 /* Adds everything below the folder dir, named rel + its path from dir. */
-static unsigned add_folder(zip_t *za, const char *dir, const char *rel, const char *password)
+static unsigned add_folder(zip_t *za, const char *dir, const char *rel)
 {
     DIR *d = opendir(dir);
     struct dirent *e;
@@ -56,7 +22,6 @@ static unsigned add_folder(zip_t *za, const char *dir, const char *rel, const ch
     while (res == ZR_OK && (e = readdir(d))) {
         char path[PATH_MAX], name[PATH_MAX];
         struct stat st;
-        zip_int64_t i;
         if (!strcmp(e->d_name, ".") || !strcmp(e->d_name, ".."))
             continue;
         snprintf(path, sizeof path, "%s/%s", dir, e->d_name);
@@ -66,14 +31,13 @@ static unsigned add_folder(zip_t *za, const char *dir, const char *rel, const ch
         }
         snprintf(name, sizeof name, "%s%s%s", rel, e->d_name, S_ISDIR(st.st_mode) ? "/" : "");
         if (S_ISDIR(st.st_mode)) {
-            res = zip_dir_add(za, name, ZIP_FL_ENC_UTF_8) < 0 ? ZR_WRITE : add_folder(za, path, name, password);
+            res = zip_dir_add(za, name, ZIP_FL_ENC_UTF_8) < 0 ? ZR_WRITE : add_folder(za, path, name);
         } else {
             zip_source_t *src = zip_source_file(za, path, 0, -1);
-            if (!src || (i = zip_file_add(za, name, src, ZIP_FL_ENC_UTF_8)) < 0) {
+            if (!src || zip_file_add(za, name, src, ZIP_FL_ENC_UTF_8) < 0) {
                 zip_source_free(src);
                 res = ZR_READ;
-            } else if (password && *password && zip_file_set_encryption(za, i, ZIP_EM_AES_256, password))
-                res = ZR_PASSWORD;
+            }
         }
     }
     if (d)
@@ -84,12 +48,12 @@ static unsigned add_folder(zip_t *za, const char *dir, const char *rel, const ch
 /* Zips the folder srcPath, with names relative to it, into a new archive zipFilePath. */
 unsigned ZipTo(const uint16_t *zipFilePath, const uint16_t *srcPath, const uint16_t *password)
 {
-    char *zip = utf8(zipFilePath), *src = utf8(srcPath), *pw = utf8(password);
+    char *zip = utf8(zipFilePath), *src = utf8(srcPath);
     unsigned res = ZR_ARGS;
     int err;
     zip_t *za = NULL;
     if (zip && *zip && src && *src)
-        res = (za = zip_open(zip, ZIP_CREATE | ZIP_TRUNCATE, &err)) ? add_folder(za, src, "", pw) : ZR_WRITE;
+        res = (za = zip_open(zip, ZIP_CREATE | ZIP_TRUNCATE, &err)) ? add_folder(za, src, "") : ZR_WRITE;
     if (za && res == ZR_OK && zip_close(za)) {
         /* the files are read while the archive is written */
         err = zip_error_code_zip(zip_get_error(za));
@@ -99,7 +63,6 @@ unsigned ZipTo(const uint16_t *zipFilePath, const uint16_t *srcPath, const uint1
         zip_discard(za);
     free(zip);
     free(src);
-    free(pw);
     return res;
 }
 
@@ -107,10 +70,8 @@ unsigned ZipTo(const uint16_t *zipFilePath, const uint16_t *srcPath, const uint1
 static unsigned write_entry(zip_t *za, zip_int64_t i, const char *path)
 {
     zip_file_t *zf = zip_fopen_index(za, i, 0);
-    if (!zf) {
-        int err = zip_error_code_zip(zip_get_error(za));
-        return err == ZIP_ER_NOPASSWD || err == ZIP_ER_WRONGPASSWD ? ZR_PASSWORD : ZR_CORRUPT;
-    }
+    if (!zf)
+        return ZR_CORRUPT;
     FILE *out = fopen(path, "wb");
     unsigned res = out ? ZR_OK : ZR_WRITE;
     char buf[65536];
@@ -142,15 +103,13 @@ static int make_folders(char *path)
 /* Unzips the archive zipFilePath into the folder destPath (the current folder when none). */
 unsigned UnZipHere(const uint16_t *zipFilePath, const uint16_t *destPath, const uint16_t *password)
 {
-    char *zip = utf8(zipFilePath), *dest = utf8(destPath), *pw = utf8(password);
+    char *zip = utf8(zipFilePath), *dest = utf8(destPath);
     unsigned res = ZR_ARGS;
     int err;
     zip_t *za = zip && *zip ? zip_open(zip, ZIP_RDONLY, &err) : NULL;
     if (zip && *zip && !za)
         res = err == ZIP_ER_NOENT || err == ZIP_ER_OPEN ? ZR_NOFILE : err == ZIP_ER_READ ? ZR_READ : ZR_CORRUPT;
     if (za) {
-        if (pw && *pw)
-            zip_set_default_password(za, pw);
         res = ZR_OK;
         for (zip_int64_t i = 0, n = zip_get_num_entries(za, 0); i < n && res == ZR_OK; i++) {
             char path[PATH_MAX], *cut;
@@ -166,6 +125,5 @@ unsigned UnZipHere(const uint16_t *zipFilePath, const uint16_t *destPath, const 
     }
     free(zip);
     free(dest);
-    free(pw);
     return res;
 }

@@ -27,6 +27,7 @@
 #include <openssl/evp.h>
 #include <openssl/rand.h>
 #include <openssl/sha.h>
+#include "utf16.h"
 
 enum { OK = 0, E_READ_SIZE = -2, E_POINTER = -3, E_MEMORY = -4, E_URL = -8, E_HOSTNAME = -7,
        E_LOOKUP = -11, E_PROXY_LOOKUP = -16, E_SOCKET = -17, E_CONNECT = -18, E_TCP_SEND = -19,
@@ -62,29 +63,6 @@ static S *g_sessions;
 static uint32_t g_next = 1;
 
 /* ---- strings ---- */
-
-static char *utf8(const uint16_t *w)
-{
-    if (!w)
-        return NULL;
-    size_t n = 0;
-    while (w[n])
-        n++;
-    char *o = malloc(3 * n + 1), *p = o;
-    if (!o)
-        return NULL;
-    for (size_t i = 0; i < n; i++) {
-        uint32_t c = w[i];
-        if (c >= 0xD800 && c < 0xDC00 && w[i + 1] >= 0xDC00 && w[i + 1] < 0xE000)
-            c = 0x10000 + ((c - 0xD800) << 10) + (w[++i] - 0xDC00);
-        if (c < 0x80) *p++ = c;
-        else if (c < 0x800) { *p++ = 0xC0 | c >> 6; *p++ = 0x80 | (c & 63); }
-        else if (c < 0x10000) { *p++ = 0xE0 | c >> 12; *p++ = 0x80 | (c >> 6 & 63); *p++ = 0x80 | (c & 63); }
-        else { *p++ = 0xF0 | c >> 18; *p++ = 0x80 | (c >> 12 & 63); *p++ = 0x80 | (c >> 6 & 63); *p++ = 0x80 | (c & 63); }
-    }
-    *p = 0;
-    return o;
-}
 
 static int empty(const char *s) { return !s || !*s; }
 
