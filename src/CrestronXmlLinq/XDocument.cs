@@ -231,7 +231,7 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
         /// <param name="fileName">A String containing the hierarchical file name of the file to write this XDocument's XML content to.</param>
         public void Save(string fileName)
         {
-            FileStream.CreateDirAndCheckFile(ref fileName, System.IO.FileMode.Create);
+            FileStream.CreateDirAndCheckFile(ref fileName, System.IO.FileMode.CreateNew);
             ((System.Xml.Linq.XDocument)_xobject).Save(fileName);
         }
 
@@ -240,7 +240,7 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
         /// <param name="options">Indicates whether instructing the XmlWriter to format (indent) the XML or not. Using SaveOptions.DisableFormatting will cause the Save method to serialize the XDocument with no extra white space.</param>
         public void Save(string fileName, SaveOptions options)
         {
-            FileStream.CreateDirAndCheckFile(ref fileName, System.IO.FileMode.Create);
+            FileStream.CreateDirAndCheckFile(ref fileName, System.IO.FileMode.CreateNew);
             ((System.Xml.Linq.XDocument)_xobject).Save(fileName, options);
         }
 
