@@ -24,7 +24,6 @@ namespace Crestron.SimplSharp.Net.Https
         public string ContentType
         {
             get { return GetHeaderValue("Content-Type"); }
-            set { SetHeaderValue("Content-Type", value); }
         }
 
         /// <summary>The stream the response's header was read from.</summary>

@@ -7,13 +7,6 @@ namespace Crestron.SimplSharp.Net.Https
         public string Protocol { get; private set; }
         public string HostnameAndPort { get; private set; }
 
-        public UrlParser() { }
-
-        public UrlParser(string url)
-        {
-            Parse(url);
-        }
-
         /// <summary>Splits "protocol://host:port/path"; without "://" the protocol is empty.</summary>
         public void Parse(string url)
         {
