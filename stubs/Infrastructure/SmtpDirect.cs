@@ -30,8 +30,6 @@ namespace Crestron.Infrastructure
         /// <summary>Sends the message; an attachment that can't be read throws before anything is sent.</summary>
         public static int Send(SMTP.MailMessage message)
         {
-            if (string.IsNullOrEmpty(SmtpServer))
-                return (int)CrestronMailFunctions.SendMailErrorCodes.SMTP_NO_SERVER_ADDRESS;
             using (var mail = new System.Net.Mail.MailMessage())
             using (var client = new SmtpClient(SmtpServer, SmtpPort))
             {
