@@ -17,8 +17,8 @@ namespace SimplSharpCore.Tests
         public AuthenticationTests() { TestHost.Start(); }
 
         /// <summary>
-        /// An administrator's token. Program 1 may not turn authentication on, so the host does it
-        /// through its own service, as its console does.
+        /// An administrator's token. Authentication is turned on by the host through its own
+        /// service, as its console does, since only program 0 may turn it on through the library.
         /// </summary>
         private static UserToken AdminToken()
         {
@@ -27,21 +27,51 @@ namespace SimplSharpCore.Tests
             return GetAuthenticationToken(Admin, AdminPassword);
         }
 
-        /// <summary>Runs the rest of the test as the host's ship-with program, for which Enable and Disable open.</summary>
-        private static void AsShipWith(Action action)
+        /// <summary>
+        /// Runs job in program app, with the host's sign-in service on or off, on the same host
+        /// folder and accounts: a fresh application domain, as a program has its own copy of the
+        /// library and the library fixes its sign-in service when it loads.
+        /// </summary>
+        private static void InProgram(uint app, bool signInService, Action job)
         {
-            InitialParametersClass.InShipWith = true;
-            try { action(); }
-            finally { InitialParametersClass.InShipWith = false; Host.Set(@"Crestron\System\SecurityMode", 0); }
+            AppDomain domain = AppDomain.CreateDomain("app" + app, null, new AppDomainSetup { ApplicationBase = System.IO.Path.GetDirectoryName(typeof(AuthenticationTests).Assembly.Location) });
+            try
+            {
+                domain.SetData("app", app);
+                domain.SetData("signInService", signInService ? 1 : 0);
+                domain.SetData("folder", Host.Folder);
+                domain.SetData("job", job);
+                domain.DoCallBack(RunJob);
+                Assert.True(domain.GetData("failure") == null, (string)domain.GetData("failure"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                Host.Set(@"Crestron\System\SupportsAAService", 0);
+                Host.Set(@"Crestron\System\SecurityMode", 0);
+            }
+        }
+
+        private static void RunJob()
+        {
+            AppDomain domain = AppDomain.CurrentDomain;
+            try
+            {
+                Host.Start((uint)domain.GetData("app"), (string)domain.GetData("folder"),
+                    new Dictionary<string, object> { { @"Crestron\System\SupportsAAService", domain.GetData("signInService") } });
+                ((Action)domain.GetData("job"))();
+            }
+            catch (Exception e) { domain.SetData("failure", e.ToString()); }
         }
 
         [Fact]
         public void EnableThenDisableWithAnAdministratorToken()
         {
-            AsShipWith(() =>
+            InProgram(1, false, () =>
             {
-                if (Enabled)
-                    Assert.Equal(R.Disabled, Disable(AdminToken(), false, true));
+                // The host marks a program it ships with; for it, as for program 0, Enable and Disable open.
+                InitialParametersClass.InShipWith = true;
+                Assert.Equal(R.Disabled, Disable(AdminToken(), false, true));
                 Assert.False(AdministratorExist);
                 Assert.Equal(R.Enabled, Enable(Admin, AdminPassword));
                 Assert.True(Enabled);
@@ -68,10 +98,10 @@ namespace SimplSharpCore.Tests
         [Fact]
         public void EnableAndDisableKeepTheirGates()
         {
-            var admin = AdminToken();
-            AddUserToSystem(ref admin, "ivy", "Ivy!pass1");
-            AsShipWith(() =>
+            InProgram(0, false, () =>
             {
+                var admin = AdminToken();
+                AddUserToSystem(ref admin, "ivy", "Ivy!pass1");
                 Host.Set(@"Crestron\System\SecurityMode", 2);
                 Assert.Equal(R.UnableToChange, Disable(admin));
                 Host.Set(@"Crestron\System\SecurityMode", 1);
@@ -249,47 +279,12 @@ namespace SimplSharpCore.Tests
             Assert.DoesNotContain("hal", GetUsers(admin));
         }
 
-        /// <summary>
-        /// The host's sign-in service is fixed when the library loads, so a host with it on is a
-        /// fresh application domain over the same host folder and accounts.
-        /// </summary>
-        private static void WithSignInService(Action job)
-        {
-            AdminToken();
-            AppDomain domain = AppDomain.CreateDomain("aaservice", null, new AppDomainSetup { ApplicationBase = System.IO.Path.GetDirectoryName(typeof(AuthenticationTests).Assembly.Location) });
-            try
-            {
-                domain.SetData("folder", Host.Folder);
-                domain.SetData("job", job);
-                domain.DoCallBack(RunJob);
-                Assert.Null(domain.GetData("failure"));
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-                Host.Set(@"Crestron\System\SupportsAAService", 0);
-            }
-        }
-
-        private static void RunJob()
-        {
-            try { ((Action)AppDomain.CurrentDomain.GetData("job"))(); }
-            catch (Exception e) { AppDomain.CurrentDomain.SetData("failure", e.ToString()); }
-        }
-
-        private static UserToken StartWithSignInService()
-        {
-            Host.Start(1, (string)AppDomain.CurrentDomain.GetData("folder"), new Dictionary<string, object> { { @"Crestron\System\SupportsAAService", 1 } });
-            Assert.Equal(1, AuthenticationInterface.AuthOnCSOnLinux.EnableAuthentication(Admin, AdminPassword));
-            return GetAuthenticationToken(Admin, AdminPassword);
-        }
-
         [Fact]
         public void OneTimeCodeChallengeWithTheSignInService()
         {
-            WithSignInService(() =>
+            InProgram(1, true, () =>
             {
-                var admin = StartWithSignInService();
+                var admin = AdminToken();
                 AddUserToSystem(ref admin, "frank", "Frank!pass1");
                 Host.Set(@"Comm\Security\UserAccounts\frank\OneTimeCode", "482913");
 
@@ -311,9 +306,9 @@ namespace SimplSharpCore.Tests
         [Fact]
         public void WrongDomainCredentialsFailWithTheSignInService()
         {
-            WithSignInService(() =>
+            InProgram(1, true, () =>
             {
-                var admin = StartWithSignInService();
+                var admin = AdminToken();
                 AddUserToSystem(ref admin, "gina@corp.example", "Gina!pass1");
                 Assert.False(ActiveDirectoryLogin(ref admin, "corp.example", "gina", "wrong"));
                 Assert.True(ActiveDirectoryLogin(ref admin, "corp.example", "gina", "Gina!pass1"));
