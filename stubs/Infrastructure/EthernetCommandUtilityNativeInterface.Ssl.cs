@@ -17,8 +17,6 @@ namespace Crestron.Infrastructure
                 return 2;
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Crestron\System"))
                 key.SetValue("SSL", command - 1);
-            if (answer != null)
-                answer.Append(command == 2 ? "SSL SELF" : "SSL OFF");
             return 0;
         }
     }
