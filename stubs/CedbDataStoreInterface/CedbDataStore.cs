@@ -18,7 +18,7 @@ namespace Crestron.CedbDataStoreInterface
     /// <summary>CompareName: the cursor moves on to the next record with each Read.</summary>
     public enum CeDbOpenFlags { None, CompareName }
 
-    public class CedbDataStoreVolume
+    public class CedbDataStoreVolume : IDisposable
     {
         private static readonly Dictionary<Guid, CedbDataStoreVolume> _mounted = new Dictionary<Guid, CedbDataStoreVolume>();
         private string _file;
@@ -108,6 +108,13 @@ namespace Crestron.CedbDataStoreInterface
                     }
                 }
             return true;
+        }
+
+        public void Dispose()
+        {
+            lock (_mounted)
+                _mounted.Remove(CeGuid);
+            _file = null;
         }
     }
 
