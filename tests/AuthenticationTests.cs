@@ -28,40 +28,20 @@ namespace SimplSharpCore.Tests
         }
 
         /// <summary>
-        /// Runs job in program app, with the host's sign-in service on or off, on the same host
-        /// folder and accounts: a fresh application domain, as a program has its own copy of the
-        /// library and the library fixes its sign-in service when it loads.
+        /// Runs job in program app of its own, with the host's sign-in service on or off (the
+        /// library fixes its sign-in service when it loads), over the same accounts.
         /// </summary>
         private static void InProgram(uint app, bool signInService, Action job)
         {
-            AppDomain domain = AppDomain.CreateDomain("app" + app, null, new AppDomainSetup { ApplicationBase = System.IO.Path.GetDirectoryName(typeof(AuthenticationTests).Assembly.Location) });
             try
             {
-                domain.SetData("app", app);
-                domain.SetData("signInService", signInService ? 1 : 0);
-                domain.SetData("folder", Host.Folder);
-                domain.SetData("job", job);
-                domain.DoCallBack(RunJob);
-                Assert.True(domain.GetData("failure") == null, (string)domain.GetData("failure"));
+                TestHost.InProgram(app, new Dictionary<string, object> { { @"Crestron\System\SupportsAAService", signInService ? 1 : 0 } }, job);
             }
             finally
             {
-                AppDomain.Unload(domain);
                 Host.Set(@"Crestron\System\SupportsAAService", 0);
                 Host.Set(@"Crestron\System\SecurityMode", 0);
             }
-        }
-
-        private static void RunJob()
-        {
-            AppDomain domain = AppDomain.CurrentDomain;
-            try
-            {
-                Host.Start((uint)domain.GetData("app"), (string)domain.GetData("folder"),
-                    new Dictionary<string, object> { { @"Crestron\System\SupportsAAService", domain.GetData("signInService") } });
-                ((Action)domain.GetData("job"))();
-            }
-            catch (Exception e) { domain.SetData("failure", e.ToString()); }
         }
 
         [Fact]

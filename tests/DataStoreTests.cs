@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Crestron.SimplSharp.CrestronDataStore;
 using SimplSharpExample;
 using Xunit;
@@ -12,45 +11,6 @@ namespace SimplSharpCore.Tests
     public class DataStoreTests
     {
         public DataStoreTests() { TestHost.Start(); }
-
-        /// <summary>
-        /// Starts program app, named name, on the same host folder in an application domain of its
-        /// own (its own copy of the library, as a program has), runs job there and gives back what
-        /// the job put in "result".
-        /// </summary>
-        private static string InProgram(uint app, string name, CrossAppDomainDelegate job)
-        {
-            AppDomain domain = AppDomain.CreateDomain("App" + app, null,
-                new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(typeof(DataStoreTests).Assembly.Location) });
-            try
-            {
-                domain.SetData("app", app);
-                domain.SetData("name", name);
-                domain.SetData("folder", TestHost.Folder);
-                domain.DoCallBack(StartProgram);
-                domain.DoCallBack(job);
-                return (string)domain.GetData("result");
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
-        }
-
-        private static void StartProgram()
-        {
-            AppDomain domain = AppDomain.CurrentDomain;
-            uint app = (uint)domain.GetData("app");
-            Host.Start(app, (string)domain.GetData("folder"), new Dictionary<string, object>
-            {
-                { string.Format(@"Crestron\Start\LogicEngine\App{0:00}\FriendName", app), domain.GetData("name") },
-            });
-        }
-
-        private static void Result(params object[] values)
-        {
-            AppDomain.CurrentDomain.SetData("result", string.Join(" ", values));
-        }
 
         [Fact]
         public void LocalValuesOfEachTypeAreKeptAndCleared()
@@ -100,13 +60,14 @@ namespace SimplSharpCore.Tests
             Assert.Equal(CDS_ERROR.CDS_SUCCESS, Store.SetLocalUintValue("keptNumber", 42));
             Assert.True(Store.Flush());
 
-            Assert.Equal("CDS_SUCCESS across CDS_SUCCESS 42", InProgram(1, "Example Program", ReadKeptValues));
-        }
-
-        private static void ReadKeptValues()
-        {
-            string s; uint u;
-            Result(Store.GetLocalStringValue("kept", out s), s, Store.GetLocalUintValue("keptNumber", out u), u);
+            TestHost.InProgram(1, null, () =>
+            {
+                string s; uint u;
+                Assert.Equal(CDS_ERROR.CDS_SUCCESS, Store.GetLocalStringValue("kept", out s));
+                Assert.Equal("across", s);
+                Assert.Equal(CDS_ERROR.CDS_SUCCESS, Store.GetLocalUintValue("keptNumber", out u));
+                Assert.Equal(42u, u);
+            });
         }
 
         [Fact]
@@ -124,35 +85,36 @@ namespace SimplSharpCore.Tests
             Assert.Equal(3, value);
             Assert.True(Store.Flush());
 
-            string result = InProgram(2, "Other Program", OtherProgramUsesGlobals);
-            Assert.StartsWith("CDS_SUCCESS 1 CDS_ACCESS_DENIED CDS_SUCCESS 2 CDS_SUCCESS CDS_SUCCESS 20 "
-                + @"CDS_ACCESS_DENIED CDS_ACCESS_DENIED CDS_SUCCESS 1 CDS_ACCESS_DENIED ;", result);
-            Assert.Contains(@";ro\Example Program;", result);
-            Assert.Contains(@";rw\Other Program;", result);
-            Assert.DoesNotContain("hidden", result);
-        }
+            TestHost.InProgram(2, new Dictionary<string, object> { { @"Crestron\Start\LogicEngine\App02\FriendName", "Other Program" } }, () =>
+            {
+                int value;
+                Assert.Equal(CDS_ERROR.CDS_SUCCESS, Store.GetGlobalIntValue("ro", out value));
+                Assert.Equal(1, value);
+                Assert.Equal(CDS_ERROR.CDS_ACCESS_DENIED, Store.SetGlobalIntValue("ro", 10));
+                Assert.Equal(CDS_ERROR.CDS_SUCCESS, Store.GetGlobalIntValue("rw", out value));
+                Assert.Equal(2, value);
+                Assert.Equal(CDS_ERROR.CDS_SUCCESS, Store.SetGlobalIntValue("rw", 20));
+                Assert.Equal(CDS_ERROR.CDS_SUCCESS, Store.GetGlobalIntValue("rw", out value));
+                Assert.Equal(20, value);
+                Assert.Equal(CDS_ERROR.CDS_ACCESS_DENIED, Store.GetGlobalIntValue("hidden", out value));
+                Assert.Equal(CDS_ERROR.CDS_ACCESS_DENIED, Store.SetGlobalIntValue("hidden", 30));
+                Assert.Equal(CDS_ERROR.CDS_SUCCESS, Store.GetGlobalIntValue(@"ro\Example Program", out value));
+                Assert.Equal(1, value);
+                Assert.Equal(CDS_ERROR.CDS_ACCESS_DENIED, Store.clearGlobal(@"ro\Example Program"));
 
-        private static void OtherProgramUsesGlobals()
-        {
-            int ro, rw, rwAfter, hidden, viaOwner;
-            var results = new List<object>
-            {
-                Store.GetGlobalIntValue("ro", out ro), ro, Store.SetGlobalIntValue("ro", 10),
-                Store.GetGlobalIntValue("rw", out rw), rw, Store.SetGlobalIntValue("rw", 20), Store.GetGlobalIntValue("rw", out rwAfter), rwAfter,
-                Store.GetGlobalIntValue("hidden", out hidden), Store.SetGlobalIntValue("hidden", 30),
-                Store.GetGlobalIntValue(@"ro\Example Program", out viaOwner), viaOwner, Store.clearGlobal(@"ro\Example Program"),
-            };
-            string names = ";";
-            string name = "";
-            recInfo info;
-            CDS_ERROR status;
-            do
-            {
-                status = Store.GetNextGlobalTag(ref name, out info, CDS_ACTION.CDS_EXT_NAME);
-                names += name + ";";
-            } while (status == CDS_ERROR.CDS_SUCCESS);
-            results.Add(names);
-            Result(results.ToArray());
+                var names = new List<string>();
+                string name = "";
+                recInfo info;
+                CDS_ERROR status;
+                do
+                {
+                    status = Store.GetNextGlobalTag(ref name, out info, CDS_ACTION.CDS_EXT_NAME);
+                    names.Add(name);
+                } while (status == CDS_ERROR.CDS_SUCCESS);
+                Assert.Contains(@"ro\Example Program", names);
+                Assert.Contains(@"rw\Other Program", names);
+                Assert.DoesNotContain(names, n => n.StartsWith("hidden"));
+            });
         }
 
         [Fact]

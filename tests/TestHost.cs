@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using SimplSharpExample;
@@ -16,6 +17,41 @@ namespace SimplSharpCore.Tests
         public static void Start()
         {
             Host.Start(1, Folder);
+        }
+
+        /// <summary>
+        /// Starts program app on the same host folder, with settings ("HKLM key path\value name"),
+        /// in an application domain of its own (its own copy of the library, as a program has) and
+        /// runs job there; what job throws fails the test.
+        /// </summary>
+        public static void InProgram(uint app, IDictionary<string, object> settings, Action job)
+        {
+            AppDomain domain = AppDomain.CreateDomain("app" + app, null,
+                new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(typeof(TestHost).Assembly.Location) });
+            try
+            {
+                domain.SetData("app", app);
+                domain.SetData("folder", Folder);
+                domain.SetData("settings", settings);
+                domain.SetData("job", job);
+                domain.DoCallBack(RunProgram);
+                Assert.True(domain.GetData("failure") == null, (string)domain.GetData("failure"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        private static void RunProgram()
+        {
+            AppDomain domain = AppDomain.CurrentDomain;
+            try
+            {
+                Host.Start((uint)domain.GetData("app"), (string)domain.GetData("folder"), (IDictionary<string, object>)domain.GetData("settings"));
+                ((Action)domain.GetData("job"))();
+            }
+            catch (Exception e) { domain.SetData("failure", e.ToString()); }
         }
 
         /// <summary>What the action writes to standard output (err: standard error).</summary>
