@@ -17,8 +17,8 @@ namespace SimplSharpCore.Tests
         public AuthenticationTests() { TestHost.Start(); }
 
         /// <summary>
-        /// An administrator's token. Authentication is turned on by the host through its own
-        /// service, as its console does, since only program 0 may turn it on through the library.
+        /// An administrator's token. The host turns authentication on through its own service, as
+        /// its console does (through the library only program 0 or a ship-with program may).
         /// </summary>
         private static UserToken AdminToken()
         {

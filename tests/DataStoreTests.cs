@@ -1,7 +1,5 @@
-using System;
 using System.Collections.Generic;
 using Crestron.SimplSharp.CrestronDataStore;
-using SimplSharpExample;
 using Xunit;
 using static Crestron.SimplSharp.CrestronDataStore.CrestronDataStore;
 using Store = Crestron.SimplSharp.CrestronDataStore.CrestronDataStoreStatic;
