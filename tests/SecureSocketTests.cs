@@ -95,15 +95,6 @@ namespace SimplSharpCore.Tests
             }
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         [Fact]
         public void SecureClientConnectsSendsReceivesAndDisconnects()
         {
@@ -143,7 +134,7 @@ namespace SimplSharpCore.Tests
         [Fact]
         public void SecureClientRefusesAServerItCannotVerify()
         {
-            var server = new SecureTCPServer(FreePort(), 1);
+            var server = new SecureTCPServer(SocketTests.FreePort(), 1);
             Assert.Equal(PENDING, server.WaitForConnectionAsync((s, i) => { }));
             var client = new SecureTCPClient("127.0.0.1", server.PortNumber, 100);
             Assert.Equal(SocketErrorCodes.SOCKET_NOT_CONNECTED, client.ConnectToServer());
@@ -168,7 +159,7 @@ namespace SimplSharpCore.Tests
         [Fact]
         public void SecureServerServesItsOwnOrTheHostsCertificate()
         {
-            int port = FreePort();
+            int port = SocketTests.FreePort();
             var server = new SecureTCPServer(port, 2);
             server.SetServerCertificate(new CrestronCertificate(Server(false)));
             server.SetServerPrivateKey(Server(true));
@@ -197,13 +188,13 @@ namespace SimplSharpCore.Tests
             }
             server.DisconnectAll();
 
-            var plain = new SecureTCPServer(FreePort(), 1);
+            var plain = new SecureTCPServer(SocketTests.FreePort(), 1);
             Assert.Equal(PENDING, plain.WaitForConnectionAsync((s, i) => _done.Release()));
             using (var tcp = new TcpClient("127.0.0.1", plain.PortNumber))
             using (var ssl = new SslStream(tcp.GetStream(), false, (s, c, ch, e) => true))
             {
                 ssl.AuthenticateAsClient("localhost");
-                Assert.Equal("CN=CP-SIM", ssl.RemoteCertificate.Subject);
+                Assert.Equal("CN=Control processor", ssl.RemoteCertificate.Subject);
                 Wait();
             }
             plain.DisconnectAll();
@@ -212,7 +203,7 @@ namespace SimplSharpCore.Tests
         [Fact]
         public void SecureClientTalksToSecureServer()
         {
-            int port = FreePort();
+            int port = SocketTests.FreePort();
             var server = new SecureTCPServer(port, 1);
             server.SetServerCertificate(new CrestronCertificate(Server(false)));
             server.SetServerPrivateKey(Server(true));

@@ -26,7 +26,7 @@ namespace SimplSharpCore.Tests
 
         private static string Text(byte[] buffer, int count) { return Encoding.ASCII.GetString(buffer, 0, count); }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

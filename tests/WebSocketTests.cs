@@ -19,7 +19,7 @@ using static Crestron.SimplSharp.CrestronWebSocketClient.WebSocketClient.WEBSOCK
 
 namespace SimplSharpCore.Tests
 {
-    /// <summary>Against a small RFC 6455 echo server on loopback; wss uses the self-signed certs/websocket.p12 (password "test").</summary>
+    /// <summary>Against a small RFC 6455 echo server on loopback; wss uses certs/client.p12, whose test CA the system does not trust.</summary>
     public class WebSocketTests
     {
         private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
@@ -60,7 +60,7 @@ namespace SimplSharpCore.Tests
                     if (tls)
                     {
                         var ssl = new SslStream(stream);
-                        ssl.AuthenticateAsServer(new X509Certificate2(Path.Combine(Path.GetDirectoryName(typeof(WebSocketTests).Assembly.Location), "certs", "websocket.p12"), "test"));
+                        ssl.AuthenticateAsServer(new X509Certificate2(Path.Combine(LoopbackServer.Certs, "client.p12"), "secret"));
                         stream = ssl;
                     }
                     var head = new StringBuilder();

@@ -1,7 +1,7 @@
 /*
  * Stand-in for the host's secure sockets: TLS over a TCP connection, over SslStream. A server
- * side uses the program's certificate and private key (ASN.1 PKCS#1 RSA key), else the host's own
- * certificate (HostCertificate.p12 beside the library). A client side offers its certificate if
+ * side uses the program's certificate and private key (ASN.1 PKCS#1 RSA key), else the host's
+ * machine certificate and key (security/sys/machine_cert.pem beside the library). A client side offers its certificate if
  * it has one and, unless told to skip, accepts a server whose chain ends in one of the device's
  * trusted CAs (PEM file named by $DEVICE_CA_FILE, else the system CA bundle) and, if a host name
  * is given, whose certificate names it.
@@ -52,9 +52,18 @@ namespace Crestron.CrestronSecureSockets
         {
             if (CertificatePassedIn != null && PrivateKeyFromUser != null)
                 return new X509Certificate2(CertificatePassedIn).CopyWithPrivateKey(RsaKey(PrivateKeyFromUser));
-            if (Entity == ClientServer.kCrestronSocketServer)
-                return new X509Certificate2(Path.Combine(Path.GetDirectoryName(typeof(SecurityOptions).Assembly.Location), "HostCertificate.p12"), "");
-            return null;
+            if (Entity != ClientServer.kCrestronSocketServer)
+                return null;
+            // The PEM's certificate, then its PKCS#8 key, whose RSA key follows a 26-byte header.
+            byte[][] blocks = Pem(Path.Combine(Path.GetDirectoryName(typeof(SecurityOptions).Assembly.Location), "security", "sys", "machine_cert.pem"));
+            return new X509Certificate2(blocks[0]).CopyWithPrivateKey(RsaKey(blocks[1].Skip(26).ToArray()));
+        }
+
+        /// <summary>The DER contents of each block of a PEM file.</summary>
+        internal static byte[][] Pem(string file)
+        {
+            return Regex.Matches(File.ReadAllText(file), "-----BEGIN [^-]+-----(.*?)-----END", RegexOptions.Singleline)
+                .Cast<Match>().Select(each => Convert.FromBase64String(each.Groups[1].Value)).ToArray();
         }
 
         private static RSA RsaKey(byte[] der)
@@ -182,8 +191,7 @@ namespace Crestron.CrestronSecureSockets
             if (certificate == null || (_options.RemoteHostName != null && (errors & SslPolicyErrors.RemoteCertificateNameMismatch) != 0))
                 return false;
             string file = Environment.GetEnvironmentVariable("DEVICE_CA_FILE") ?? "/etc/ssl/certs/ca-certificates.crt";
-            List<X509Certificate2> trusted = Regex.Matches(File.ReadAllText(file), "-----BEGIN CERTIFICATE-----(.*?)-----END CERTIFICATE-----", RegexOptions.Singleline)
-                .Cast<Match>().Select(each => new X509Certificate2(Convert.FromBase64String(each.Groups[1].Value))).ToList();
+            List<X509Certificate2> trusted = SecurityOptions.Pem(file).Select(each => new X509Certificate2(each)).ToList();
             var chain = new X509Chain();
             chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
             chain.ChainPolicy.VerificationFlags = X509VerificationFlags.AllowUnknownCertificateAuthority;

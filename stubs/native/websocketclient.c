@@ -831,9 +831,6 @@ int32_t WebSocketClientWriteSegment(uint32_t h, const void *d, uint32_t n, uint3
     return r;
 }
 
-int32_t WebSocketClientWrite(uint32_t h, const void *d, uint32_t n, uint32_t op)
-{ return WebSocketClientWriteSegment(h, d, n, op, SEG_END); }
-
 /* Copies the data and queues it for the session's writer thread, which calls cb when sent. */
 int32_t WebSocketClientWriteAsyncSegment(uint32_t h, const void *d, uint32_t n, uint32_t op, send_cb cb, int32_t seg)
 {
@@ -865,9 +862,6 @@ int32_t WebSocketClientWriteAsyncSegment(uint32_t h, const void *d, uint32_t n, 
     put(s);
     return r;
 }
-
-int32_t WebSocketClientWriteAsync(uint32_t h, const void *d, uint32_t n, uint32_t op, send_cb cb)
-{ return WebSocketClientWriteAsyncSegment(h, d, n, op, cb, SEG_END); }
 
 /* Lets queued writes go out, sends a close frame with the reason, waits a little for the
  * server's close, then tears the session down. Unknown handles (also 0xFFFFFFFF) give E_HANDLE. */
