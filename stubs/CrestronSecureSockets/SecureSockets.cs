@@ -124,8 +124,6 @@ namespace Crestron.CrestronSecureSockets
 
         public override void EndWrite(IAsyncResult asyncResult) { _ssl.EndWrite(asyncResult); }
 
-        public override void Flush() { _ssl.Flush(); }
-
         protected override void Dispose(bool disposing)
         {
             if (disposing)
