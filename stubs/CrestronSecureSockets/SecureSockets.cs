@@ -1,10 +1,10 @@
 /*
  * Stand-in for the host's secure sockets: TLS over a TCP connection, over SslStream. A server
  * side uses the program's certificate and private key (ASN.1 PKCS#1 RSA key), else the host's
- * machine certificate and key (security/sys/machine_cert.pem beside the library). A client side offers its certificate if
- * it has one and, unless told to skip, accepts a server whose chain ends in one of the device's
- * trusted CAs (PEM file named by $DEVICE_CA_FILE, else the system CA bundle) and, if a host name
- * is given, whose certificate names it.
+ * machine certificate and key (security/sys/machine_cert.pem beside the library). A client side
+ * offers its certificate if it has one and, unless told to skip, accepts a server whose chain
+ * ends in one of the device's trusted CAs (PEM file named by $DEVICE_CA_FILE, else the system CA
+ * bundle) and, if a host name is given, whose certificate names it.
  */
 using System;
 using System.Collections.Generic;
