@@ -189,7 +189,8 @@ namespace SimplSharpCore.Tests
             server.DisconnectAll();
 
             var plain = new SecureTCPServer(SocketTests.FreePort(), 1);
-            Assert.Equal(PENDING, plain.WaitForConnectionAsync((s, i) => _done.Release()));
+            Assert.Equal(PENDING, plain.WaitForConnectionAsync((s, i, o) => _done.Release(), null));
+            Assert.Equal(ServerState.SERVER_LISTENING, plain.State & ServerState.SERVER_LISTENING);
             using (var tcp = new TcpClient("127.0.0.1", plain.PortNumber))
             using (var ssl = new SslStream(tcp.GetStream(), false, (s, c, ch, e) => true))
             {

@@ -1422,6 +1422,7 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
                             m_pActiveSecureListener.Start();
                         }
 
+                        State = (State | ServerState.SERVER_LISTENING) & ~ServerState.SERVER_NOT_LISTENING;
                         socketWaitingIndex = SocketIdClassForReportingPurposes.GetNextSimplSharpSocketId();
                         UpdateDSMemoryRegion(socketWaitingIndex, addressToConnectTo, SocketStatus.SOCKET_STATUS_WAITING, CrestronEnvironment.GetLocalTime(), ETHERNET_ADAPTERS.ETHERNET_INVALID);
 
