@@ -6,10 +6,7 @@ namespace Crestron.SimplSharp
     public abstract class CEventHandle : System.IDisposable
     {
         /// <summary>Waits until the handle is signalled.</summary>
-        public virtual bool Wait()
-        {
-            return Wait(Timeout.Infinite);
-        }
+        public abstract bool Wait();
 
         /// <summary>Waits until the handle is signalled or the time (-1: forever) runs out.</summary>
         public abstract bool Wait(int timeOutInMs);

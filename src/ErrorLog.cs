@@ -197,10 +197,7 @@ namespace Crestron.SimplSharp
         internal static void UpdateApplication()
         {
             if (ErrLogger == null)
-            {
                 InitializeErrorLogClass();
-                return;
-            }
             ErrLogger.m_appNumber = InitialParametersClass.ApplicationNumber;
         }
     }

@@ -878,7 +878,7 @@ namespace Crestron.SimplSharp
                                     subRegKeyAdapterMap.Close();
                                     subRegKeyAdapterMap = null;
 
-                                    if (EnumeratedAdapter > EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_INTERNAL)
+                                    if (EnumeratedAdapter > EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_BUILTIN_LAN)
                                     {
                                         ETHERNET_ADAPTER2 = EnumeratedAdapter;
                                         break;

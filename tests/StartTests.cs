@@ -15,11 +15,12 @@ namespace SimplSharpCore.Tests
         [Fact]
         public void ConsolePrintsRunsCommandsAndAnswers()
         {
-            Assert.Equal("a 1\r\nb\r\nc 2", TestHost.Capture(() =>
+            Assert.Equal("a 1\r\nb\r\nc 2d", TestHost.Capture(() =>
             {
                 CrestronConsole.PrintLine("a {0}", 1);
                 CrestronConsole.PrintLine("b");
                 CrestronConsole.Print("c {0}", 2);
+                CrestronConsole.Print("d");
             }));
 
             string got = null;

@@ -7,6 +7,7 @@
 using System;
 using System.Net.Sockets;
 using System.Text;
+using Crestron.Infrastructure;
 using Crestron.SimplSharp;
 
 namespace Crestron.Console
@@ -30,13 +31,8 @@ namespace Crestron.Console
                 {
                     if (_syslog == null || !_syslog.Connected)
                     {
-                        string server;
-                        int port;
-                        using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Drivers\Builtin\CRESLOG", false))
-                        {
-                            server = key == null ? null : key.GetValue("LogRemoteSystemServer") as string;
-                            port = key == null ? 514 : Convert.ToInt32(key.GetValue("LogRemoteSystemPort", 514));
-                        }
+                        string server = HostSettings.Get<string>(@"Drivers\Builtin\CRESLOG", "LogRemoteSystemServer", null);
+                        int port = HostSettings.Get(@"Drivers\Builtin\CRESLOG", "LogRemoteSystemPort", 514);
                         if (string.IsNullOrEmpty(server))
                             throw new InvalidOperationException("No remote syslog server is set");
                         _syslog = new TcpClient();

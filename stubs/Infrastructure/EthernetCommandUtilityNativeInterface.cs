@@ -8,8 +8,7 @@ namespace Crestron.Infrastructure
     public static partial class EthernetCommandUtilityNativeInterface
     {
         /// <summary>
-        /// The adapters as the utility numbers them (its interface argument). The library's
-        /// files all use these names.
+        /// The adapters as the utility numbers them (its interface argument).
         /// </summary>
         public enum ETHERNET_ADAPTERS
         {
@@ -19,6 +18,7 @@ namespace Crestron.Infrastructure
             ETHERNET_ADAPTERID_CS = 1,
             /// <summary>The built-in LAN of a unit without external interfaces.</summary>
             ETHERNET_ADAPTERID_INTERNAL = 2,
+            ETHERNET_BUILTIN_LAN = ETHERNET_ADAPTERID_INTERNAL,
             /// <summary>A second internal LAN adapter.</summary>
             ETHERNET_ADAPTERID_LAN2 = 3,
             /// <summary>A wireless adapter.</summary>

@@ -109,11 +109,9 @@ namespace NativeInterop
         public static IntPtr CreateMutex(int mutexAttributes, bool initialOwner, string name)
         {
             IntPtr handle = Open(name, () => new Mutex(initialOwner));
-            int lastError = Marshal.GetLastWin32Error();
-            if (initialOwner && lastError == 0)
+            if (initialOwner && Marshal.GetLastWin32Error() == 0)
                 lock (_owners)
                     _owners[Find(handle)] = Thread.CurrentThread.ManagedThreadId;
-            _setLastError(lastError);
             return handle;
         }
 
@@ -164,8 +162,10 @@ namespace NativeInterop
             }
         }
 
+        /// <summary>The system's priorities run from 0 (highest) to 255, 251 being normal.</summary>
         public static bool SetThreadPriority(Thread thread, byte priority)
         {
+            thread.Priority = (ThreadPriority)Math.Max(0, Math.Min(4, 253 - priority));
             return true;
         }
 
