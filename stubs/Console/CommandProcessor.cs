@@ -44,7 +44,7 @@ namespace Crestron.Console
             return true;
         }
 
-        /// <summary>Runs one typed line and returns what it answered; null when no command has that name.</summary>
+        /// <summary>Runs one typed line and returns what it answered.</summary>
         public string Execute(string line)
         {
             line = line.Trim();
@@ -56,7 +56,7 @@ namespace Crestron.Console
             lock (_commands)
                 _commands.TryGetValue(name, out command);
             if (command == null)
-                return HostCommands.TryGetValue(name, out hostCommand) ? hostCommand(args) : null;
+                return HostCommands.TryGetValue(name, out hostCommand) ? hostCommand(args) : "Bad or Incomplete Command\r\n";
 
             StringBuilder outer = _response;
             _response = new StringBuilder();

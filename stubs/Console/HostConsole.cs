@@ -33,7 +33,7 @@ namespace Crestron.Console
 
         private void RunControlSystemCommand(string command, uint timeOutInMsec, ref StringBuilder response)
         {
-            response.Append(Processor.Execute(command) ?? "Bad or Incomplete Command\r\n");
+            response.Append(Processor.Execute(command));
         }
 
         /// <summary>Runs a line typed at the console and prints its answer.</summary>
@@ -41,7 +41,7 @@ namespace Crestron.Console
         {
             if (line.Trim().Length == 0)
                 return;
-            Write(Processor.Execute(line) ?? "Bad or Incomplete Command\r\n");
+            Write(Processor.Execute(line));
         }
 
         public void Print(string message) { _support.Print(message); }

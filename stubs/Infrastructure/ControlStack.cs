@@ -2,7 +2,7 @@
  * Stand-in for the control stack's side of a program's extended-service queues: it takes what the
  * program writes on APP_<app>_TO_CIP_QUEUE (status, response and data messages, kept per device)
  * and writes on CIP_TO_APP_<app>_QUEUE what a device sends: its service request, its strings as
- * 0x34 data packets, its going off line. A test or the start drives the device.
+ * 0x34 data packets, its going off line. Tests drive the device.
  */
 using System;
 using System.Collections.Generic;

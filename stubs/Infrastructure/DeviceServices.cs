@@ -1,7 +1,7 @@
 /*
  * Stand-ins for the firmware's small device services: product name and version, security
- * mode, program number, system type, platform and IPv6 state, each read from the host's
- * settings (HKLM\Crestron\System) as the firmware keeps them.
+ * mode, program number, current directory, socket write timeout, system type, platform and
+ * IPv6 state, read from the host's settings (HKLM\Crestron\System) as the firmware keeps them.
  */
 using System.Text;
 using Crestron.SimplSharp;
