@@ -28,15 +28,10 @@ namespace Crestron.Console
     public class Command
     {
         public string cmdName;
-        public string cmdHelp;
-        public uint cmdAccess;
-        public bool cmdHidden;
 
         public Command(string name, ushort match, uint idx, uint param, string help, uint hlpmnu, uint transban, uint feature, uint modes, uint access, CommandProcessor proc)
         {
             cmdName = name;
-            cmdHelp = help;
-            cmdAccess = access;
         }
     }
 

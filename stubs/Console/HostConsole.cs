@@ -61,9 +61,7 @@ namespace Crestron.Console
 
         public bool AddNewConsoleCommand(SimplSharpProConsoleCmdFunction userFunction, string userCmdName, string userCmdHelp, ConsoleAccessLevelEnum userAccess, bool bIsCommandHidden)
         {
-            var command = new CustomCommandWithCallback(userFunction, userCmdName, 0, _numOfCommands++, 0, userCmdHelp, 0, 0, 0, 0, (uint)userAccess, Processor);
-            command.cmdHidden = bIsCommandHidden;
-            return Processor.Add(command);
+            return Processor.Add(new CustomCommandWithCallback(userFunction, userCmdName, 0, _numOfCommands++, 0, userCmdHelp, 0, 0, 0, 0, (uint)userAccess, Processor));
         }
 
         public void ConsoleCommandResponse(string message)
