@@ -30,7 +30,7 @@ namespace Crestron.SimplSharp
         /// <summary>
         /// The kind of device the program runs on.
         /// </summary>
-        public static eDevicePlatform DevicePlatform { get; internal set; }
+        public static eDevicePlatform DevicePlatform { get; }
 
         public static DateTime GetLocalTime()
         {
