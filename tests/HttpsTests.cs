@@ -73,7 +73,7 @@ print(srv.server_address[1], flush=True); srv.serve_forever()
 
         public LoopbackServer(string mode, string folder = "", string script = Script)
         {
-            string file = Path.Combine(Path.GetTempPath(), $"loopback-server-{script.GetHashCode():x}.py");
+            string file = Path.Combine(Directory.CreateDirectory(TestHost.Folder).FullName, $"loopback-server-{script.GetHashCode():x}.py");
             File.WriteAllText(file, script);
             _process = Process.Start(new ProcessStartInfo("/usr/bin/python3", $"{file} {mode} {Certs} {folder}") { RedirectStandardOutput = true, UseShellExecute = false });
             Port = int.Parse(_process.StandardOutput.ReadLine());
