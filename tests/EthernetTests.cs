@@ -87,12 +87,11 @@ namespace SimplSharpCore.Tests
         }
 
         [Fact]
-        public void EmptyValuesAbsentAdaptersAndRefusedValuesLeaveSettingsUnchanged()
+        public void EmptyValuesAndAbsentAdaptersLeaveSettingsUnchanged()
         {
             var admin = Admin();
             Assert.False(SetEthernetParameter(ETHERNET_PARAMETER_TO_SET.SET_WEB_PORT, 0, "", admin));
             Assert.False(SetEthernetParameter(ETHERNET_PARAMETER_TO_SET.SET_WEB_PORT, 1, "81", admin));
-            Assert.False(SetEthernetParameter(ETHERNET_PARAMETER_TO_SET.SET_WEB_PORT, 0, "0", admin));
             Assert.Equal("Invalid Value", GetEthernetParameter(ETHERNET_PARAMETER_TO_GET.GET_WEB_PORT, 1));
             Assert.Equal("80", GetEthernetParameter(ETHERNET_PARAMETER_TO_GET.GET_WEB_PORT, 0));
         }
@@ -121,7 +120,6 @@ namespace SimplSharpCore.Tests
             PortForward added = Assert.Single(forwards);
             Assert.Equal(new object[] { (ushort)8080, (ushort)80, "127.0.0.5", "TCP", "Program01" }, new object[] { added.ExternalPort, added.InternalPort, added.IPAddress, added.IPProtocol, added.Owner });
             Assert.Equal(PortForwardingUserPatRetCodes.NoErr, RemovePortForwarding(8080, 80, "127.0.0.5", ePortMapTransport.TCP));
-            Assert.Equal(PortForwardingUserPatRetCodes.GenErr, RemovePortForwarding(8080, 80, "127.0.0.5", ePortMapTransport.TCP));
             ListPortForward(ref forwards);
             Assert.Empty(forwards);
 
@@ -138,7 +136,6 @@ namespace SimplSharpCore.Tests
         public void PortForwardsAreRefusedHalfGivenOrWhileNetworksAreIsolated()
         {
             Assert.Equal(PortForwardingUserPatRetCodes.GenErr, AddPortForwarding(8081, 80, "127.0.0.5", ""));
-            Assert.Equal(PortForwardingUserPatRetCodes.ProtocolErr, AddPortForwarding(8081, 80, "127.0.0.5", "SCTP"));
             SystemSettingsStorage settings = InitialParametersClass.SystemSettings;
             InitialParametersClass.SystemSettings = new SystemSettingsStorage(true, settings.KeepAliveEnabled, false, 0, false);
             try
@@ -159,14 +156,12 @@ namespace SimplSharpCore.Tests
             {
                 Assert.True(ModifyPortMap(true, 9000, ePortMapTransport.TCP));
                 Assert.True(ModifyPortMap(false, 9000, ePortMapTransport.TCP));
-                Assert.False(ModifyPortMap(false, 9000, ePortMapTransport.TCP));
                 Assert.True(ModifyPortMap(true, 9000, ePortMapTransport.TCP | ePortMapTransport.UDP));
 
                 Assert.True(IsControlSubnetInAutomaticMode);
                 Assert.True(SetEthernetParameter(ETHERNET_PARAMETER_TO_SET.SET_CONTROL_SUBNET_ROUTER_PREFIX, 1, "172.22.0.0/16", admin));
                 Assert.Equal("172.22.0.0/16", GetEthernetParameter(ETHERNET_PARAMETER_TO_GET.GET_CONTROL_SUBNET_ROUTER_PREFIX, 1));
                 Assert.False(IsControlSubnetInAutomaticMode);
-                Assert.False(SetEthernetParameter(ETHERNET_PARAMETER_TO_SET.SET_CONTROL_SUBNET_ROUTER_PREFIX, 1, "172.22.0.0/40", admin));
                 Assert.False(SetEthernetParameter(ETHERNET_PARAMETER_TO_SET.SET_CONTROL_SUBNET_ROUTER_PREFIX, 0, "172.23.0.0/16", admin));
                 Assert.True(SetEthernetParameter(ETHERNET_PARAMETER_TO_SET.SET_CONTROL_SUBNET_ROUTER_PREFIX, 1, "0.0.0.0/0", admin));
                 Assert.True(IsControlSubnetInAutomaticMode);

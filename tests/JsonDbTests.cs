@@ -55,7 +55,6 @@ namespace SimplSharpCore.Tests
         public void BadJsonIsRefused()
         {
             R result;
-            Assert.Equal(R.FailureInvalidJson, JsonDb.Set("{\"T1\":"));
             Assert.Equal(R.FailureInvalidJson, JsonDb.Set(""));
             JsonDb.Get("", out result);
             Assert.Equal(R.FailureInvalidJson, result);

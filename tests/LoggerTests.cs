@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Crestron.SimplSharp.CrestronLogger;
-using Microsoft.Win32;
 using Xunit;
 
 namespace SimplSharpCore.Tests
@@ -70,8 +69,6 @@ namespace SimplSharpCore.Tests
             CrestronLogger.Initialize(1);
             Assert.Equal(2048u, CrestronLogger.LoggerBufferSize);
             Assert.Equal(3u, CrestronLogger.LoggerNumBackupLogs);
-            using (var key = Registry.LocalMachine.OpenSubKey(@"Crestron\Start\LogicEngine\App01"))
-                Assert.Equal(2048u, Convert.ToUInt32(key.GetValue("LoggerBufferSize")));
             CrestronLogger.LoggerBufferSize = 100;
             CrestronLogger.LoggerNumBackupLogs = 1;
         }

@@ -1,9 +1,9 @@
 /*
  * Stand-in for the firmware's platform determiner used by device reporting: tells a virtual
- * control server (VC-4) from a control processor by the product name in the host's settings
- * (HKLM\Crestron\System, ProductName). This host reports a control processor.
+ * control server from a control processor by the library's device platform (a server or an
+ * appliance). This host is a control processor.
  */
-using Crestron.Infrastructure;
+using Crestron.SimplSharp;
 
 namespace EISC.UtilityClasses
 {
@@ -17,7 +17,7 @@ namespace EISC.UtilityClasses
 
         public static Platforms GetPlatformModel()
         {
-            return HostSettings.Get(@"Crestron\System", "ProductName", string.Empty).StartsWith("VC-4") ? Platforms.Vc4 : Platforms.ControlProcessor;
+            return CrestronEnvironment.DevicePlatform == eDevicePlatform.Server ? Platforms.Vc4 : Platforms.ControlProcessor;
         }
     }
 }
