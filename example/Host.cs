@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
 using Crestron.Console;
 using Crestron.SimplSharp;
 using Microsoft.Win32;
@@ -39,7 +42,8 @@ namespace SimplSharpExample
                 Environment.SetEnvironmentVariable("JSONDB_PATH", Path.Combine(Folder, "jsondb.json"));
 
             string app = string.Format(@"Crestron\Start\LogicEngine\App{0:00}\", appNumber);
-            var all = new Dictionary<string, object>
+            // The host's own settings, kept across program starts: written only where it holds none yet.
+            var hostWide = new Dictionary<string, object>
             {
                 { @"Crestron\System\ProductName", "CP-SIM" },
                 { @"Crestron\System\Version", "2.8004.00000" },
@@ -51,6 +55,15 @@ namespace SimplSharpExample
                 { @"Crestron\System\Authentication", 0 },
                 { @"Comm\Security\UserAccounts\PasswordRules", 0 },
                 { @"Drivers\Builtin\CRESLOG\LogRemoteSystemEnable", 0 },
+            };
+            foreach (var setting in hostWide)
+            {
+                int split = setting.Key.LastIndexOf('\\');
+                if (Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + setting.Key.Substring(0, split), setting.Key.Substring(split + 1), null) == null)
+                    Set(setting.Key, setting.Value);
+            }
+            var all = new Dictionary<string, object>
+            {
                 { app + "FriendName", "Example Program" },
                 { app + "StartedFrom", programDirectory },
                 { app + "programinstanceid", "Room1" },
@@ -62,6 +75,17 @@ namespace SimplSharpExample
             foreach (var setting in all)
                 Set(setting.Key, setting.Value);
 
+            // The host's name resolver, which the library's sockets, WebSocket and HTTP clients call.
+            InitialParametersClass.ResolveHostName = (string name, ref StringBuilder address) =>
+            {
+                System.Net.IPAddress found;
+                try { found = System.Net.Dns.GetHostAddresses(name).FirstOrDefault(each => each.AddressFamily == AddressFamily.InterNetwork); }
+                catch (SocketException) { return false; }
+                if (found == null)
+                    return false;
+                address.Append(found);
+                return true;
+            };
             InitialParametersClass.ReadInInitialParameters(appNumber);
             SimulatedDevices.Register();
             _console = new HostConsole();

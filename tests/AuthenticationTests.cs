@@ -99,6 +99,13 @@ namespace SimplSharpCore.Tests
         }
 
         [Fact]
+        public void AProgramStartedLaterSeesSignInThatProgramZeroTurnedOn()
+        {
+            InProgram(0, false, () => Assert.Equal(R.Enabled, Enable(Admin, AdminPassword)));
+            InProgram(2, false, () => Assert.True(InitialParametersClass.IsAuthenticationEnabled));
+        }
+
+        [Fact]
         public void TokenCarriesTheUsersAccessAndGroups()
         {
             var admin = AdminToken();

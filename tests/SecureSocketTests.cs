@@ -28,11 +28,6 @@ namespace SimplSharpCore.Tests
         {
             TestHost.Start();
             Environment.SetEnvironmentVariable("DEVICE_CA_FILE", Path.Combine(Certs, "ca.pem"));
-            InitialParametersClass.ResolveHostName = (string name, ref StringBuilder address) =>
-            {
-                address.Append(System.Net.Dns.GetHostAddresses(name).First(each => each.AddressFamily == AddressFamily.InterNetwork));
-                return true;
-            };
         }
 
         private static byte[] Bytes(string text) { return Encoding.ASCII.GetBytes(text); }

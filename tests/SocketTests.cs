@@ -62,7 +62,7 @@ namespace SimplSharpCore.Tests
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            var client = new TCPClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, 100);
+            var client = new TCPClient("localhost", ((IPEndPoint)listener.LocalEndpoint).Port, 100);
             var statuses = new List<SocketStatus>();
             client.SocketStatusChange += (c, s) => { lock (statuses) statuses.Add(s); };
 
@@ -104,8 +104,10 @@ namespace SimplSharpCore.Tests
         }
 
         [Fact]
-        public void TcpClientToAClosedPortFailsBlockingAndAsync()
+        public void TcpClientToAClosedPortOrAnUnknownNameFails()
         {
+            // An empty label: the host's resolver refuses it without asking a name server.
+            Assert.Equal(SocketErrorCodes.SOCKET_NO_HOSTNAME_RESOLVE, new TCPClient("no..such-host", FreePort(), 10).ConnectToServer());
             var client = new TCPClient("127.0.0.1", FreePort(), 10);
             Assert.Equal(SocketErrorCodes.SOCKET_NOT_CONNECTED, client.ConnectToServer());
             Assert.Equal(OK, client.ConnectToServerAsync(c => _done.Release()));

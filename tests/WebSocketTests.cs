@@ -29,11 +29,6 @@ namespace SimplSharpCore.Tests
         public WebSocketTests()
         {
             TestHost.Start();
-            InitialParametersClass.ResolveHostName = (string name, ref StringBuilder address) =>
-            {
-                address.Append(System.Net.Dns.GetHostAddresses(name).First(each => each.AddressFamily == AddressFamily.InterNetwork));
-                return true;
-            };
             _listener.Start();
         }
 
