@@ -127,7 +127,7 @@ namespace SimplSharpCore.Tests
         }
 
         [Fact]
-        public void SecureClientRefusesAServerItCannotVerify()
+        public void SecureClientRefusesAServerItCannotVerifyOrOneNamedOtherwise()
         {
             var server = new SecureTCPServer(SocketTests.FreePort(), 1);
             Assert.Equal(PENDING, server.WaitForConnectionAsync((s, i) => { }));
@@ -135,6 +135,10 @@ namespace SimplSharpCore.Tests
             Assert.Equal(SocketErrorCodes.SOCKET_NOT_CONNECTED, client.ConnectToServer());
             Assert.Equal(SocketStatus.SOCKET_STATUS_NO_CONNECT, client.ClientStatus);
             server.DisconnectAll();
+
+            // A certificate from a trusted CA, but for another name ("Test device").
+            var wrongName = new SecureTCPClient("localhost", Listen(false, ssl => { }, 1), 100);
+            Assert.Equal(SocketErrorCodes.SOCKET_NOT_CONNECTED, wrongName.ConnectToServer());
         }
 
         [Fact]

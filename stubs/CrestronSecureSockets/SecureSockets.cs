@@ -163,7 +163,7 @@ namespace Crestron.CrestronSecureSockets
         {
             bool server = _options.Entity == ClientServer.kCrestronSocketServer;
             var ssl = new SslStream(new NetworkStream(TcpClient.Client, false), false,
-                (sender, certificate, chain, errors) => server || skipVerification || Verified(certificate, errors),
+                (sender, certificate, chain, errors) => server || skipVerification || Verified(certificate),
                 (sender, host, local, remote, issuers) => local.Count > 0 ? local[0] : null);
             try
             {
@@ -184,9 +184,9 @@ namespace Crestron.CrestronSecureSockets
             return true;
         }
 
-        private bool Verified(X509Certificate certificate, SslPolicyErrors errors)
+        private bool Verified(X509Certificate certificate)
         {
-            if (certificate == null || (_options.RemoteHostName != null && (errors & SslPolicyErrors.RemoteCertificateNameMismatch) != 0))
+            if (certificate == null || (_options.RemoteHostName != null && !Names(new X509Certificate2(certificate), _options.RemoteHostName)))
                 return false;
             string file = Environment.GetEnvironmentVariable("DEVICE_CA_FILE") ?? "/etc/ssl/certs/ca-certificates.crt";
             List<X509Certificate2> trusted = SecurityOptions.Pem(file).Select(each => new X509Certificate2(each)).ToList();
@@ -198,6 +198,37 @@ namespace Crestron.CrestronSecureSockets
             X509Certificate2 root = chain.ChainElements[chain.ChainElements.Count - 1].Certificate;
             return chain.ChainStatus.All(each => each.Status == X509ChainStatusFlags.NoError || each.Status == X509ChainStatusFlags.UntrustedRoot)
                 && trusted.Any(each => each.Thumbprint == root.Thumbprint);
+        }
+
+        /// <summary>Whether the certificate is for name: one of its subject alternative names (DNS, IP address), else its CN.</summary>
+        private static bool Names(X509Certificate2 certificate, string name)
+        {
+            X509Extension alternatives = certificate.Extensions["2.5.29.17"];
+            if (alternatives == null)
+                return string.Equals(certificate.GetNameInfo(X509NameType.SimpleName, false), name, StringComparison.OrdinalIgnoreCase);
+            // DER: a SEQUENCE of names, each a tag, a length and a value; dNSName is [2], iPAddress [7].
+            byte[] der = alternatives.RawData;
+            int at = 1;
+            Func<int> length = () =>
+            {
+                int first = der[at++], value = first & 0x7f;
+                if (first >= 0x80)
+                    for (int bytes = value, i = value = 0; i < bytes; i++)
+                        value = value << 8 | der[at++];
+                return value;
+            };
+            length();
+            while (at < der.Length)
+            {
+                byte tag = der[at++];
+                int count = length();
+                string value = tag == 0x82 ? System.Text.Encoding.ASCII.GetString(der, at, count)
+                    : tag == 0x87 ? new IPAddress(der.Skip(at).Take(count).ToArray()).ToString() : null;
+                if (string.Equals(value, name, StringComparison.OrdinalIgnoreCase))
+                    return true;
+                at += count;
+            }
+            return false;
         }
 
         public void Close()
