@@ -104,6 +104,15 @@ namespace SimplSharpCore.Tests
         }
 
         [Fact]
+        public void CDataCopyChangesAloneFromItsOriginal()
+        {
+            var original = new XCData("a");
+            var copy = new XCData(original);
+            copy.Value = "b";
+            Assert.Equal("a", original.Value);
+        }
+
+        [Fact]
         public void AnnotationsAndLineInfo()
         {
             var doc = XDocument.Parse("<a>\n  <b/>\n</a>", LoadOptions.SetLineInfo);

@@ -150,6 +150,28 @@ namespace SimplSharpCore.Tests
                 XmlNodeType.Element, XmlNodeType.Text, XmlNodeType.EndElement, XmlNodeType.EndElement }, kinds.ToArray());
         }
 
+        [Fact]
+        public void TypedContentResolvesPrefixesThroughEachResolver()
+        {
+            const string xml = "<r xmlns:t=\"urn:t\"><v>t:x</v><v>t:y</v><v>t:z</v></r>";
+            var qname = typeof(System.Xml.XmlQualifiedName);
+            var doc = new XmlDocument();
+            doc.LoadXml(xml);
+            var ns = new XmlNamespaceManager(doc.NameTable);
+            ns.AddNamespace("t", "urn:m");
+            var text = new XmlTextReader(new CIO.StringReader(xml));
+            text.ReadToDescendant("v");
+            Assert.Equal(new System.Xml.XmlQualifiedName("x", "urn:m"), text.ReadElementContentAs(qname, ns));
+            Assert.Equal(new System.Xml.XmlQualifiedName("y", "urn:t"), text.ReadElementContentAs(qname, text, "v", ""));
+
+            var nodes = new XmlNodeReader(doc.DocumentElement);
+            nodes.ReadToDescendant("v");
+            nodes.Skip();
+            nodes.Skip();
+            nodes.Read();
+            Assert.Equal(new System.Xml.XmlQualifiedName("z", "urn:t"), nodes.ReadContentAs(qname, nodes));
+        }
+
         private static void WriteSample(XmlWriter w)
         {
             w.WriteStartElement("a");

@@ -347,12 +347,12 @@ namespace Crestron.SimplSharp.CrestronXml
             _nodereader.Skip();
         }
 
-        global::System.Collections.Generic.IDictionary<string, string> IXmlNamespaceResolver.GetNamespacesInScope(global::System.Xml.XmlNamespaceScope scope)
+        global::System.Collections.Generic.IDictionary<string, string> global::System.Xml.IXmlNamespaceResolver.GetNamespacesInScope(global::System.Xml.XmlNamespaceScope scope)
         {
             return ((global::System.Xml.IXmlNamespaceResolver)_nodereader).GetNamespacesInScope(scope);
         }
 
-        string IXmlNamespaceResolver.LookupPrefix(string namespaceName)
+        string global::System.Xml.IXmlNamespaceResolver.LookupPrefix(string namespaceName)
         {
             return ((global::System.Xml.IXmlNamespaceResolver)_nodereader).LookupPrefix(namespaceName);
         }

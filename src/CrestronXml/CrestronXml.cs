@@ -401,7 +401,7 @@ namespace Crestron.SimplSharp.CrestronXml
             catch (Exception e) { throw e.LogAndProcessException("Unable to LookupNamespace for '{0}'", prefix); }
         }
 
-        string IXmlNamespaceResolver.LookupPrefix(string namespaceName)
+        string System.Xml.IXmlNamespaceResolver.LookupPrefix(string namespaceName)
         {
             return ((System.Xml.IXmlNamespaceResolver)_reader).LookupPrefix(namespaceName);
         }

@@ -1,13 +1,9 @@
-using System.Collections.Generic;
-
 namespace Crestron.SimplSharp.CrestronXml
 {
     /// <summary>
     /// Looks up namespaces and prefixes in scope.
     /// </summary>
-    public interface IXmlNamespaceResolver
+    public interface IXmlNamespaceResolver : System.Xml.IXmlNamespaceResolver
     {
-        IDictionary<string, string> GetNamespacesInScope(System.Xml.XmlNamespaceScope scope);
-        string LookupPrefix(string namespaceName);
     }
 }

@@ -53,7 +53,7 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
                 if (other == null)
                     throw new System.ArgumentException($"value cannot be null", nameof(other));
 
-                _xobject = other._xobject;
+                _xobject = new System.Xml.Linq.XCData((System.Xml.Linq.XCData)other._xobject);
             }
             catch (System.Exception e)
             {
