@@ -31,6 +31,7 @@ class H(http.server.BaseHTTPRequestHandler):
     def reply(self, code, text, *headers):
         data = text.encode()
         self.send_response(code)
+        self.send_header("X-Reply", self.path)
         for h in headers: self.send_header(*h)
         self.send_header("Content-Type", "text/plain; charset=utf-8")
         self.send_header("Content-Length", str(len(data)))
@@ -49,7 +50,7 @@ class H(http.server.BaseHTTPRequestHandler):
         if p == "/slow": time.sleep(4)
         cert = self.connection.getpeercert() if mode == "https" else None
         who = dict(x[0] for x in cert["subject"])["commonName"] if cert else "-"
-        self.reply(200, "%s %s [%s] x=%s cert=%s" % (self.command, p, data.decode(), self.headers.get("X-Test"), who), ("X-Reply", "yes"))
+        self.reply(200, "%s %s [%s] x=%s cert=%s" % (self.command, p, data.decode(), self.headers.get("X-Test"), who))
     do_POST = do_PUT = do_DELETE = do_PATCH = do_HEAD = do_GET
 if mode == "ftp":
     from pyftpdlib.authorizers import DummyAuthorizer
@@ -143,7 +144,7 @@ print(srv.server_address[1], flush=True); srv.serve_forever()
             if (source == "stream") request.ContentStream = new Crestron.SimplSharp.CrestronIO.MemoryStream(Encoding.UTF8.GetBytes("b\u00e9"));
             HttpsClientResponse response = _client.Dispatch(request);
             Assert.Equal(200, response.Code);
-            Assert.Equal("yes", response.Header.GetHeaderValue("X-Reply"));
+            Assert.Equal("/echo", response.Header.GetHeaderValue("X-Reply"));
             Assert.Equal($"{type.ToString().ToUpper()} /echo [{(source == null ? "" : "b\u00e9")}] x=t1 cert=-", response.ContentString);
         }
 
@@ -199,6 +200,19 @@ print(srv.server_address[1], flush=True); srv.serve_forever()
             _client.UserName = "user";
             _client.Password = "pass";
             Assert.Equal(200, _client.GetResponse(_server.Url("/auth")).Code);
+        }
+
+        [Fact]
+        public void EachResponseReadsItsOwnHeaderWhenIncludeHeadersChanges()
+        {
+            var answers = new StringBuilder();
+            foreach (var (include, path) in new[] { (true, "/a"), (false, "/b"), (false, "/auth"), (true, "/d") })
+            {
+                _client.IncludeHeaders = include;
+                HttpsClientResponse response = _client.GetResponse(_server.Url(path));
+                answers.Append($"{response.Code} {response.Header.GetHeaderValue("X-Reply")};");
+            }
+            Assert.Equal("200 /a;200 /b;401 /auth;200 /d;", answers.ToString());
         }
 
         [Fact]

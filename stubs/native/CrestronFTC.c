@@ -423,7 +423,8 @@ int DoCmd(Client *c, stream_fn in, stream_fn out, stream_fn head, int cmd)
 }
 
 /* The request body comes through rd with request_data; the response goes to the response
- * callback with response_data (the library passes the response first). */
+ * callback with response_data (the library passes the response first). Header lines go to the
+ * header callback, or else, when SetIncludeHeaders asked, only into the response. */
 int DispatchRequest(Client *c, stream_fn rd, int cmd, const char16_t *url, void *response_data, void *request_data)
 {
     int r = set_str(c, CURLOPT_URL, url);
@@ -432,6 +433,8 @@ int DispatchRequest(Client *c, stream_fn rd, int cmd, const char16_t *url, void 
     c->rd = rd;
     c->rdd = request_data;
     c->wrd = response_data;
+    if (c->include_headers)
+        c->hd = NULL;
     return run(c, cmd, NULL);
 }
 
