@@ -521,7 +521,8 @@ namespace Crestron.SimplSharp
                 m_client.SetPort((ushort)SmtpPort);
                 m_client.UseSslTlsTransfer((ushort)securityLevel); // pass in what level of security we want to use
                 m_client.SetMailOptFrom(message.From);
-                m_client.SetMailRecipientsList(message.To, message.Cc);
+                var withPriority = message as Crestron.Infrastructure.SMTP.MailMessageWithPriority;
+                m_client.SetMailRecipientsList(message.To, withPriority == null ? message.Cc : message.Cc + ";" + withPriority.Bcc);
 
                 string strTo = message.To;
 
@@ -553,6 +554,11 @@ namespace Crestron.SimplSharp
                     strBuilder.Append("\r\n");
                 }
 
+                if (withPriority != null && !string.IsNullOrEmpty(withPriority.ReplyTo))
+                    strBuilder.Append("Reply-To: " + withPriority.ReplyTo.Replace(';', ',') + "\r\n");
+                if (withPriority != null && withPriority.Priority != (ushort)eMailPriority.Normal)
+                    strBuilder.Append("X-Priority: " + (withPriority.Priority == (ushort)eMailPriority.High ? "1" : "5") + "\r\n");
+
                 DateTime tempDate = CrestronEnvironment.GetLocalTime();
                 string rfcTimeZone = tempDate.ToString("zzz");
                 rfcTimeZone = rfcTimeZone.Replace(":", "");
@@ -565,7 +571,7 @@ namespace Crestron.SimplSharp
                 strBuilder.Append("Subject: " + message.Subject + "\r\n");
                 strBuilder.Append("X-Mailer: SMTPDirect v1\r\n"); // mailer name
 
-                string strBody = message.Body;
+                string strBody = message.Body ?? string.Empty;
                 if (!strBody.EndsWith("\r\n")) strBody += "\r\n";
 
                 if (message.Attachments.Count > 0) // attachments check

@@ -65,12 +65,14 @@ while True: time.sleep(60)
             }
         }
 
-        [Fact]
-        public void PriorityMailCarriesBccReplyToAndPriority()
+        [Theory]
+        [InlineData("plain", false)]
+        [InlineData("tls", true)]
+        public void PriorityMailCarriesBccReplyToAndPriority(string mode, bool secure)
         {
-            using (var server = new LoopbackServer("plain", script: Script))
+            using (var server = new LoopbackServer(mode, script: Script))
             {
-                Assert.Equal(Codes.SMTP_OK, CrestronMailFunctions.SendMail("127.0.0.1", (ushort)server.Port, false, null, null, "me@x.test", "you@x.test", "back@x.test",
+                Assert.Equal(Codes.SMTP_OK, CrestronMailFunctions.SendMail("127.0.0.1", (ushort)server.Port, secure, null, null, "me@x.test", "you@x.test", "back@x.test",
                     null, "hidden@x.test", "Urgent", "Now", CrestronMailFunctions.eMailPriority.High, 0, null));
                 JArray mail = Received(server);
                 Assert.Equal(new[] { "you@x.test", "hidden@x.test" }, mail[1].ToObject<string[]>());
@@ -96,6 +98,24 @@ while True: time.sleep(60)
                 Assert.Equal(new[] { "you@x.test", "cc@x.test" }, mail[1].ToObject<string[]>());
                 Assert.Contains("Zmlyc3QgYXR0YWNobWVudA==", (string)mail[3]);
             }
+        }
+
+        [Fact]
+        public void SecureMailWithoutABodyIsSent()
+        {
+            using (var server = new LoopbackServer("tls", script: Script))
+            {
+                Assert.Equal(Codes.SMTP_OK, CrestronMailFunctions.SendMail("127.0.0.1", (ushort)server.Port, true, null, null, "me@x.test", "you@x.test", null,
+                    "Empty", null, 0, null));
+                Assert.Contains("Subject: Empty", (string)Received(server)[3]);
+            }
+        }
+
+        [Fact]
+        public void PlainMailToAClosedPortIsAConnectError()
+        {
+            Assert.Equal(Codes.SMTP_ERROR_CONNECT, CrestronMailFunctions.SendMail("127.0.0.1", (ushort)SocketTests.FreePort(), null, null, "me@x.test", "you@x.test", null,
+                "s", "b", 0, null));
         }
 
         [Fact]

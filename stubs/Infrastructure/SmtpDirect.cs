@@ -8,6 +8,7 @@ using System.Collections;
 using System.IO;
 using System.Net;
 using System.Net.Mail;
+using System.Net.Sockets;
 using Crestron.SimplSharp;
 
 namespace Crestron.Infrastructure
@@ -57,7 +58,7 @@ namespace Crestron.Infrastructure
                 {
                     if (e.StatusCode == SmtpStatusCode.ClientNotPermitted || (int)e.StatusCode == 535)
                         return (int)CrestronMailFunctions.SendMailErrorCodes.SMTP_ERROR_AUTHENTICATION;
-                    return (int)(e.InnerException is WebException || e.InnerException is IOException
+                    return (int)(e.InnerException is WebException || e.InnerException is IOException || e.InnerException is SocketException
                         ? CrestronMailFunctions.SendMailErrorCodes.SMTP_ERROR_CONNECT
                         : CrestronMailFunctions.SendMailErrorCodes.SMTP_ERROR_SEND);
                 }
