@@ -52,19 +52,22 @@ namespace SimplSharpCore.Tests
         }
 
         [Fact]
-        public void FlushedValuesSurviveARestart()
+        public void FlushedAndUnflushedValuesSurviveARestart()
         {
             Assert.Equal(CDS_ERROR.CDS_SUCCESS, Store.SetLocalStringValue("kept", "across"));
-            Assert.Equal(CDS_ERROR.CDS_SUCCESS, Store.SetLocalUintValue("keptNumber", 42));
             Assert.True(Store.Flush());
+            Assert.Equal(CDS_ERROR.CDS_SUCCESS, Store.SetLocalUintValue("keptNumber", 42));
+            Assert.Equal(CDS_ERROR.CDS_SUCCESS, Store.SetGlobalIntValue("keptGlobal", 7));
 
             TestHost.InProgram(1, null, () =>
             {
-                string s; uint u;
+                string s; uint u; int i;
                 Assert.Equal(CDS_ERROR.CDS_SUCCESS, Store.GetLocalStringValue("kept", out s));
                 Assert.Equal("across", s);
                 Assert.Equal(CDS_ERROR.CDS_SUCCESS, Store.GetLocalUintValue("keptNumber", out u));
                 Assert.Equal(42u, u);
+                Assert.Equal(CDS_ERROR.CDS_SUCCESS, Store.GetGlobalIntValue("keptGlobal", out i));
+                Assert.Equal(7, i);
             });
         }
 

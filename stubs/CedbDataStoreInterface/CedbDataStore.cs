@@ -2,7 +2,7 @@
  * Stand-in for the host's record database (CEDB) as the data store uses it. A volume is a file of
  * this machine: a path such as \Application Data\simpldb.ext names a file under the host's folder,
  * the one that holds the programs' folders (simpl/appNN). The volume is read when it is mounted and
- * written back by Flush. It holds named tables of records; a record is a set of properties, and the
+ * written at each change. It holds named tables of records; a record is a set of properties, and the
  * low byte of a property's id gives its value's type. Record ids are never 0 and never reused.
  */
 using System;
@@ -157,6 +157,7 @@ namespace Crestron.CedbDataStoreInterface
                 if (Table != null)
                     throw new InvalidOperationException("The table " + _name + " exists.");
                 _volume.Tables[_name] = new CedbDataStoreTable { Name = _name, Id = ++_volume.LastId };
+                _volume.Flush();
             }
         }
 
@@ -366,6 +367,7 @@ namespace Crestron.CedbDataStoreInterface
             {
                 CedbDataStoreRecord copy = record.Copy(++_volume.LastId);
                 Records.Add(copy);
+                _volume.Flush();
                 return copy.Id;
             }
         }
@@ -374,12 +376,14 @@ namespace Crestron.CedbDataStoreInterface
         {
             lock (_volume.Tables)
                 Records[IndexOf(record.Id)] = record.Copy(record.Id);
+            _volume.Flush();
         }
 
         public void Delete(int id)
         {
             lock (_volume.Tables)
                 Records.RemoveAt(IndexOf(id));
+            _volume.Flush();
         }
 
         private int IndexOf(int id)
