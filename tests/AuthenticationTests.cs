@@ -52,6 +52,7 @@ namespace SimplSharpCore.Tests
                 // The host marks a program it ships with; for it, as for program 0, Enable and Disable open.
                 InitialParametersClass.InShipWith = true;
                 Assert.Equal(R.Disabled, Disable(AdminToken(), false, true));
+                Assert.Equal(R.InvalidUserName, Enable("", AdminPassword));
                 Assert.False(AdministratorExist);
                 Assert.Equal(R.Enabled, Enable(Admin, AdminPassword));
                 Assert.True(Enabled);
@@ -112,6 +113,7 @@ namespace SimplSharpCore.Tests
             var tina = GetAuthenticationToken("tina", "Tina!pass1");
             Assert.True(tina.Valid);
             Assert.Equal(UserAuthenticationLevelEnum.NoAccess, tina.Access);
+            Assert.Empty(tina.Groups);
             Assert.True(ReleaseAuthenticationToken(tina));
             Assert.False(ReleaseAuthenticationToken(tina));
         }
@@ -152,7 +154,13 @@ namespace SimplSharpCore.Tests
             Assert.Throws<PrivilegeException>(() => GetUsers(bob));
             Assert.Throws<PrivilegeException>(() => AddUserToSystem(ref bob, "mallory", "Mal!pass1"));
 
-            Assert.True(RemoveUserFromGroup(ref admin, "bob", "Ops"));
+            // Raised to administrator, bob's token works on, whether a ref call updated it or not.
+            Assert.True(AddUserToGroup(ref admin, "bob", "Administrators"));
+            var unchanged = bob;
+            Assert.True(RemoveUserFromGroup(ref bob, "bob", "Ops"));
+            Assert.Equal(UserAuthenticationLevelEnum.Administrator, bob.Access);
+            Assert.Contains("bob", GetUsers(bob));
+            Assert.Contains("bob", GetUsers(unchanged));
             Assert.True(RemoveGroupFromSystem(ref admin, "Ops"));
             Assert.True(RemoveUserFromSystem(ref admin, "bob"));
             Assert.DoesNotContain("bob", GetUsers(admin));
@@ -279,6 +287,7 @@ namespace SimplSharpCore.Tests
                 Assert.Equal("frank", frank.UserName);
                 Assert.True(ReleaseAuthenticationToken(frank));
                 Assert.Equal(eTokenAuthenticatedState.Invalid, frank.State);
+                Assert.False(frank.Valid);
                 Assert.Equal(eTokenAuthenticatedState.Invalid, GetAuthenticationToken("frank", "wrong").State);
             });
         }

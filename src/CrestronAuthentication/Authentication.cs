@@ -230,6 +230,7 @@ namespace Crestron.SimplSharp.CrestronAuthentication
             private eTokenAuthenticatedState GetState()
             {
                 eTokenAuthenticatedState currentState = eTokenAuthenticatedState.Invalid;
+                this.Valid = false;
                 if (ContextStorage != null && ContextStorage.Context != IntPtr.Zero)
                 {
                     AuthenticationStateCtx state = AuthenticationStateCtx.NA;
@@ -978,6 +979,8 @@ namespace Crestron.SimplSharp.CrestronAuthentication
             try
             {
                 m_tokensection.Enter();
+                // kept without the level, which each check reads anew from the service
+                utoken.Access = UserAuthenticationLevelEnum.NoAccess;
                 UTokenRec.AddFirst(utoken);
             }
             catch (Exception e)
@@ -1004,6 +1007,7 @@ namespace Crestron.SimplSharp.CrestronAuthentication
             try
             {
                 m_tokensection.Enter();
+                token.Access = UserAuthenticationLevelEnum.NoAccess;
                 UTokenRec.Remove(token);
             }
             catch (Exception e)
@@ -1052,7 +1056,9 @@ namespace Crestron.SimplSharp.CrestronAuthentication
             try
             {
                 m_tokensection.Enter();
-                found = UTokenRec.Contains(utoken);
+                UserToken stored = utoken;
+                stored.Access = UserAuthenticationLevelEnum.NoAccess;
+                found = UTokenRec.Contains(stored);
                 if (found)
                 {
                     ret = AuthenticationInterface.VerifyUser(utoken.UserName, utoken.Password, ref accessLevel, ref adCon);
@@ -2127,7 +2133,7 @@ namespace Crestron.SimplSharp.CrestronAuthentication
                         String.Format("GetGroupsForSpecifiedUser requires a firmware version of {0} or higher", minUnixGroupsForUserSupport));
                 }
 
-                groupList = GetGroupsOfUser4(userName).ToString().Split(',').ToList();
+                groupList = GetGroupsOfUser4(userName).ToString().Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
             }
             else
             {

@@ -366,9 +366,11 @@ namespace Crestron.Infrastructure
         /// <summary>The control processor's calls of the service; 0 is success where an int is returned.</summary>
         public static class AuthOnCSOnLinux
         {
-            /// <summary>1 when enabled; with no such user it becomes the first administrator; 4 for a wrong password, 5 for a non-administrator.</summary>
+            /// <summary>1 when enabled; with no such user it becomes the first administrator; 4 for a wrong password, 5 for a non-administrator, 7 for no user name.</summary>
             public static int EnableAuthentication(string userName, string password)
             {
+                if (string.IsNullOrEmpty(userName))
+                    return 7;
                 int result = CreateAdministrator(userName, password) ? 1 : Use(false, s =>
                     !Check(s, userName, password) ? 4 : (LevelOf(s, userName) & (uint)Level.Administrator) == (uint)Level.Administrator ? 1 : 5);
                 if (result == 1)
