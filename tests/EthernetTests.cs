@@ -133,6 +133,25 @@ namespace SimplSharpCore.Tests
         }
 
         [Fact]
+        public void PortForwardsAreTheSystemsOneTableKeptAcrossRestarts()
+        {
+            TestHost.InProgram(0, null, () => Assert.Equal(PortForwardingUserPatRetCodes.NoErr, AddPortForwarding(7000, 70, "127.0.0.7", ePortMapTransport.TCP)));
+            var forwards = new List<PortForward>();
+            ListPortForward(ref forwards);
+            PortForward added = Assert.Single(forwards);
+            Assert.Equal(new object[] { (ushort)7000, (ushort)70, "127.0.0.7", "TCP", "Program00" }, new object[] { added.ExternalPort, added.InternalPort, added.IPAddress, added.IPProtocol, added.Owner });
+            TestHost.InProgram(1, null, () =>
+            {
+                var again = new List<PortForward>();
+                ListPortForward(ref again);
+                Assert.Equal("Program00", Assert.Single(again).Owner);
+                Assert.Equal(PortForwardingUserPatRetCodes.NoErr, RemovePortForwarding(7000, 70, "127.0.0.7", ePortMapTransport.TCP));
+            });
+            ListPortForward(ref forwards);
+            Assert.Empty(forwards);
+        }
+
+        [Fact]
         public void PortForwardsAreRefusedHalfGivenOrWhileNetworksAreIsolated()
         {
             Assert.Equal(PortForwardingUserPatRetCodes.GenErr, AddPortForwarding(8081, 80, "127.0.0.5", ""));

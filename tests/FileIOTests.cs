@@ -139,6 +139,8 @@ namespace SimplSharpCore.Tests
 
             long expected = Math.Max(0, new System.IO.DriveInfo(_dir).TotalFreeSpace - 20971520);
             Assert.InRange(Path.GetFreeSpace(At("x.txt")), expected - (64 << 20), expected + (64 << 20));
+            long removable = new System.IO.DriveInfo("/rm").TotalFreeSpace;
+            Assert.InRange(Path.GetFreeSpace("/RM/some/file"), removable - (8 << 20), removable + (8 << 20));
         }
 
         [Fact]

@@ -97,7 +97,7 @@ namespace Crestron.SimplSharp.CrestronIO
             long freespace;
 
             NativeInterop.CoreDLL.GetDiskFreeSpaceEx(directory, out dontCare, out dontCare2, out freespace);
-            if (!directory.ToUpper().StartsWith("\\RM") && !directory.ToUpper().StartsWith("RM"))
+            if (!directory.ToUpper().StartsWith("\\RM") && !directory.ToUpper().StartsWith("RM") && !directory.ToUpper().StartsWith("/RM"))
             {
                 freespace -= 20971520;
                 if (freespace < 0)

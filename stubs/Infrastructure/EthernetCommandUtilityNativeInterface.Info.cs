@@ -3,10 +3,10 @@
  * machine reports (current addresses, masks and routers, host and domain name, DHCP and DNS
  * servers, MAC address, link) comes from this machine's interface of the adapter; what the unit
  * keeps as settings (static addresses, ports, web server, DHCP, Ethernet state, added DNS
- * servers, IPv6 settings, control-subnet prefix, toolbox start port) from the host's settings
- * HKLM\Crestron\System\Ethernet (an adapter's own ones end in its id; SSL is ...\System\SSL),
- * which a set changes and the machine never sees. Port forwards are kept in a table; the
- * toolbox ports map the start port onwards to the simulated control-subnet devices.
+ * servers, IPv6 settings, control-subnet prefix, toolbox start port, the system's port forwards)
+ * from the host's settings HKLM\Crestron\System\Ethernet (an adapter's own ones end in its id;
+ * SSL is ...\System\SSL), which a set changes and the machine never sees; the toolbox ports map
+ * the start port onwards to the simulated control-subnet devices.
  */
 using System;
 using System.Collections.Generic;
@@ -60,7 +60,7 @@ namespace Crestron.Infrastructure
             "SecureCIPPort", "SecureCTPPort", "SecureWebPort", "WebServer", null, null, null, null, "IPv6DHCP#", null, null, "IPv6Router#"
         };
 
-        private static readonly List<string[]> PortForwards = new List<string[]>();
+        private static readonly object PortForwardsLock = new object();
 
         /// <summary>Writes the parameter of the adapter with that id; false (buffer emptied) when it has no value, or when this machine lacks the adapter.</summary>
         public static bool GetEthernetInformation(short operation, short adapterId, StringBuilder result)
@@ -183,11 +183,12 @@ namespace Crestron.Infrastructure
         /// <summary>Command 53 adds, 54 removes ("external  internal  address  protocol") and 52 lists the port forwards, one "external|internal|address|protocol|owner|" a line.</summary>
         public static int HandlePortForwardCommand(int command, string arguments, int option, StringBuilder unused, StringBuilder answer, uint answerSize)
         {
-            lock (PortForwards)
+            lock (PortForwardsLock)
             {
+                List<string[]> forwards = Entries(0, "PortForwards").Select(each => each.Split('|')).ToList();
                 if (command == 52)
                 {
-                    foreach (string[] entry in PortForwards)
+                    foreach (string[] entry in forwards)
                         answer.Append(string.Join("|", entry)).Append("|\r\n");
                     return 0;
                 }
@@ -205,12 +206,14 @@ namespace Crestron.Infrastructure
                 if (words[3] != "TCP" && words[3] != "UDP" && words[3] != "BOTH")
                     return -13;
                 string owner = string.Format("Program{0:00}", AppUtils.GetAppNumber());
-                string[] found = PortForwards.FirstOrDefault(each => each[0] == words[0] && (each[3] == words[3] || each[3] == "BOTH" || words[3] == "BOTH"));
-                if (command == 54)
-                    return found != null && found.Take(4).SequenceEqual(words) && PortForwards.Remove(found) ? 0 : -1;
-                if (found != null)
+                string[] found = forwards.FirstOrDefault(each => each[0] == words[0] && (each[3] == words[3] || each[3] == "BOTH" || words[3] == "BOTH"));
+                if (command == 54 && (found == null || !found.Take(4).SequenceEqual(words) || !forwards.Remove(found)))
+                    return -1;
+                if (command == 53 && found != null)
                     return -14;
-                PortForwards.Add(new[] { words[0], words[1], words[2], words[3], owner });
+                if (command == 53)
+                    forwards.Add(new[] { words[0], words[1], words[2], words[3], owner });
+                Store(0, "PortForwards", string.Join(",", forwards.Select(each => string.Join("|", each))));
                 return 0;
             }
         }
