@@ -57,11 +57,7 @@ namespace SimplSharpExample
                 { @"Drivers\Builtin\CRESLOG\LogRemoteSystemEnable", 0 },
             };
             foreach (var setting in hostWide)
-            {
-                int split = setting.Key.LastIndexOf('\\');
-                if (Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + setting.Key.Substring(0, split), setting.Key.Substring(split + 1), null) == null)
-                    Set(setting.Key, setting.Value);
-            }
+                Set(setting.Key, setting.Value, onlyIfMissing: true);
             var all = new Dictionary<string, object>
             {
                 { app + "FriendName", "Example Program" },
@@ -93,12 +89,13 @@ namespace SimplSharpExample
                 .Invoke(null, new object[] { _console });
         }
 
-        /// <summary>Puts one setting, named "HKLM key path\value name", in place.</summary>
-        public static void Set(string name, object value)
+        /// <summary>Puts one setting, named "HKLM key path\value name", in place (onlyIfMissing: unless the host holds it already).</summary>
+        public static void Set(string name, object value, bool onlyIfMissing = false)
         {
             int split = name.LastIndexOf('\\');
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(name.Substring(0, split)))
-                key.SetValue(name.Substring(split + 1), value);
+                if (!onlyIfMissing || key.GetValue(name.Substring(split + 1)) == null)
+                    key.SetValue(name.Substring(split + 1), value);
         }
 
         /// <summary>Runs a line typed at the console.</summary>
