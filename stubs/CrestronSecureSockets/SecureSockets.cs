@@ -186,7 +186,10 @@ namespace Crestron.CrestronSecureSockets
 
         private bool Verified(X509Certificate certificate)
         {
-            if (certificate == null || (_options.RemoteHostName != null && !Names(new X509Certificate2(certificate), _options.RemoteHostName)))
+            if (certificate == null)
+                return false;
+            var presented = new X509Certificate2(certificate);
+            if (_options.RemoteHostName != null && !Names(presented, _options.RemoteHostName))
                 return false;
             string file = Environment.GetEnvironmentVariable("DEVICE_CA_FILE") ?? "/etc/ssl/certs/ca-certificates.crt";
             List<X509Certificate2> trusted = SecurityOptions.Pem(file).Select(each => new X509Certificate2(each)).ToList();
@@ -194,7 +197,7 @@ namespace Crestron.CrestronSecureSockets
             chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
             chain.ChainPolicy.VerificationFlags = X509VerificationFlags.AllowUnknownCertificateAuthority;
             chain.ChainPolicy.ExtraStore.AddRange(trusted.ToArray());
-            chain.Build(new X509Certificate2(certificate));
+            chain.Build(presented);
             X509Certificate2 root = chain.ChainElements[chain.ChainElements.Count - 1].Certificate;
             return chain.ChainStatus.All(each => each.Status == X509ChainStatusFlags.NoError || each.Status == X509ChainStatusFlags.UntrustedRoot)
                 && trusted.Any(each => each.Thumbprint == root.Thumbprint);
