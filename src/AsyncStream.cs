@@ -418,7 +418,7 @@ namespace Crestron.SimplSharp
                     locked = false;
 					
 					// block until we get some data or timeout
-                    if (_dataNowEvent.Wait(_timeoutWrite) && !_closed)
+                    if (_dataNowEvent.Wait(_timeoutRead) && !_closed)
 						continue;
 					res = -1;
 					break;
@@ -672,7 +672,7 @@ namespace Crestron.SimplSharp
 			try
 			{
 				_asyncStreamThreadCriticalSection.Enter();
-			    for (int i = offset; i < count; i++)
+			    for (int i = offset; i < offset + count; i++)
 					InternalStream.WriteByte(System.Runtime.InteropServices.Marshal.ReadByte(buffer, i));
 			}
 			catch (ThreadAbortException e)
@@ -731,7 +731,8 @@ namespace Crestron.SimplSharp
                             CrestronThreadPool.QueueUserWorkItem(gk1 =>
                                 {
                                     if (gk1 == null) return;
-                                    ((AsyncResultImpl)gk1).Callback((IAsyncResult)gk1);
+                                    var cb = ((AsyncResultImpl)gk1).Callback;
+                                    if (cb != null) cb((IAsyncResult)gk1);
                                 },
                                 ar);
                         continue;
