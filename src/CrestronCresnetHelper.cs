@@ -758,9 +758,9 @@ namespace Crestron.SimplSharp
                                 }
                                 version = responseFromCommand.Substring(0, nIndex);
                                 version = version.Trim(new Char[] { ' ', 'v' });
-                                responseFromCommand = responseFromCommand.Remove(0, nIndex + 1);
+                                responseFromCommand = responseFromCommand.Remove(0, responseFromCommand[nIndex] == ']' ? nIndex : nIndex + 1);
 
-                                nIndex = responseFromCommand.IndexOf(' ');
+                                nIndex = responseFromCommand.IndexOfAny(new char[] { ' ', ']' });
                                 if (nIndex == -1)
                                 {
                                     if (InitialParametersClass.IsShowExtraDevEnabled)
@@ -1576,7 +1576,7 @@ namespace Crestron.SimplSharp
                             {
                                 Logger.Error(string.Format("LightDeviceBySpecifiedTouchSettableId - unable to issue command. Error response is {0} \r\n", responseFromCommand));
 
-                                return eCresnetDiscoveryReturnValues.NotSupported;
+                                return retVal = eCresnetDiscoveryReturnValues.NotSupported;
                             }
 
                             //Start of a single line response will be a character code for new line ('\r').
@@ -1596,7 +1596,7 @@ namespace Crestron.SimplSharp
                             {
                                 Logger.Error(string.Format("LightDeviceBySpecifiedTouchSettableId - unable to issue command. Error response is {0} \r\n", responseFromCommand));
 
-                                return eCresnetDiscoveryReturnValues.NotSupported;
+                                return retVal = eCresnetDiscoveryReturnValues.NotSupported;
                             }
 
                             //Start of a single line response will be a character code for new line ('\r').
@@ -1627,6 +1627,11 @@ namespace Crestron.SimplSharp
             }
             finally
             {
+                if (retVal == eCresnetDiscoveryReturnValues.NotSupported)
+                {
+                    Close();
+                }
+
                 m_CresnetADOperationCriticalSection.Leave();
             }
 
