@@ -694,6 +694,8 @@ namespace Crestron.SimplSharp.CrestronDataStore
             catch (Exception ex)
             {
                 Logger.Exception("DataStore.Exception is ", ex);
+                gateKeeper = null;
+                return CDS_ERROR.CDS_DATABASE_ERROR;
             }
             finally
             {
@@ -1696,7 +1698,7 @@ namespace Crestron.SimplSharp.CrestronDataStore
                         openDB.Insert(record.Record);
                         openDB.MoveFirst();
                         var junkrecord = new CedbSimplRecord(openDB.Read());
-                        while (junkrecord.Name != record.Name)
+                        while (junkrecord.Name != record.Name || junkrecord.owner != record.owner)
                         {
                             openDB.MoveNext();
                             junkrecord = new CedbSimplRecord(openDB.Read());
@@ -1715,7 +1717,7 @@ namespace Crestron.SimplSharp.CrestronDataStore
                     }
                     else
                     {
-                        dict.Add(tag, insertedId);
+                        dict[record.Name + "\\" + record.owner] = insertedId;
                     }
                     return CDS_ERROR.CDS_SUCCESS;
                 }
@@ -1977,6 +1979,7 @@ namespace Crestron.SimplSharp.CrestronDataStore
                 }
                 again = (my_id == record.Id);
                 my_id = record.Id;
+                openDB.MoveNext();
             } while (!again);
         }
 
@@ -2024,9 +2027,9 @@ namespace Crestron.SimplSharp.CrestronDataStore
                         dict.Add(record.Name, record.Id);
                     }
                 }
-                else if (!dict.ContainsKey(tag))
+                else if (!dict.ContainsKey(record.Name + "\\" + record.owner))
                 {
-                    dict.Add(tag, record.Id);
+                    dict.Add(record.Name + "\\" + record.owner, record.Id);
                 }
             }
             record.status = CDS_ERROR.CDS_SUCCESS;
@@ -2100,41 +2103,49 @@ namespace Crestron.SimplSharp.CrestronDataStore
             gateKeeper.WaitForMutex();
             CeDbRecordSet openDB = null;
 
-            if (isGlobal == true)
+            try
             {
-                Dictionary<string, int> dict = globalDict[appNumber];
-                if (dict.Count == 0)
+                if (isGlobal == true)
                 {
-                    // the current program hasn't be loaded yet
-                    // load all this program's records from the database
-                    using (openDB = global_db.Open(CeDbOpenFlags.CompareName, 0))
+                    Dictionary<string, int> dict = globalDict[appNumber];
+                    if (dict.Count == 0)
                     {
-                        if (openDB == null)
+                        // the current program hasn't be loaded yet
+                        // load all this program's records from the database
+                        using (openDB = global_db.Open(CeDbOpenFlags.CompareName, 0))
                         {
-                            return;
-                        }
+                            if (openDB == null)
+                            {
+                                return;
+                            }
 
-                        loadMyStuff(openDB, friendlyName, dict);
+                            loadMyStuff(openDB, friendlyName, dict);
+                        }
+                    }
+                }
+                else
+                {
+                    Dictionary<string, int> appDict = localDict[appNumber];
+                    if (appDict.Count == 0)
+                    {
+                        // the current program hasn't be loaded yet
+                        // load all this program's records from the database
+                        using (openDB = local_db.Open(CeDbOpenFlags.CompareName, 0))
+                        {
+                            if (openDB == null)
+                            {
+                                return;
+                            }
+
+                            loadMyStuff(openDB, friendlyName, appDict);
+                        }
                     }
                 }
             }
-            else
+            catch
             {
-                Dictionary<string, int> appDict = localDict[appNumber];
-                if (appDict.Count == 0)
-                {
-                    // the current program hasn't be loaded yet
-                    // load all this program's records from the database
-                    using (openDB = local_db.Open(CeDbOpenFlags.CompareName, 0))
-                    {
-                        if (openDB == null)
-                        {
-                            return;
-                        }
-
-                        loadMyStuff(openDB, friendlyName, appDict);
-                    }
-                }
+                ReleaseAppId();
+                throw;
             }
         }
 
@@ -2224,6 +2235,10 @@ namespace Crestron.SimplSharp.CrestronDataStore
                 {
                     friendly.Insert(0, Convert.ToString(LEkey.GetValue("FriendName", "Program" + appNumber)));
                     LEkey.Close();
+                }
+                else
+                {
+                    friendly.Append("Program" + appNumber.ToString());
                 }
             }
             catch

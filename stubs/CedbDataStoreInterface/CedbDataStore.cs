@@ -15,7 +15,6 @@ namespace Crestron.CedbDataStoreInterface
     /// <summary>O_Create: the volume's file is made when it is missing.</summary>
     public enum FileFlags { O_Create }
 
-    /// <summary>CompareName: the cursor moves on to the next record with each Read.</summary>
     public enum CeDbOpenFlags { None, CompareName }
 
     public class CedbDataStoreVolume : IDisposable
@@ -165,7 +164,7 @@ namespace Crestron.CedbDataStoreInterface
         public CeDbRecordSet Open(CeDbOpenFlags flags, int sortOrder)
         {
             CedbDataStoreTable table = Table;
-            return table == null ? null : new CeDbRecordSet(_volume, table, flags == CeDbOpenFlags.CompareName);
+            return table == null ? null : new CeDbRecordSet(_volume, table);
         }
     }
 
@@ -297,15 +296,13 @@ namespace Crestron.CedbDataStoreInterface
     {
         private const int End = int.MaxValue;
         private readonly CedbDataStoreVolume _volume;
-        private readonly bool _moveOnRead;
         private List<CedbDataStoreRecord> _records;
         private int _at;
 
-        internal CeDbRecordSet(CedbDataStoreVolume volume, CedbDataStoreTable table, bool moveOnRead)
+        internal CeDbRecordSet(CedbDataStoreVolume volume, CedbDataStoreTable table)
         {
             _volume = volume;
             _records = table.Records;
-            _moveOnRead = moveOnRead;
         }
 
         private List<CedbDataStoreRecord> Records
@@ -350,8 +347,6 @@ namespace Crestron.CedbDataStoreInterface
                 CedbDataStoreRecord record = Records.Find(r => r.Id == _at);
                 if (record == null)
                     return new CedbDataStoreRecord();
-                if (_moveOnRead)
-                    MoveNext();
                 return record.Copy(record.Id);
             }
         }
