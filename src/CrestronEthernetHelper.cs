@@ -523,7 +523,7 @@ namespace Crestron.SimplSharp
 
 						var maskBytes = GetBytesFromAddress(address, prefix);
 						var top = maskBytes.Length == 4 ? BitConverter.ToUInt32(maskBytes, 0) : BitConverter.ToUInt64(maskBytes, 0);
-						mask[0] = Endian.SwapUInt64(top);
+						mask[0] = maskBytes.Length == 4 ? Endian.SwapUInt32((uint)top) : Endian.SwapUInt64(top);
 						if (!only64) {
 							var bottom = BitConverter.ToUInt64(maskBytes, maskLength);
 							mask[1] = Endian.SwapUInt64(bottom);
