@@ -1182,7 +1182,7 @@ namespace Crestron.SimplSharp {
 
       internal int DoCommand(FTCCmdRequest cmdRequest) {
          CheckIfDisposed();
-         int rv = 0;
+         int rv = -1;
          try {
             if ((InitialParametersClass.m_FirmwareVersionAsVersion >= minAllStaticCallbacksFirmware) && (!InitialParametersClass.IsRunningOnMonoOrDotNet())) {
                rv = DoCmd( responseStreamCallBackPtr, this, requestStreamCallBackPtr, this, responseCallBackPtr, _headerStream, cmdRequest);
