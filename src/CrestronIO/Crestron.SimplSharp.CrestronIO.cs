@@ -142,8 +142,19 @@ namespace Crestron.SimplSharp.CrestronIO
 		/// <param name="path">String</param>
 		/// <param name="append">Boolean</param>
 		/// <param name="encoding">System.Text.Encoding</param>
-		public StreamWriter(string path, bool append, System.Text.Encoding encoding) : this(new FileStream(path, append ? FileMode.Append : FileMode.Create, FileAccess.Write), encoding)
+		public StreamWriter(string path, bool append, System.Text.Encoding encoding)
 		{
+			Stream fileStream = new FileStream(path, append ? FileMode.Append : FileMode.Create, FileAccess.Write);
+			try
+			{
+				_streamWriter = new System.IO.StreamWriter(fileStream.GetSystemStream(), encoding);
+				_stream = fileStream;
+			}
+			catch (Exception e)
+			{
+				fileStream.Dispose();
+				throw e.LogAndProcessException("Unable to create StreamWriter for '{0}'", fileStream.GetType().ToString());
+			}
 		}
 
 		/// <summary>
@@ -153,8 +164,19 @@ namespace Crestron.SimplSharp.CrestronIO
 		/// <param name="append">Boolean</param>
 		/// <param name="encoding">System.Text.Encoding</param>
 		/// <param name="bufferSize">Int32</param>
-		public StreamWriter(string path, bool append, System.Text.Encoding encoding, int bufferSize) : this(new FileStream(path, append ? FileMode.Append : FileMode.Create, FileAccess.Write), encoding, bufferSize)
+		public StreamWriter(string path, bool append, System.Text.Encoding encoding, int bufferSize)
 		{
+			Stream fileStream = new FileStream(path, append ? FileMode.Append : FileMode.Create, FileAccess.Write);
+			try
+			{
+				_streamWriter = new System.IO.StreamWriter(fileStream.GetSystemStream(), encoding, bufferSize);
+				_stream = fileStream;
+			}
+			catch (Exception e)
+			{
+				fileStream.Dispose();
+				throw e.LogAndProcessException("Unable to create StreamWriter for '{0}'", fileStream.GetType().ToString());
+			}
 		}
 
 		/// <summary>
