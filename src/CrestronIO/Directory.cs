@@ -202,7 +202,7 @@ namespace Crestron.SimplSharp.CrestronIO
                 if (!Program0HiddenDirAndFileSystemHandling.IsDirHidden(sourceDirectoryName) && !Program0HiddenDirAndFileSystemHandling.IsDirHidden(destDirectoryName))
                 {
                     //check for directory whitelist
-                    if (Program0HiddenDirAndFileSystemHandling.IsAddDeleteDirectoryOperationPermitted(sourceDirectoryName))
+                    if (Program0HiddenDirAndFileSystemHandling.IsAddDeleteDirectoryOperationPermitted(sourceDirectoryName) && Program0HiddenDirAndFileSystemHandling.IsAddDeleteDirectoryOperationPermitted(destDirName))
                         System.IO.Directory.Move(sourceDirName, destDirName);
                     else
                         throw new UnauthorizedAccessException();
