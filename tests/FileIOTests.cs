@@ -81,6 +81,10 @@ namespace SimplSharpCore.Tests
                 stream.Seek(3, SeekOrigin.Begin);
                 Assert.Equal('a', stream.ReadByte());
             }
+            using (var stream = new FileInfo(At("info/f.txt")).Create())
+                Assert.Equal(0, stream.Length);
+            using (var writer = file.CreateText())
+                writer.Write("abc");
 
             var copy = file.CopyTo(At("info/g.txt"));
             Assert.True(copy.Exists);

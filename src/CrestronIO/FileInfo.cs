@@ -428,7 +428,7 @@ namespace Crestron.SimplSharp.CrestronIO
 		//     A new file.
 		public FileStream Create()
 		{
-			return new FileStream(this._fileInfo.FullName, FileMode.CreateNew);
+			return new FileStream(this._fileInfo.FullName, FileMode.Create);
 		}
 		// Summary:
 		//     Creates a Crestron.SimplSharp.CrestronIO.StreamWriter that writes a new text file.
