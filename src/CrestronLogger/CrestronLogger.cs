@@ -102,6 +102,8 @@ namespace Crestron.SimplSharp.CrestronLogger
                     RegistryKey key = null; 
                     try
                     {
+                        if (regLocation == null)
+                            regLocation = string.Format("Crestron\\Start\\LogicEngine\\App{0:00}", InitialParametersClass.ApplicationNumber);
                         key = Registry.LocalMachine.OpenSubKey(regLocation, true);
                         if (key != null)
                             key.SetValue("LoggerBufferSize", value_In_Bytes);
@@ -143,6 +145,8 @@ namespace Crestron.SimplSharp.CrestronLogger
                     RegistryKey key = null; 
                     try 
                     { 
+                        if (regLocation == null)
+                            regLocation = string.Format("Crestron\\Start\\LogicEngine\\App{0:00}", InitialParametersClass.ApplicationNumber);
                         key = Registry.LocalMachine.OpenSubKey(regLocation, true);
                         if (key != null)
                             key.SetValue("LoggerNumBackupLogs", m_LoggerNumBackupLogs);
@@ -737,6 +741,9 @@ namespace Crestron.SimplSharp.CrestronLogger
                                 if (InitialParametersClass.IsShowExtraDevEnabled)
                                     ErrorLog.Exception("CrestronLogger.Flush():", e);
                                 success = false;
+                                MemoryLock.WaitOne();
+                                InternalMemory.Insert(0, writeText);
+                                MemoryLock.ReleaseMutex();
                             }
                             finally
                             {
