@@ -177,18 +177,21 @@ namespace Crestron.SimplSharp
             {
                 while (b_object_queued == false)
                 {
+                    elapsedTimeBooleanValue = !queue_can_accept_elements_event.WaitOne((int)remaining_time, false);
+
+                    if (elapsedTimeBooleanValue == true) return false; //elapsed time has been reached.
+                    
+                    remaining_time = INFINITE_TIMEOUT - sw.ElapsedMilliseconds;
+                    if (remaining_time <= 0L) return false; // if we have taken as much time as allowed
+
                     elapsedTimeBooleanValue = !lock_can_be_obtained_event.WaitOne((int)remaining_time, false);
 
                     if (elapsedTimeBooleanValue == true) return false; //elapsed time has been reached.
 
                     b_try_to_clean_up = true; // it's possible we will get some waits/resets below.
-                    
+
                     remaining_time = INFINITE_TIMEOUT - sw.ElapsedMilliseconds;
                     if (remaining_time <= 0L) return false; // if we have taken as much time as allowed
-
-                    elapsedTimeBooleanValue = !queue_can_accept_elements_event.WaitOne((int)remaining_time, false);                    
-
-                    if (elapsedTimeBooleanValue == true) return false; //elapsed time has been reached.
 
                     if (_criticalSection.TryEnter())
                     {
@@ -203,6 +206,11 @@ namespace Crestron.SimplSharp
                             _criticalSection.Leave();
                             lock_can_be_obtained_event.Set();
                         }
+                    }
+                    else
+                    {
+                        b_try_to_clean_up = false;
+                        lock_can_be_obtained_event.Set();
                     }
 
                     remaining_time = INFINITE_TIMEOUT - sw.ElapsedMilliseconds;
@@ -231,18 +239,21 @@ namespace Crestron.SimplSharp
         {
             var bObjectDequeued = false;
             objectDequeued = default(T);
-            queue_has_elements_remaining_event.WaitOne();
-
-            try
+            while (bObjectDequeued == false)
             {
-                _criticalSection.Enter();
-                lock_can_be_obtained_event.Reset();
-                objectDequeued = remove(out bObjectDequeued);
-            }
-            finally
-			{
-                _criticalSection.Leave();
-                lock_can_be_obtained_event.Set();
+                queue_has_elements_remaining_event.WaitOne();
+
+                try
+                {
+                    _criticalSection.Enter();
+                    lock_can_be_obtained_event.Reset();
+                    objectDequeued = remove(out bObjectDequeued);
+                }
+                finally
+                {
+                    _criticalSection.Leave();
+                    lock_can_be_obtained_event.Set();
+                }
             }
 
             return bObjectDequeued;          
@@ -301,6 +312,11 @@ namespace Crestron.SimplSharp
                             _criticalSection.Leave();
                             lock_can_be_obtained_event.Set();
                         }
+                    }
+                    else
+                    {
+                        b_try_to_clean_up = false;
+                        lock_can_be_obtained_event.Set();
                     }
 
                     remaining_time = INFINITE_TIMEOUT - sw.ElapsedMilliseconds;
@@ -368,12 +384,28 @@ namespace Crestron.SimplSharp
 
         public IEnumerator<T> GetEnumerator()
         {
-            return queue.GetEnumerator();
+            try
+            {
+                _criticalSection.Enter();
+                return new List<T>(queue).GetEnumerator();
+            }
+            finally
+            {
+                _criticalSection.Leave();
+            }
         }
 
         public void CopyTo(T[] array, int index)
         {
-            queue.CopyTo(array, index);
+            try
+            {
+                _criticalSection.Enter();
+                queue.CopyTo(array, index);
+            }
+            finally
+            {
+                _criticalSection.Leave();
+            }
         }
 
         public void Clear()
@@ -399,11 +431,14 @@ namespace Crestron.SimplSharp
         public void Dispose()
         {
             _criticalSection.Dispose();
+            lock_can_be_obtained_event.Close();
+            queue_has_elements_remaining_event.Close();
+            queue_can_accept_elements_event.Close();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return queue.GetEnumerator();
+            return GetEnumerator();
         }
     }
 

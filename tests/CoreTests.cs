@@ -105,6 +105,15 @@ namespace SimplSharpCore.Tests
             queue.Enqueue(8);
             queue.Clear();
             Assert.True(queue.IsEmpty);
+            queue.Enqueue(1);
+            queue.Enqueue(2);
+            bool queued = false;
+            var waiting = new Thread(() => queued = queue.Enqueue(3, 5000));
+            waiting.Start();
+            Thread.Sleep(50);
+            Assert.True(queue.Dequeue(2000, out got));
+            waiting.Join();
+            Assert.True(queued);
 
             var objects = new CrestronQueue();
             objects.Enqueue("a");
