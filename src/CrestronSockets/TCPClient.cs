@@ -455,15 +455,14 @@ namespace Crestron.SimplSharp.CrestronSockets
             {
                 // Closing the socket is what ends a blocked Read or Send, or a pending BeginRead
                 // or BeginWrite. That operation then fails and runs its own cleanup.
-                pCurClient.m_pTCPClientSocket.Disconnect();
-                // Status is set to NO_CONNECT before the handler runs, so the handler sees the
-                // disconnected state. When the interrupted call unwinds, DisconnectFromServer
-                // returns early.
-                pCurClient.m_eSocketStatus = SocketStatus.SOCKET_STATUS_NO_CONNECT;
-                pCurClient.CallSocketStatusChange();
                 // Records that the timer closed the connection. DisconnectFromServer checks this
                 // before closing the socket itself.
                 pCurClient.m_bSocketTimedout = true;
+                pCurClient.m_pTCPClientSocket.Disconnect();
+                // DisconnectFromServer sets NO_CONNECT before the handler runs, resets the local
+                // endpoint and clears DS memory. When the interrupted call unwinds, its own
+                // DisconnectFromServer returns early.
+                pCurClient.DisconnectFromServer();
             }
             else ErrorLog.Error(" Client is null TCP client socket timer function. \r\n");
         }
