@@ -723,7 +723,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                 {
                     Logger.Exception("TCPServerConnectFunctionCallback", ex);
                 }
-                callbackObject.m_iClientIndex = 0;
+                clientIndexForParticularServer = 0;
                 rescheduleAccept = 2;
             }
             finally
@@ -3075,6 +3075,15 @@ namespace Crestron.SimplSharp.CrestronSockets
                 m_pConnectedSocketListCriticalSection.Enter();
                 if (ConnectedSocketList.Count != 0)
                 {
+                    foreach (KeyValuePair<UInt32, ActiveSocket> pair in ConnectedSocketList)
+                    {
+                        if (pair.Value.m_SocketTimeOutTimer != null)
+                        {
+                            pair.Value.m_SocketTimeOutTimer.Dispose();
+                        }
+                        m_InternalSockedIdClass.ReleaseSocketId(pair.Key);
+                        UpdateDSMemoryRegion(pair.Value.m_iSocketReportingIndexForConsoleCommand, null, SocketStatus.SOCKET_STATUS_NO_CONNECT, CrestronEnvironment.GetLocalTime(), pair.Value.eEthernetAdapter);
+                    }
                     ConnectedSocketList.Clear();
                 }
             }
