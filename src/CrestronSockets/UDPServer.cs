@@ -28,8 +28,7 @@ namespace Crestron.SimplSharp.CrestronSockets
         /// <summary>
         /// Address string given at construction or by the last EnableUDPServer call. It is reused
         /// by the parameterless EnableUDPServer and by GetUdpEndPoint to choose the IPv4 or IPv6
-        /// receive endpoint. DisableUDPServer and HandleLinkLoss also parse it to remove the port
-        /// mapping.
+        /// receive endpoint.
         /// </summary>
         String m_sAddressToAcceptConnectionFrom;
         /// <summary>
@@ -139,6 +138,11 @@ namespace Crestron.SimplSharp.CrestronSockets
         /// removed twice.
         /// </summary>
         private bool m_bOpenedPortOnWanSide;
+        /// <summary>
+        /// Parsed address used when the port mapping was opened; DisableUDPServer and
+        /// HandleLinkLoss remove the mapping with it.
+        /// </summary>
+        private IPAddress m_oPortMappingAddress;
         /// <summary>
         /// Port number the UDP server is connected to. If the UDP server object was not specified a port number during creation.
         /// Or after instantiating the server object, the port number will be set to 0.
@@ -693,9 +697,8 @@ namespace Crestron.SimplSharp.CrestronSockets
                     return eErrorToReturn;
                 }
 
-                // The address field is updated because the parameterless EnableUDPServer,
-                // GetUdpEndPoint and the port-mapping removal in DisableUDPServer and
-                // HandleLinkLoss all read it later.
+                // The address field is updated because the parameterless EnableUDPServer and
+                // GetUdpEndPoint read it later.
                 if (String.Compare(addressToAcceptConnectionFrom, m_sAddressToAcceptConnectionFrom) != 0)
                 {
                     this.m_sAddressToAcceptConnectionFrom = addressToAcceptConnectionFrom;
@@ -752,6 +755,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                             // The result is remembered so that DisableUDPServer and HandleLinkLoss
                             // remove only a mapping that was actually opened.
                             m_bOpenedPortOnWanSide = AddPortMapping(tempIPAddress, this.m_iPortNumber);
+                            m_oPortMappingAddress = tempIPAddress;
 
                         }
                     }
@@ -942,14 +946,13 @@ namespace Crestron.SimplSharp.CrestronSockets
 		public SocketErrorCodes DisableUDPServer()
 		{
             // Mapping removal comes before the status check, so a mapping is released even when
-            // the server is no longer connected, for example after a timeout. If the stored
-            // address does not parse, the notice is logged and the flag stays set.
+            // the server is no longer connected, for example after a timeout. If the removal
+            // throws, the notice is logged and the flag stays set.
             if (m_bOpenedPortOnWanSide)
             {
                 try
                 {
-                    System.Net.IPAddress tempIPAddress = IPAddress.Parse(m_sAddressToAcceptConnectionFrom);
-                    RemovePortMapping(tempIPAddress, m_iPortNumber);
+                    RemovePortMapping(m_oPortMappingAddress, m_iPortNumber);
                     m_bOpenedPortOnWanSide = false;
                 }
                 catch (Exception ex)
@@ -957,10 +960,15 @@ namespace Crestron.SimplSharp.CrestronSockets
                     ErrorLog.Notice(string.Format("Unable to close port {0} : {1}", m_iPortNumber, ex.ToString()));
                 }
             }
-			// Everything after this point runs only when connected. Calling DisableUDPServer a
-			// second time returns SOCKET_NOT_CONNECTED without touching the timer or m_UDPServer.
+			// When not connected, any remaining timer and connection are released and
+			// SOCKET_NOT_CONNECTED is returned.
 			if (m_eSocketStatus !=  SocketStatus.SOCKET_STATUS_CONNECTED)
 			{
+                if ((m_SocketTimeOutTimer != null) && (m_SocketTimeOutTimer.Disposed == false))
+                    m_SocketTimeOutTimer.Dispose();
+                if ((m_bSocketTimedout == false) && (m_UDPServer != null))
+                    m_UDPServer.DisableServerConnection();
+                m_UDPServer = null;
                 return SocketErrorCodes.SOCKET_NOT_CONNECTED;
 			}
 
@@ -1306,7 +1314,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                     default:
                         break;
                 }
-                if ((netMasks != null) && (netMasks.Count == 0))
+                if ((netMasks != null) && (netMasks.Count != 0))
                 {
 
                     // CheckForSubnetMatch compares the sender with the adapter's addresses and
@@ -2520,7 +2528,7 @@ namespace Crestron.SimplSharp.CrestronSockets
             m_eSocketStatus = SocketStatus.SOCKET_STATUS_LINK_LOST;
             if (m_bOpenedPortOnWanSide)
             {
-                System.Net.IPAddress tempIPAddress = System.Net.IPAddress.Parse(m_sAddressToAcceptConnectionFrom);
+                System.Net.IPAddress tempIPAddress = m_oPortMappingAddress;
                 RemovePortMapping(tempIPAddress, m_iPortNumber);
                 m_bOpenedPortOnWanSide = false;
             }
