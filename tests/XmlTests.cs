@@ -251,6 +251,8 @@ namespace SimplSharpCore.Tests
             CrestronXMLSerialization.SerializeObject(file, value);
             CrestronXMLSerialization.SerializeObject(file, new Reading { Name = "again", Value = 2 });
             Assert.Equal("again", CrestronXMLSerialization.DeSerializeObject<Reading>(file).Name);
+            Assert.Throws<InvalidOperationException>(() => CrestronXMLSerialization.SerializeObject(file, Tuple.Create(1, 2)));
+            Assert.Equal("again", CrestronXMLSerialization.DeSerializeObject<Reading>(file).Name);
 
             var ns = new CrestronXmlSerializerNamespaces();
             ns.Add("r", "urn:reading");

@@ -19,17 +19,25 @@ namespace Crestron.SimplSharp.CrestronXml.Serialization
 				throw new ArgumentNullException("objectToSerialize");
 			}
 			
-			// We need to delete the file since StreamWriter and FileStream does not overwrite
-			if (Crestron.SimplSharp.CrestronIO.File.Exists(filename))
-			{
-				Crestron.SimplSharp.CrestronIO.File.Delete(filename);
-			}
-
 			try
 			{
+				byte[] data;
+				using (System.IO.MemoryStream buffer = new System.IO.MemoryStream())
+				{
+					XmlSerializer xmlSerializer = new XmlSerializer(objectToSerialize.GetType());
+					xmlSerializer.Serialize(buffer, objectToSerialize);
+					data = buffer.ToArray();
+				}
+
+				// We need to delete the file since StreamWriter and FileStream does not overwrite
+				if (Crestron.SimplSharp.CrestronIO.File.Exists(filename))
+				{
+					Crestron.SimplSharp.CrestronIO.File.Delete(filename);
+				}
+
 				using (Crestron.SimplSharp.CrestronIO.FileStream writer = new Crestron.SimplSharp.CrestronIO.FileStream(filename, Crestron.SimplSharp.CrestronIO.FileAccess.Write))
 				{
-					CrestronXMLSerialization.SerializeObject(writer, objectToSerialize);
+					writer.InternalStream.Write(data, 0, data.Length);
 				}
 			}
 			catch(InvalidOperationException ioe)
