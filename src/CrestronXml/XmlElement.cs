@@ -317,7 +317,8 @@ namespace Crestron.SimplSharp.CrestronXml
                 return null;
             }
 
-            return new XmlAttribute(((System.Xml.XmlElement)_xmlnode).RemoveAttributeNode((System.Xml.XmlAttribute)oldAttr._xmlnode));
+            System.Xml.XmlAttribute removed = ((System.Xml.XmlElement)_xmlnode).RemoveAttributeNode((System.Xml.XmlAttribute)oldAttr._xmlnode);
+            return removed == null ? null : new XmlAttribute(removed);
         }
         /// <summary>
         /// Removes the XmlAttribute with the specified LocalName and NamespaceURI.
@@ -327,7 +328,8 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                return new XmlAttribute(((System.Xml.XmlElement)_xmlnode).RemoveAttributeNode(localName, namespaceUri));
+                System.Xml.XmlAttribute removed = ((System.Xml.XmlElement)_xmlnode).RemoveAttributeNode(localName, namespaceUri);
+                return removed == null ? null : new XmlAttribute(removed);
             }
             catch (Exception e) { throw e.LogAndProcessException("Unable to remove attribute"); }
         }
