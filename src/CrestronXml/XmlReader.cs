@@ -85,7 +85,7 @@ namespace Crestron.SimplSharp.CrestronXml
             }
             catch (Exception e)
             {
-                throw e.LogAndProcessException("Unable to create xmlReader for '{0}'", (str.Length > 200) ? str.Substring(0, 200) : str);
+                throw e.LogAndProcessException("Unable to create xmlReader for '{0}'", (str != null && str.Length > 200) ? str.Substring(0, 200) : str);
             }
         }
 
@@ -97,7 +97,7 @@ namespace Crestron.SimplSharp.CrestronXml
             }
             catch (Exception e)
             {
-                throw e.LogAndProcessException("Unable to create xmlReader for '{0}' and settings.", (str.Length > 200) ? str.Substring(0, 200) : str);
+                throw e.LogAndProcessException("Unable to create xmlReader for '{0}' and settings.", (str != null && str.Length > 200) ? str.Substring(0, 200) : str);
             }
         }
 
