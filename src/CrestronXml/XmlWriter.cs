@@ -335,7 +335,7 @@ public class XmlWriter : IDisposable
             }
             catch (Exception e)
             {
-                throw e.LogAndProcessException ("Unable to WriteAttributeString for '{0}' and '{1}'", name, value.Length > 200 ? value.Substring(0, 200) : value);
+                throw e.LogAndProcessException ("Unable to WriteAttributeString for '{0}' and '{1}'", name, value != null && value.Length > 200 ? value.Substring(0, 200) : value);
             }
         }
 
@@ -347,7 +347,7 @@ public class XmlWriter : IDisposable
             }
             catch (Exception e)
             {
-                throw e.LogAndProcessException ("Unable to WriteAttributeString for '{0}' and '{1}' and namespace.", name, value.Length > 200 ? value.Substring(0, 200) : value);
+                throw e.LogAndProcessException ("Unable to WriteAttributeString for '{0}' and '{1}' and namespace.", name, value != null && value.Length > 200 ? value.Substring(0, 200) : value);
             }
         }
 
@@ -359,7 +359,7 @@ public class XmlWriter : IDisposable
             }
             catch (Exception e)
             {
-                throw e.LogAndProcessException ("Unable to WriteAttributeString for '{0}' and '{1}' and namespace and prefix {2}.", name, value.Length > 200 ? value.Substring(0, 200) : value, prefix);
+                throw e.LogAndProcessException ("Unable to WriteAttributeString for '{0}' and '{1}' and namespace and prefix {2}.", name, value != null && value.Length > 200 ? value.Substring(0, 200) : value, prefix);
             }
         }
 
@@ -395,7 +395,7 @@ public class XmlWriter : IDisposable
             }
             catch (Exception e)
             {
-                throw e.LogAndProcessException ("Unable to WriteCData for '{0}'.", text.Length > 200 ? text.Substring(0, 200) : text);
+                throw e.LogAndProcessException ("Unable to WriteCData for '{0}'.", text != null && text.Length > 200 ? text.Substring(0, 200) : text);
             }
         }
 
@@ -431,7 +431,7 @@ public class XmlWriter : IDisposable
             }
             catch (Exception e)
             {
-                throw e.LogAndProcessException ("Unable to WriteComment for '{0}'.", text.Length > 200 ? text.Substring(0, 200) : text);
+                throw e.LogAndProcessException ("Unable to WriteComment for '{0}'.", text != null && text.Length > 200 ? text.Substring(0, 200) : text);
             }
         }
 
@@ -455,7 +455,7 @@ public class XmlWriter : IDisposable
             }
             catch (Exception e)
             {
-                throw e.LogAndProcessException ("Unable to WriteElementString for '{0}' and '{1}'", name, value.Length > 200 ? value.Substring(0, 200) : value);
+                throw e.LogAndProcessException ("Unable to WriteElementString for '{0}' and '{1}'", name, value != null && value.Length > 200 ? value.Substring(0, 200) : value);
             }
         }
 
@@ -467,7 +467,7 @@ public class XmlWriter : IDisposable
             }
             catch (Exception e)
             {
-                throw e.LogAndProcessException ("Unable to WriteElementString for '{0}' and '{1}' and namespace.", name, value.Length > 200 ? value.Substring(0, 200) : value);
+                throw e.LogAndProcessException ("Unable to WriteElementString for '{0}' and '{1}' and namespace.", name, value != null && value.Length > 200 ? value.Substring(0, 200) : value);
             }
         }
 
@@ -479,7 +479,7 @@ public class XmlWriter : IDisposable
             }
             catch (Exception e)
             {
-                throw e.LogAndProcessException ("Unable to WriteElementString for '{0}' and '{1}' and namespace and prefix {2}.", name, value.Length > 200 ? value.Substring(0, 200) : value, prefix);
+                throw e.LogAndProcessException ("Unable to WriteElementString for '{0}' and '{1}' and namespace and prefix {2}.", name, value != null && value.Length > 200 ? value.Substring(0, 200) : value, prefix);
             }
         }
 
@@ -731,7 +731,7 @@ public class XmlWriter : IDisposable
             }
             catch (Exception e)
             {
-                throw e.LogAndProcessException ("Unable to WriteString for '{0}'", text.Length > 200 ? text.Substring(0, 200) : text);
+                throw e.LogAndProcessException ("Unable to WriteString for '{0}'", text != null && text.Length > 200 ? text.Substring(0, 200) : text);
             }
         }
 
