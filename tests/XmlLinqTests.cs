@@ -101,6 +101,7 @@ namespace SimplSharpCore.Tests
             Assert.Equal("<rooms xmlns=\"urn:rooms\"><room id=\"1\"><!--first-->2.5<count xmlns=\"\">7</count>named</room></rooms>",
                 root.ToString(SaveOptions.DisableFormatting));
             Assert.Null((int?)root.Element("missing"));
+            Assert.Equal("2026-12-18T10:00:00.0000000Z", ((DateTime)new XElement("at", "2026-12-18T10:00:00Z")).ToString("o"));
         }
 
         [Fact]

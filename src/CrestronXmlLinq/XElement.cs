@@ -662,7 +662,7 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
 				    throw new System.ArgumentNullException ("element");
 			    }
 
-			    return System.Convert.ToDateTime (element.Value);
+			    return DateTime.Parse (element.Value, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.RoundtripKind);
             }
             catch (System.Exception ex)
             {
@@ -681,7 +681,7 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
 				    return ((DateTime?)null);
 			    }
 
-			    return System.Convert.ToDateTime (element.Value);
+			    return DateTime.Parse (element.Value, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.RoundtripKind);
             }
             catch (System.Exception ex)
             {
