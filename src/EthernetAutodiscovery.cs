@@ -91,7 +91,21 @@ namespace Crestron.SimplSharp
         /// <summary>
         /// List of the discovered elements
         /// </summary>
-        public static List<AutoDiscoveredDeviceElement> DiscoveredElementsList { get { return m_AutoDiscoveredElementList; } }
+        public static List<AutoDiscoveredDeviceElement> DiscoveredElementsList
+        {
+            get
+            {
+                m_ADOperationCriticalSection.Enter();
+                try
+                {
+                    return new List<AutoDiscoveredDeviceElement>(m_AutoDiscoveredElementList);
+                }
+                finally
+                {
+                    m_ADOperationCriticalSection.Leave();
+                }
+            }
+        }
 
         private static List<AutoDiscoveredDeviceElement> m_AutoDiscoveredElementList = new List<AutoDiscoveredDeviceElement>();
 
