@@ -91,11 +91,9 @@ namespace Crestron.SimplSharp
             finally
             {
                 if (devGroupSyncCCriticalSection != null)
-                    devGroupSyncCCriticalSection.Dispose(); 
-                    devGroupSyncCCriticalSection = null;
+                    devGroupSyncCCriticalSection.Leave();
                 if (sendCCriticalSection != null)
-                    sendCCriticalSection.Dispose();
-                    sendCCriticalSection = null;
+                    sendCCriticalSection.Leave();
             }
             try
             {
@@ -112,8 +110,7 @@ namespace Crestron.SimplSharp
             finally
             {
                 if (ActiveRequestListCCriticalSection != null)
-                    ActiveRequestListCCriticalSection.Dispose(); 
-                    ActiveRequestListCCriticalSection = null;
+                    ActiveRequestListCCriticalSection.Leave();
             }
         }
  
@@ -621,6 +618,7 @@ namespace Crestron.SimplSharp
                         tempStepFinal = step;
                     copyCount = step;
                     byte FinalModeState;
+                    result = true;
                     for (int msgIdx = 0; msgIdx < msgCount; msgIdx++)
                     {
                         if (msgIdx == 0)
@@ -638,7 +636,7 @@ namespace Crestron.SimplSharp
                         }
 
                         int offset = (int)(msgIdx * tempStep);
-                        result = BuildSend_34hPacketToCIP(ipID, serviceType, channel,
+                        result &= BuildSend_34hPacketToCIP(ipID, serviceType, channel,
                             dataToSend, offset, (int)copyCount, encoding, FinalModeState);
                     }
                 }
