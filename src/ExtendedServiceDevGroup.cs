@@ -84,14 +84,10 @@ namespace Crestron.SimplSharp
                 }
                 else if (this.m_pDevices.Count < m_iPostServiceDataQTimeout)
                 {
-                    foreach (ExtendedServiceDevice d in this.m_pDevices.ToList())
+                    if (!this.m_pDevices.Contains(dev))
                     {
-                        if (!d.Equals (dev))
-                        {
-                            this.m_pDevices.Add(dev);
-                            res = true;
-                            break;
-                        }
+                        this.m_pDevices.Add(dev);
+                        res = true;
                     }
                 }
                 else
@@ -293,6 +289,11 @@ namespace Crestron.SimplSharp
             if ((cresnetPacketLen - 4) > (cresdata.Length - 7))
             {
                 Logger.Error(string.Format("ExtendedServiceDevGroup {0} Incoming data cresnet pkt data length invalid: {1}.\r\n", this.ID, cresnetPacketLen - 4));
+            }
+            if (iInboundTextModeASCII == eInboundTextModes.e_InboundTextModeClear ||
+                iInboundTextModeASCII == eInboundTextModes.e_InboundTextModeClearAndEnd)
+            {
+                this.MessageBeingReceived = null;
             }
             MessageBeingReceived += SetString (cresdata, 7, (uint)(cresdata.Length - 7), (eStringEncodingFlags)(int)(rxFlags & 0x1c));
 
