@@ -88,6 +88,10 @@ namespace Crestron.SimplSharp
                     throw new InvalidOperationException ("Connect(): Device not registered with the system yet!");
                 }
             }
+            catch (InvalidOperationException)
+            {
+                throw;
+            }
             catch (Exception e)
             {
                 if (InitialParametersClass.IsShowExtraEnabled)
@@ -99,9 +103,10 @@ namespace Crestron.SimplSharp
 
         internal void UserNotify(ExtendedServiceEventArgs arg)
         {
-            if (this.ec != null)
+            ExtendedServiceReceiveEventHandler handler = this.ec;
+            if (handler != null)
             {
-                this.ec(this, arg);
+                handler(this, arg);
             }
         }
 

@@ -145,15 +145,7 @@ namespace SimplSharpCore.Tests
             Assert.Throws<ArgumentOutOfRangeException>(() => device.Connect(eCrestronExtendedService.NoServiceRegistered));
 
             device.Connect(Strings);
-            InitialParametersClass.IsShowExtraEnabled = true;
-            try
-            {
-                Assert.Contains("is already registered or connected", TestHost.Capture(() => device.Connect(Strings), err: true));
-            }
-            finally
-            {
-                InitialParametersClass.IsShowExtraEnabled = false;
-            }
+            Assert.Contains("is already registered or connected", Assert.Throws<InvalidOperationException>(() => device.Connect(Strings)).Message);
             device.Dispose();
             Assert.Throws<InvalidOperationException>(() => device.Connect(Strings));
         }
