@@ -562,6 +562,21 @@ namespace Crestron.SimplSharp
 			return returnValue;
 		}
 
+		private static bool CallbackAlreadyMade(string subscription, JsonDbCallback callback)
+		{
+			try
+			{
+				_callbackProtection.Enter();
+				Dictionary<JsonDbCallback, SubscriberClass> subscriptionDictionary;
+				return _callbackHandles.TryGetValue(subscription, out subscriptionDictionary) && subscriptionDictionary.ContainsKey(callback);
+			}
+			finally
+			{
+				if (!_callbackProtection.Disposed)
+					_callbackProtection.Leave();
+			}
+		}
+
 		#endregion
 
 		/// <summary>
@@ -720,7 +735,7 @@ namespace Crestron.SimplSharp
 				
 				if (subKeyPtr != IntPtr.Zero)
 				{
-					if (_callbackHandles.ContainsKey(subscription))
+					if (SubscriptionAlreadyMade(subscription))
 					{
 						if (!_multiSupportPresent)
 						{
@@ -730,13 +745,22 @@ namespace Crestron.SimplSharp
 
 						foreach (var callback in callbacks)
 						{
-							if (_callbackHandles[subscription].ContainsKey(callback))
+							if (CallbackAlreadyMade(subscription, callback))
 							{
 								ErrorLog.Error(
 									"{0} callback is already present for subscription '{1}'. No subscriptions will be made.",
 									callbacks.Length == 1 ? "The" : "A", subscription);
 								return eJsonDbResult.FailureDuplicate;
 							}
+						}
+					}
+
+					for (int i = 0; i < callbacks.Length; i++)
+					{
+						if (Array.IndexOf(callbacks, callbacks[i]) != i)
+						{
+							ErrorLog.Error("A callback is specified more than once for subscription '{0}'. No subscriptions will be made.", subscription);
+							return eJsonDbResult.FailureDuplicate;
 						}
 					}
 
@@ -756,6 +780,7 @@ namespace Crestron.SimplSharp
 						}
 
 						subHandle.CallbackHandle.Free();
+						return retVal;
 					}
 				}
 				else
@@ -795,7 +820,7 @@ namespace Crestron.SimplSharp
 
 			if (string.IsNullOrEmpty(subscription)) return eJsonDbResult.FailureInvalidKey;
 
-		    if (!_callbackHandles.ContainsKey(subscription)) return eJsonDbResult.FailureInvalidKey;
+		    if (!SubscriptionAlreadyMade(subscription)) return eJsonDbResult.FailureInvalidKey;
 
 		    IntPtr subKeyPtr = IntPtr.Zero;
 			try
