@@ -57,8 +57,8 @@ namespace Crestron.SimplSharp.Net.Https
         internal static extern int GetDeviceCAList(out IntPtr calist);
 
         /// <summary>
-        /// Releases a list obtained from GetDeviceCAList. SetupDeviceCAStore calls it once the
-        /// list's certificates have been added to a new store.
+        /// Releases a list obtained from GetDeviceCAList. SetupDeviceCAStore calls it once it
+        /// has finished with the list.
         /// </summary>
         [DllImport("libCrestronCert.so", EntryPoint = "CrestronCertificateSet_Free")]
         internal static extern void CrestronCertificateSet_Free(IntPtr calist);
@@ -1986,15 +1986,15 @@ namespace Crestron.SimplSharp.Net.Https
                     // so only the device CAs verify the server from here on.
                     CrestronFileTransferClient.SSL_CTX_set_cert_store(ssl_ctx, pCAStore);
                     ok = true;
-
-                    // The native list is released only after its certificates have been added to
-                    // the store.
-                    HttpsClient.CrestronCertificateSet_Free(pCAList);
                 }
                 else
                 {
                     ErrorLog.Error("SetupDeviceCAStore ERROR: Unable to create a new X509 Store");
                 }
+
+                // The native list is released once its certificates have been added to the
+                // store, or when no store could be made.
+                HttpsClient.CrestronCertificateSet_Free(pCAList);
             }
             else
             {
@@ -2853,6 +2853,7 @@ namespace Crestron.SimplSharp.Net.Https
             {
                 // Any failure while setting up is logged and reported as THREAD_ERROR.
                 success = DISPATCHASYNC_ERROR.THREAD_ERROR;
+                ProcessBusy = false;
                 ErrorLog.Error("BeginGetRequestStreamHttps Error: " + e.ToString());
             }
 
