@@ -9,10 +9,8 @@ namespace Crestron.SimplSharp
     public static class RemoteSysLogging
     {
         private static uint m_appNumber = 0;
-        private static DateTime m_CurrentTime;
         internal static bool m_bRsysLogEnabled = false;
         internal static bool m_bRsysLogConnected = false;
-        private static string m_sTimeStamp;
 
         ///<summary>
         /// not called by user
@@ -47,9 +45,9 @@ namespace Crestron.SimplSharp
         /// <param name="logMsg">logMsg</param>
         private static string BuildLogMsg(string errorLevel, string logMsg)
         {
-            m_CurrentTime = CrestronEnvironment.GetLocalTime();
-            m_sTimeStamp = string.Format("{0:d4}-{1:d2}-{2:d2} {3:d2}:{4:d2}:{5:d2}", m_CurrentTime.Year, m_CurrentTime.Month, m_CurrentTime.Day, m_CurrentTime.Hour, m_CurrentTime.Minute, m_CurrentTime.Second);
-            return string.Format("{0}: [App{1:d2}] # {2} # {3}", errorLevel, m_appNumber, m_sTimeStamp, logMsg);
+            DateTime currentTime = CrestronEnvironment.GetLocalTime();
+            string sTimeStamp = string.Format("{0:d4}-{1:d2}-{2:d2} {3:d2}:{4:d2}:{5:d2}", currentTime.Year, currentTime.Month, currentTime.Day, currentTime.Hour, currentTime.Minute, currentTime.Second);
+            return string.Format("{0}: [App{1:d2}] # {2} # {3}", errorLevel, m_appNumber, sTimeStamp, logMsg);
         }
 
         /// <summary>
