@@ -115,6 +115,10 @@ namespace Crestron.SimplSharp.Reporting.Objects
 
                     public void Clear()
                     {
+                        if (DeviceList == null)
+                        {
+                            DeviceList = new Dictionary<string, T>();
+                        }
                         DeviceList[_deviceUuid] = default(T);
                     }
                 }
