@@ -540,7 +540,7 @@ namespace Crestron.SimplSharp.CrestronIO
 			Program0HiddenDirAndFileSystemHandling.AdjustPathForMono(ref destDirName);
 			try
 			{
-				if (!Program0HiddenDirAndFileSystemHandling.IsAddDeleteDirectoryOperationPermitted(_diretoryInfo.FullName))
+				if (!Program0HiddenDirAndFileSystemHandling.IsAddDeleteDirectoryOperationPermitted(_diretoryInfo.FullName) || !Program0HiddenDirAndFileSystemHandling.IsAddDeleteDirectoryOperationPermitted(destDirName))
 					throw new System.Security.SecurityException();
 
 				if (!Program0HiddenDirAndFileSystemHandling.IsDirHidden(destDirName))
