@@ -134,7 +134,19 @@ namespace Crestron.SimplSharp.CrestronIO
         /// <param name="path"></param>
         /// <param name="encoding"></param>
         public StreamReader(string path, Encoding encoding)
-            : this(new FileStream(path, FileMode.Open, FileAccess.Read), encoding) { }
+        {
+            Stream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read);
+            try
+            {
+                _streamReader = new System.IO.StreamReader(fileStream.GetSystemStream(), encoding);
+                _stream = fileStream;
+            }
+            catch (Exception ex)
+            {
+                fileStream.Dispose();
+                throw ex.LogAndProcessException("Unable to create StreamReader for '{0}'", fileStream.GetType().ToString());
+            }
+        }
 
         /// <summary>
         ///  Initializes a new instance of the StreamReader class for the specified stream, with the specified character encoding and byte order mark detection option.
@@ -164,7 +176,19 @@ namespace Crestron.SimplSharp.CrestronIO
         /// <param name="encoding"></param>
         /// <param name="detectEncodingFromByteOrderMarks"></param>
         public StreamReader(string path, Encoding encoding, bool detectEncodingFromByteOrderMarks)
-            : this(new FileStream(path, FileMode.Open, FileAccess.Read), encoding, detectEncodingFromByteOrderMarks) { }
+        {
+            Stream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read);
+            try
+            {
+                _streamReader = new System.IO.StreamReader(fileStream.GetSystemStream(), encoding, detectEncodingFromByteOrderMarks);
+                _stream = fileStream;
+            }
+            catch (Exception ex)
+            {
+                fileStream.Dispose();
+                throw ex.LogAndProcessException("Unable to create StreamReader for '{0}'", fileStream.GetType().ToString());
+            }
+        }
 
         /// <summary>
         /// Initializes a new instance of the StreamReader class for the specified stream, with the specified character encoding, byte order mark detection option, and buffer size
@@ -197,7 +221,19 @@ namespace Crestron.SimplSharp.CrestronIO
         /// <param name="detectEncodingFromByteOrderMarks"></param>
         /// <param name="bufferSize"></param>
         public StreamReader(string path, Encoding encoding, bool detectEncodingFromByteOrderMarks, int bufferSize)
-            : this(new FileStream(path, FileMode.Open, FileAccess.Read), encoding, detectEncodingFromByteOrderMarks, bufferSize) { }
+        {
+            Stream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read);
+            try
+            {
+                _streamReader = new System.IO.StreamReader(fileStream.GetSystemStream(), encoding, detectEncodingFromByteOrderMarks, bufferSize);
+                _stream = fileStream;
+            }
+            catch (Exception ex)
+            {
+                fileStream.Dispose();
+                throw ex.LogAndProcessException("Unable to create StreamReader for '{0}'", fileStream.GetType().ToString());
+            }
+        }
 
         /// <summary>
         /// Runs only when the reader was never disposed. It calls Dispose(false), which clears the
