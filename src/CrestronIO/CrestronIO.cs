@@ -89,9 +89,19 @@ namespace Crestron.SimplSharp.CrestronIO
 		{
 		}
         public BinaryWriter(string filename, System.Text.Encoding encoding)
-            : this(new FileStream(filename, FileMode.Create, FileAccess.Write), encoding)
-		{
-		}
+        {
+            Stream fileStream = new FileStream(filename, FileMode.Create, FileAccess.Write);
+            try
+            {
+                _binaryWriter = new SystemBinaryWriter(fileStream.GetSystemStream(), encoding);
+                _stream = fileStream;
+            }
+            catch (Exception e)
+            {
+                fileStream.Dispose();
+                throw e.LogAndProcessException("Unable to create BinaryWriter for '{0}'", fileStream.GetType().ToString());
+            }
+        }
 
 		/// <summary>
 		/// Returns the Stream given at construction. If that field is null, a new MemoryStream
@@ -486,8 +496,18 @@ namespace Crestron.SimplSharp.CrestronIO
         }
 
         public BinaryReader(string fileName, System.Text.Encoding encoding)
-            : this(new FileStream(fileName, FileMode.Open, FileAccess.Read), encoding)
         {
+            Stream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
+            try
+            {
+                _binaryReader = new SystemBinaryReader(fileStream.GetSystemStream(), encoding);
+                _stream = fileStream;
+            }
+            catch (Exception e)
+            {
+                fileStream.Dispose();
+                throw e.LogAndProcessException("Unable to create BinaryReader for '{0}'", fileStream.GetType().ToString());
+            }
         }
 
         /// <summary>
