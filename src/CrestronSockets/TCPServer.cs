@@ -1950,7 +1950,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                 }
                 sock_ret = SocketErrorCodes.SOCKET_NOT_CONNECTED;
             }
-            if ((int)sock_ret == (int)SocketErrorCodes.SOCKET_OK)
+            if (sock_ret == SocketErrorCodes.SOCKET_OK)
                 return SendData(socketIndex, pBufferToSend, numBytesToSend);
             return sock_ret;
         }	
@@ -1980,7 +1980,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                 }
                 sock_ret = SocketErrorCodes.SOCKET_NOT_CONNECTED;
             }
-            if ((int)sock_ret == (int)SocketErrorCodes.SOCKET_OK)
+            if (sock_ret == SocketErrorCodes.SOCKET_OK)
                 return SendDataAsync(socketIndex, pBufferToSend, offset,numBytesToSend, pFunctionCallback);
             return sock_ret;
 
@@ -2025,7 +2025,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                  }
                  sock_ret = SocketErrorCodes.SOCKET_NOT_CONNECTED;
              }
-             if ((int)sock_ret == (int)SocketErrorCodes.SOCKET_OK)
+             if (sock_ret == SocketErrorCodes.SOCKET_OK)
                  return SendDataAsync(socketIndex, pBufferToSend, offset, numBytesToSend, pFunctionCallbackEx, userSpecifiedCallbackObject);
              return sock_ret;
 
@@ -2691,7 +2691,7 @@ namespace Crestron.SimplSharp.CrestronSockets
             {
                 sock_ret = SocketErrorCodes.SOCKET_NOT_CONNECTED;
             }
-            if ((int)sock_ret == (int)SocketErrorCodes.SOCKET_OK)
+            if (sock_ret == SocketErrorCodes.SOCKET_OK)
                 return ReceiveDataAsync(clientIndex, pReceiveCallback);
             return sock_ret;
         }
@@ -2715,7 +2715,7 @@ namespace Crestron.SimplSharp.CrestronSockets
             {
                 sock_ret = SocketErrorCodes.SOCKET_NOT_CONNECTED;
             }
-            if ((int)sock_ret == (int)SocketErrorCodes.SOCKET_OK)
+            if (sock_ret == SocketErrorCodes.SOCKET_OK)
                 return ReceiveDataAsync(clientIndex, pReceiveCallback, userSpecifiedCallbackObject);
             return sock_ret;
 
@@ -3036,7 +3036,7 @@ namespace Crestron.SimplSharp.CrestronSockets
             {
                 sock_ret = SocketErrorCodes.SOCKET_NOT_CONNECTED;
             }
-            if ((int)sock_ret == (int)SocketErrorCodes.SOCKET_OK)
+            if (sock_ret == SocketErrorCodes.SOCKET_OK)
                 return ReceiveData(clientIndex);
             return -1;
         }
