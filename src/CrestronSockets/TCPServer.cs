@@ -1506,7 +1506,7 @@ namespace Crestron.SimplSharp.CrestronSockets
         {
             try
             {
-                if (InitialParametersClass.ApplicationNumber == unchecked((uint)-1))
+                if (InitialParametersClass.ApplicationNumber == UInt32.MaxValue)
                 {
                     return;
                 }
