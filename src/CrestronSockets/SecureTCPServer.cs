@@ -1953,7 +1953,7 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
                 errCode = SocketErrorCodes.SOCKET_NOT_CONNECTED;
             }   
            
-            if(errCode==0)
+            if(errCode==SocketErrorCodes.SOCKET_OK)
             return SendData(clientIndex, pBufferToSend, numBytesToSend);
             else
                 return errCode;
@@ -1986,7 +1986,7 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
             }
 
 
-            if (errCode == 0)
+            if (errCode == SocketErrorCodes.SOCKET_OK)
                 return SendDataAsync(clientIndex, pBufferToSend, offset, numBytesToSend, pFunctionCallback);
             else
                 return errCode;
@@ -2023,7 +2023,7 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
                 errCode = SocketErrorCodes.SOCKET_NOT_CONNECTED;
             }
 
-            if (errCode == 0)
+            if (errCode == SocketErrorCodes.SOCKET_OK)
                 return SendDataAsync(clientIndex, pBufferToSend, offset, numBytesToSend, pFunctionCallbackEx, userSpecifiedCallbackObject);
             else
                 return errCode;
@@ -2636,7 +2636,7 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
                 errCode = SocketErrorCodes.SOCKET_NOT_CONNECTED;
             }   
            
-            if(errCode == 0)
+            if(errCode == SocketErrorCodes.SOCKET_OK)
             return ReceiveDataAsync(clientIndex,pReceiveCallback);
             
             return errCode;
@@ -2655,7 +2655,7 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
                 errCode = SocketErrorCodes.SOCKET_NOT_CONNECTED;
             }
 
-            if (errCode == 0)
+            if (errCode == SocketErrorCodes.SOCKET_OK)
                 return ReceiveDataAsync(clientIndex, pReceiveCallback, userSpecifiedCallbackObject);
 
             return errCode;
@@ -2996,7 +2996,7 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
                 errCode = SocketErrorCodes.SOCKET_NOT_CONNECTED;
             }
 
-            if (errCode == 0)
+            if (errCode == SocketErrorCodes.SOCKET_OK)
                 return ReceiveData(clientIndex);
 
             return -1;
