@@ -391,7 +391,7 @@ namespace Crestron.SimplSharp.CrestronSockets
             m_bNagle = false;
             // The timer passes this instance as its state object, and SocketTimerFunction casts it
             // back.
-            m_SocketTimeOutTimer = new CTimer(SocketTimerFunction, this, -1);
+            m_SocketTimeOutTimer = new CTimer(SocketTimerFunction, this, Timeout.Infinite);
             // By default, every receive zeroes the buffer before reading.
             ClearIncomingDataBuffer = true;
         }
@@ -425,7 +425,7 @@ namespace Crestron.SimplSharp.CrestronSockets
             m_iSocketSendOrReceiveTimeOutInMs = 0;
             m_bSocketTimedout = false;
             m_bNagle = false;
-            m_SocketTimeOutTimer = new CTimer(SocketTimerFunction, this, -1);
+            m_SocketTimeOutTimer = new CTimer(SocketTimerFunction, this, Timeout.Infinite);
             ClearIncomingDataBuffer = true;
         }
 

@@ -805,7 +805,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                 // The timeout timer is created only after a successful bind, which is why every
                 // later use checks it for null. The status is set to CONNECTED first, so
                 // PortNumber can read the socket's local endpoint from here on.
-                m_SocketTimeOutTimer = new CTimer(SocketTimerFunction, this, -1);
+                m_SocketTimeOutTimer = new CTimer(SocketTimerFunction, this, Timeout.Infinite);
                 // LocalAddressOfServer reports the address the socket actually bound to, which may
                 // differ from the requested one. DisableUDPServer clears it again.
                 if (m_UDPServer.ActiveSocket.LocalEndPoint != null)
