@@ -963,8 +963,7 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
                 clientConnectedCallbackHandler(this, activeSocket.m_iServerSocketIndex);
             }
 
-            DateTime lt = CrestronEnvironment.GetLocalTime();
-            UpdateDSMemoryRegion(clientSocketKey, activeSocket.sAddressAcceptedConnectionFrom, SocketStatus.SOCKET_STATUS_CONNECTED, lt, activeSocket.eEthernetAdapter);
+            UpdateDSMemoryRegion(clientSocketKey, activeSocket.sAddressAcceptedConnectionFrom, SocketStatus.SOCKET_STATUS_CONNECTED, CrestronEnvironment.GetLocalTime(), activeSocket.eEthernetAdapter);
 
             return true;
         }

@@ -1170,8 +1170,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                 clientConnectedCallbackHandler(this, serverSocket.m_iServerSocketIndex);
             }
 
-            DateTime socketConnectTime = CrestronEnvironment.GetLocalTime();
-            UpdateDSMemoryRegion(clientSocketKey, serverSocket.sAddressAcceptedConnectionFrom, SocketStatus.SOCKET_STATUS_CONNECTED, socketConnectTime, serverSocket.eEthernetAdapter);
+            UpdateDSMemoryRegion(clientSocketKey, serverSocket.sAddressAcceptedConnectionFrom, SocketStatus.SOCKET_STATUS_CONNECTED, CrestronEnvironment.GetLocalTime(), serverSocket.eEthernetAdapter);
             return true;
         }
 
