@@ -895,12 +895,9 @@ namespace Crestron.SimplSharp.CrestronSockets
         private bool AddPortMappingWithAddress(String IpAddressString, uint PortNumber, string Protocol)
         {
 
-            bool bWorked = false;
-
             // Thin pass-through so the address-based native call sits behind a method that
             // AddPortMapping wraps in try/catch.
-            bWorked = EthernetCommandUtilityNativeInterface.iMXPATAddWithAddress(IpAddressString, PortNumber, Protocol);
-            return bWorked;
+            return EthernetCommandUtilityNativeInterface.iMXPATAddWithAddress(IpAddressString, PortNumber, Protocol);
 
         }
 
@@ -1031,11 +1028,9 @@ namespace Crestron.SimplSharp.CrestronSockets
         }
         private bool RemovePortMappingWithAddress(String IpAddressString, uint PortNumber, string Protocol)
         {
-            bool bWorked = false;
             // Pass-through to the native removal that takes an address, kept separate so
             // RemovePortMapping can catch its exceptions.
-            bWorked = EthernetCommandUtilityNativeInterface.iMXPATRemoveWithAddress(IpAddressString, PortNumber, Protocol);
-            return bWorked;
+            return EthernetCommandUtilityNativeInterface.iMXPATRemoveWithAddress(IpAddressString, PortNumber, Protocol);
         }
 
         /// <summary>
@@ -2528,8 +2523,7 @@ namespace Crestron.SimplSharp.CrestronSockets
             m_eSocketStatus = SocketStatus.SOCKET_STATUS_LINK_LOST;
             if (m_bOpenedPortOnWanSide)
             {
-                System.Net.IPAddress tempIPAddress = m_oPortMappingAddress;
-                RemovePortMapping(tempIPAddress, m_iPortNumber);
+                RemovePortMapping(m_oPortMappingAddress, m_iPortNumber);
                 m_bOpenedPortOnWanSide = false;
             }
         }
