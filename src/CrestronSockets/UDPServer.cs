@@ -1735,11 +1735,11 @@ namespace Crestron.SimplSharp.CrestronSockets
             AsyncCallbackObject<Socket> callbackObj = iar.AsyncState as AsyncCallbackObject<Socket>;
             if (callbackObj == null)
                 throw new InvalidOperationException("Missing UDP Server context.");
-            UDPServer tcpServer = (UDPServer)callbackObj.m_UDPTCPServerOrTCPClient;
+            UDPServer udpServer = (UDPServer)callbackObj.m_UDPTCPServerOrTCPClient;
 
             // A fresh placeholder endpoint is built so EndReceiveFrom can fill in the sender of
             // this datagram.
-            EndPoint endPointToReceiveFrom = tcpServer.GetUdpEndPoint();
+            EndPoint endPointToReceiveFrom = udpServer.GetUdpEndPoint();
             int numOfBytesRead = 0;
             try
             {
@@ -1749,23 +1749,23 @@ namespace Crestron.SimplSharp.CrestronSockets
                     // A rejected packet is wiped and the receive is rearmed with the same callback
                     // object. The user's callback runs only for accepted packets, failures and
                     // zero-byte reads, and the timer keeps running across rejected packets.
-                    if (!tcpServer.ParseIncomingData(numOfBytesRead, endPointToReceiveFrom))
+                    if (!udpServer.ParseIncomingData(numOfBytesRead, endPointToReceiveFrom))
                     {
                         int numTemp;
-                        for (numTemp = 0; numTemp < tcpServer.m_pIncomingDataPacket.Length; numTemp++)
+                        for (numTemp = 0; numTemp < udpServer.m_pIncomingDataPacket.Length; numTemp++)
                         {
-                            tcpServer.m_pIncomingDataPacket[numTemp] = 0;
+                            udpServer.m_pIncomingDataPacket[numTemp] = 0;
                         }
                         try
                         {
-                            if (tcpServer.m_UDPServer == null)
+                            if (udpServer.m_UDPServer == null)
                             {
                                 return;
                             }
                             // The rearm reuses the shared buffer and the original callback object,
                             // so the user object and callback type are kept. The early return
                             // skips the timer stop and the user callback.
-                            tcpServer.m_UDPServer.ActiveSocket.BeginReceiveFrom(tcpServer.m_pIncomingDataPacket, 0, tcpServer.m_pIncomingDataPacket.Length,
+                            udpServer.m_UDPServer.ActiveSocket.BeginReceiveFrom(udpServer.m_pIncomingDataPacket, 0, udpServer.m_pIncomingDataPacket.Length,
                                                               SocketFlags.None, ref endPointToReceiveFrom, ReceiveDataAsyncCallback, callbackObj);
                             return;
                         }
@@ -1782,7 +1782,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                                     ErrorLog.Exception("UDPServer Rcv Data", e);
                             }
                             numOfBytesRead = 0;
-                            tcpServer.m_eSocketStatus = SocketStatus.SOCKET_STATUS_NO_CONNECT;
+                            udpServer.m_eSocketStatus = SocketStatus.SOCKET_STATUS_NO_CONNECT;
                         }
                     }
                 }
@@ -1791,18 +1791,18 @@ namespace Crestron.SimplSharp.CrestronSockets
                     // A zero-byte completion marks the socket NO_CONNECT, and the callback then
                     // receives 0.
                     ErrorLog.Error(string.Format(" UDP Server returns {0} bytes read. Exiting read loop", numOfBytesRead));
-                    tcpServer.m_eSocketStatus = SocketStatus.SOCKET_STATUS_NO_CONNECT;
+                    udpServer.m_eSocketStatus = SocketStatus.SOCKET_STATUS_NO_CONNECT;
                 }
 
                 // Reached for accepted packets, zero-byte reads and failed rearms; the timer is
                 // stopped so it cannot fire after the receive has finished.
-                if ((tcpServer.m_SocketTimeOutTimer != null) && (tcpServer.m_iSocketSendOrReceiveTimeOutInMs != 0))
-                    tcpServer.m_SocketTimeOutTimer.Stop();
+                if ((udpServer.m_SocketTimeOutTimer != null) && (udpServer.m_iSocketSendOrReceiveTimeOutInMs != 0))
+                    udpServer.m_SocketTimeOutTimer.Stop();
             }
             catch (Exception e)
             {
-                if ((tcpServer.m_SocketTimeOutTimer != null) && (tcpServer.m_iSocketSendOrReceiveTimeOutInMs != 0))
-                    tcpServer.m_SocketTimeOutTimer.Stop();
+                if ((udpServer.m_SocketTimeOutTimer != null) && (udpServer.m_iSocketSendOrReceiveTimeOutInMs != 0))
+                    udpServer.m_SocketTimeOutTimer.Stop();
 
                 if (!(e is ObjectDisposedException) && InitialParametersClass.IsShowExtraDevEnabled)
                     ErrorLog.Exception("ReceiveDataAsyncCallback", e);
@@ -1812,7 +1812,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                 // NO_CONNECT. Only non-disposed exceptions are logged, and only with extra
                 // developer logging.
                 numOfBytesRead = 0;
-                tcpServer.m_eSocketStatus = SocketStatus.SOCKET_STATUS_NO_CONNECT;
+                udpServer.m_eSocketStatus = SocketStatus.SOCKET_STATUS_NO_CONNECT;
             }
 
 
@@ -1826,7 +1826,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                     UDPServerReceiveCallback callback = (UDPServerReceiveCallback)callbackObj.m_pSendOrReceiveFunctionCallback;
                     if (callback != null)
                     {
-                        callback(tcpServer, numOfBytesRead);
+                        callback(udpServer, numOfBytesRead);
                     }
                 }
                 else if (callbackObj.m_pSendOrReceiveFunctionCallback.GetType() == typeof(UDPServerReceiveCallbackEx))
@@ -1834,7 +1834,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                     UDPServerReceiveCallbackEx callback = (UDPServerReceiveCallbackEx)callbackObj.m_pSendOrReceiveFunctionCallback;
                     if (callback != null)
                     {
-                        callback(tcpServer, numOfBytesRead, callbackObj.m_userSpecifiedObject);
+                        callback(udpServer, numOfBytesRead, callbackObj.m_userSpecifiedObject);
                     }
                 }
                 else
@@ -1857,7 +1857,7 @@ namespace Crestron.SimplSharp.CrestronSockets
             AsyncCallbackObject<Socket> callbackObj = iar.AsyncState as AsyncCallbackObject<Socket>;
             if (callbackObj == null)
                 throw new InvalidOperationException("Missing UDP Server context.");
-            UDPServer tcpServer = (UDPServer)callbackObj.m_UDPTCPServerOrTCPClient;
+            UDPServer udpServer = (UDPServer)callbackObj.m_UDPTCPServerOrTCPClient;
 
             int actualBytesSent = 0;
             try
@@ -1865,8 +1865,8 @@ namespace Crestron.SimplSharp.CrestronSockets
                 // EndSendTo returns the bytes sent. The timer is stopped on success here and in
                 // the catch block on failure, so every completed send stops it.
                 actualBytesSent = callbackObj.m_ActualSocket.EndSendTo(iar);
-                if ((tcpServer.m_SocketTimeOutTimer != null) && (tcpServer.m_iSocketSendOrReceiveTimeOutInMs != 0))
-                    tcpServer.m_SocketTimeOutTimer.Stop();
+                if ((udpServer.m_SocketTimeOutTimer != null) && (udpServer.m_iSocketSendOrReceiveTimeOutInMs != 0))
+                    udpServer.m_SocketTimeOutTimer.Stop();
 
                 if (actualBytesSent != callbackObj.m_iNumBytesToSend)
                 {
@@ -1877,8 +1877,8 @@ namespace Crestron.SimplSharp.CrestronSockets
             {
                 // On failure the callback receives -1, which tells the caller the send threw
                 // rather than sent 0 bytes.
-                if ((tcpServer.m_SocketTimeOutTimer != null) && (tcpServer.m_iSocketSendOrReceiveTimeOutInMs != 0))
-                    tcpServer.m_SocketTimeOutTimer.Stop();
+                if ((udpServer.m_SocketTimeOutTimer != null) && (udpServer.m_iSocketSendOrReceiveTimeOutInMs != 0))
+                    udpServer.m_SocketTimeOutTimer.Stop();
 
                 if (!((e is ObjectDisposedException)) && InitialParametersClass.IsShowExtraDevEnabled)
                     ErrorLog.Exception("SendDataAsyncCallback", e);
@@ -1895,7 +1895,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                     UDPServerSendCallback callback = (UDPServerSendCallback)callbackObj.m_pSendOrReceiveFunctionCallback;
                     if (callback != null)
                     {
-                        callback(tcpServer, actualBytesSent);
+                        callback(udpServer, actualBytesSent);
                     }
                 }
                 else if (callbackObj.m_pSendOrReceiveFunctionCallback.GetType() == typeof(UDPServerSendCallbackEx))
@@ -1903,7 +1903,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                     UDPServerSendCallbackEx callback = (UDPServerSendCallbackEx)callbackObj.m_pSendOrReceiveFunctionCallback;
                     if (callback != null)
                     {
-                        callback(tcpServer, actualBytesSent, callbackObj.m_userSpecifiedObject);
+                        callback(udpServer, actualBytesSent, callbackObj.m_userSpecifiedObject);
                     }
                 }
                 else
