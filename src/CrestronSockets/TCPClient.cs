@@ -472,7 +472,7 @@ namespace Crestron.SimplSharp.CrestronSockets
         {
             // Left empty on every failure path. Callers use it only after SOCKET_OK.
             addressToConnectTo = string.Empty;
-            StringBuilder pCurIfNameForUSB = new StringBuilder();
+            StringBuilder resolvedAddress = new StringBuilder();
             string currAdd = null;
             // Secure mode is checked before the lock is taken, so this return leaves the critical
             // section unowned. The connect methods skip Leave for this code.
@@ -515,11 +515,11 @@ namespace Crestron.SimplSharp.CrestronSockets
             // text as an IP address, not the name.
             if (InitialParametersClass.IsHostname(m_sServerAddressToConnectTo))
             {
-                if (!InitialParametersClass.ResolveHostName(m_sServerAddressToConnectTo, ref pCurIfNameForUSB))
+                if (!InitialParametersClass.ResolveHostName(m_sServerAddressToConnectTo, ref resolvedAddress))
                 {
                     return SocketErrorCodes.SOCKET_NO_HOSTNAME_RESOLVE;
                 }
-                addressToConnectTo = pCurIfNameForUSB.ToString();
+                addressToConnectTo = resolvedAddress.ToString();
             }
             else
             {
