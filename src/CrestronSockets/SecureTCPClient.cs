@@ -426,7 +426,7 @@ namespace Crestron.SimplSharp.CrestronSockets
             addressToConnectTo = String.Empty;
             isHostName = false;
             var resolvedAddress = new StringBuilder();
-            string errorMessage = null;
+            string localAddress = null;
 
             if (!m_oClientConnectCriticalSection.TryEnter())
             {
@@ -477,12 +477,12 @@ namespace Crestron.SimplSharp.CrestronSockets
                 if (InitialParametersClass.NumberOfExternalEthernetInterfaces != 0)
                 {
                     m_eEthernetAdapter = EthernetAdapterFiguringOutClass.GetExternalOrUsbAdapterBasedOnAddress(
-                        addressToConnectTo, out errorMessage);
+                        addressToConnectTo, out localAddress);
                 }
                 else
                 {
                     m_eEthernetAdapter = EthernetAdapterFiguringOutClass.GetInternalAdapterBasedOnAddress(
-                        addressToConnectTo, out errorMessage);
+                        addressToConnectTo, out localAddress);
                 }
             }
 

@@ -625,7 +625,7 @@ namespace Crestron.SimplSharp.CrestronSockets
         {
 			var stringBuilder = new StringBuilder();
             String ipAddress = null;
-            String adapterToUse = null;
+            String localAddress = null;
    			// Need to reset at this point as this is what we check the socket timer function to see if we have timedout.
             m_bSocketTimedout = false;
 
@@ -738,7 +738,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                 {
                     if (m_eEthernetAdapter == EthernetCommandUtilityNativeInterface.ETHERNET_ADAPTERS.ETHERNET_INVALID)
                     {
-                        m_eEthernetAdapter = EthernetAdapterFiguringOutClass.GetExternalOrUsbAdapterBasedOnAddress(ipAddress, out adapterToUse);
+                        m_eEthernetAdapter = EthernetAdapterFiguringOutClass.GetExternalOrUsbAdapterBasedOnAddress(ipAddress, out localAddress);
                     }
                     bool bIsBroadcastOrAny = false;
                     if ((tempIPAddress.AddressFamily != AddressFamily.InterNetworkV6) || (tempIPAddress.IsMulticast() == false))
@@ -764,7 +764,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                 {
                     // Without external interfaces the adapter is recomputed on every enable,
                     // unlike the external branch above.
-                    m_eEthernetAdapter = EthernetAdapterFiguringOutClass.GetInternalAdapterBasedOnAddress(ipAddress, out adapterToUse);
+                    m_eEthernetAdapter = EthernetAdapterFiguringOutClass.GetInternalAdapterBasedOnAddress(ipAddress, out localAddress);
                 }
 
                 // A new TalsavoUDPServer is built on every successful path, with the buffer
