@@ -1014,7 +1014,7 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
         {
             
 
-            bool continueLoop = false;
+            bool connectionDone = false;
             SecureTcpClient secureConnection = null;
             uint socketWaitingIndex = 0;
             bool openedPortOnWanSide = false;
@@ -1093,7 +1093,7 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
                         waitingOrConnected = SocketStatus.SOCKET_STATUS_WAITING;
 
 
-                        while (!continueLoop)
+                        while (!connectionDone)
                         {
                             secureConnection = m_pActiveSecureListener.AcceptTcpClient();
 
@@ -1148,7 +1148,7 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
                                     errCode = SocketErrorCodes.SOCKET_NOT_CONNECTED;
                                     Disconnect(clientIndexForParticularServer);
                                 }
-                                continueLoop = true; //Connection done, so get out of the loop
+                                connectionDone = true; //Connection done, so get out of the loop
                             }
                         }
 
