@@ -747,7 +747,7 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
             if (InitialParametersClass.NumberOfExternalEthernetInterfaces != 0)
             {
                 IPAddress myAddressToConnectToAddress = IPAddress.Parse(addressToConnectTo);
-                bool bCheckSwappingFrom255Error = false;
+                bool bPortOnLanSide = false;
                 // Handle Any:
                 if (myAddressToConnectToAddress.IsAny())
                 {
@@ -757,7 +757,7 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
                     )
                     {
                         // Only for Ethernet LAN Adapter will we open a port on the WAN side
-                        bCheckSwappingFrom255Error = true;
+                        bPortOnLanSide = true;
                     }
                     else
                     {
@@ -798,7 +798,7 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
                     }
                 }
                 
-                if (bCheckSwappingFrom255Error || (whichExternalAdapterBasedOnAddress == ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN) || whichExternalAdapterBasedOnAddress == ETHERNET_ADAPTERS.ETHERNET_INVALID)
+                if (bPortOnLanSide || (whichExternalAdapterBasedOnAddress == ETHERNET_ADAPTERS.ETHERNET_ADAPTERID_LAN) || whichExternalAdapterBasedOnAddress == ETHERNET_ADAPTERS.ETHERNET_INVALID)
                 {
                     //Now open the port on the external port forwarding list
 
