@@ -505,7 +505,7 @@ namespace Crestron.SimplSharp.CrestronSockets
             int errorUpdateConnectionFailed = 0;
             IPEndPoint remoteEndPoint = null; 
             uint clientIndex = 0;
-            CTimer callbackCommand = null; 
+            CTimer handshakeTimer = null; 
 
             try
             {
@@ -547,11 +547,11 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
                     try
                     {
                         if (secureTCPServer._HandshakeTimeout != -1)
-                            callbackCommand = new CTimer(secureTCPServer.SSLHandshakeNegotiationTimer, socketConnectedToRemoteServer, secureTCPServer._HandshakeTimeout * 1000);
+                            handshakeTimer = new CTimer(secureTCPServer.SSLHandshakeNegotiationTimer, socketConnectedToRemoteServer, secureTCPServer._HandshakeTimeout * 1000);
                         if (socketConnectedToRemoteServer.WaitForNegotiationComplete(false))
                         {
-                            if (callbackCommand != null)
-                                callbackCommand.Stop();
+                            if (handshakeTimer != null)
+                                handshakeTimer.Stop();
                         }
                         else
                         {
@@ -607,10 +607,10 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
             }
             finally
             {
-                if (callbackCommand != null)
+                if (handshakeTimer != null)
                 {
-                    callbackCommand.Dispose();
-                    callbackCommand = null;
+                    handshakeTimer.Dispose();
+                    handshakeTimer = null;
                 }
 
                 if (errorUpdateConnectionFailed != 1)
@@ -1025,7 +1025,7 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
             string addressToConnectTo;
             bool isHostName;
             SocketErrorCodes errCode = SocketErrorCodes.SOCKET_OK;
-            CTimer callbackCommand = null;
+            CTimer handshakeTimer = null;
 
             clientIndexForSocket = uint.MaxValue;
 
@@ -1105,18 +1105,18 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
                                 try
                                 {
                                     if (_HandshakeTimeout != -1)
-                                        callbackCommand = new CTimer(SSLHandshakeNegotiationTimer, secureConnection, _HandshakeTimeout * 1000);
+                                        handshakeTimer = new CTimer(SSLHandshakeNegotiationTimer, secureConnection, _HandshakeTimeout * 1000);
                                     if (secureConnection.WaitForNegotiationComplete(false))
                                     {
-                                        if (callbackCommand != null)
-                                            callbackCommand.Stop();
+                                        if (handshakeTimer != null)
+                                            handshakeTimer.Stop();
                                     }
                                     else
                                     {
-                                        if (callbackCommand != null)
+                                        if (handshakeTimer != null)
                                         {
-                                            callbackCommand.Dispose();
-                                            callbackCommand = null;
+                                            handshakeTimer.Dispose();
+                                            handshakeTimer = null;
                                         }
                                         Crestron.Infrastructure.Logger.Error(String.Format(" TCP Server: SSL negotiation didn't complete"));
                                         secureConnection.Close();
@@ -1128,10 +1128,10 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
                                     {
                                         secureConnection.Close();
                                         secureConnection = null;
-                                        if (callbackCommand != null)
+                                        if (handshakeTimer != null)
                                         {
-                                            callbackCommand.Dispose();
-                                            callbackCommand = null;
+                                            handshakeTimer.Dispose();
+                                            handshakeTimer = null;
                                         }
                                         m_pActiveSecureListener.Start();
                                         continue;
@@ -1185,10 +1185,10 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
             }
             finally
             {
-                if (callbackCommand != null)
+                if (handshakeTimer != null)
                 {
-                    callbackCommand.Dispose();
-                    callbackCommand = null;
+                    handshakeTimer.Dispose();
+                    handshakeTimer = null;
                 }
 
                 if (waitingOrConnected == SocketStatus.SOCKET_STATUS_WAITING)
