@@ -105,7 +105,7 @@ namespace Crestron.Infrastructure
         public void SendString(uint channel, string text, CrestronStringEncoding encoding, int bytesPerPacket = 1024)
         {
             bool utf16 = encoding == CrestronStringEncoding.eEncodingUTF16;
-            byte[] data = utf16 ? Encoding.Unicode.GetBytes(text) : Encoding.GetEncoding(28591).GetBytes(text);
+            byte[] data = utf16 ? Encoding.Unicode.GetBytes(text) : Encoding.GetEncoding(InitialParametersClass.CODE_PAGE_TO_USE).GetBytes(text);
             for (int offset = 0; offset == 0 || offset < data.Length; offset += bytesPerPacket)
             {
                 int count = Math.Min(bytesPerPacket, data.Length - offset);
@@ -156,7 +156,7 @@ namespace Crestron.Infrastructure
                 else if (type == EX_SERVICE_INTERFACE_MESSAGE_TYPES.SERVICE_DATA_MESSAGE && message[19] == 0x34)
                 {
                     byte flags = message[22];
-                    Encoding encoding = (flags & 4) != 0 ? Encoding.Unicode : Encoding.GetEncoding(28591);
+                    Encoding encoding = (flags & 4) != 0 ? Encoding.Unicode : Encoding.GetEncoding(InitialParametersClass.CODE_PAGE_TO_USE);
                     if ((flags & 1) != 0)
                         _field = "";
                     _field += encoding.GetString(message, 23, (int)BitConverter.ToUInt32(message, 0) - 23);
