@@ -112,7 +112,7 @@ namespace Crestron.SimplSharp {
 
       GCHandle ResponseCallbackFunc2Handle;
       GCHandle HeaderCallbackFunc2Handle;
-      GCHandle RequestCallbackFunc2Handlle;
+      GCHandle RequestCallbackFunc2Handle;
 
 
       IntPtr ResponseCallbackFunc2Ptr;
@@ -968,7 +968,7 @@ namespace Crestron.SimplSharp {
          HeaderCallbackFunc2Ptr = Marshal.GetFunctionPointerForDelegate(hcb);
 
          StreamCallBack rhcb = new StreamCallBack(RequestCallbackFunc2);
-         RequestCallbackFunc2Handlle = GCHandle.Alloc(rhcb);
+         RequestCallbackFunc2Handle = GCHandle.Alloc(rhcb);
          RequestCallbackFunc2Ptr = Marshal.GetFunctionPointerForDelegate(rhcb);
       }
 
@@ -979,8 +979,8 @@ namespace Crestron.SimplSharp {
          if (HeaderCallbackFunc2Handle.IsAllocated) {
             HeaderCallbackFunc2Handle.Free();
          }
-         if (RequestCallbackFunc2Handlle.IsAllocated) {
-            RequestCallbackFunc2Handlle.Free();
+         if (RequestCallbackFunc2Handle.IsAllocated) {
+            RequestCallbackFunc2Handle.Free();
          }
    }
 
