@@ -1451,7 +1451,7 @@ namespace Crestron.SimplSharp {
          return ret;
       }
 
-      private int SetHeaderCallBackData(IntPtr pFunc) { try { return SetHeaderCallBackData(_objClient, pFunc); } catch (MissingMethodException) { return 1; } }
+      private int SetHeaderCallBackData(IntPtr pData) { try { return SetHeaderCallBackData(_objClient, pData); } catch (MissingMethodException) { return 1; } }
 
       public int SetProgressCallBack(UserProgressCallBack pFunc, float freq) {
          CheckIfDisposed();
