@@ -1125,7 +1125,7 @@ namespace Crestron.SimplSharp {
 
       public int SetPostFieldSize(long size) {
          CheckIfDisposed();
-         if (size > ((long)Int32.MaxValue) || size < ((long)Int32.MinValue)) {
+         if (size > Int32.MaxValue || size < Int32.MinValue) {
             ErrorLog.Warn("The Size is too large to Post. Limited to 32-bit values");
          }
          return SetPostFieldSize(_objClient, (int)size);
