@@ -1442,13 +1442,11 @@ namespace Crestron.SimplSharp {
       }
 
       private int SetResponseCallBack(IntPtr pFunc) {
-         int ret = SetResponseCallBack(_objClient, pFunc);
-         return ret;
+         return SetResponseCallBack(_objClient, pFunc);
       }
 
       private int SetHeaderCallBack(IntPtr pFunc) {
-         int ret = SetHeaderCallBack(_objClient, pFunc);
-         return ret;
+         return SetHeaderCallBack(_objClient, pFunc);
       }
 
       private int SetHeaderCallBackData(IntPtr pData) { try { return SetHeaderCallBackData(_objClient, pData); } catch (MissingMethodException) { return 1; } }
