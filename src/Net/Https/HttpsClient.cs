@@ -2798,7 +2798,7 @@ namespace Crestron.SimplSharp.Net.Https
             {
                 throw (new System.ArgumentNullException(String.Format("{0} HttpsClientRequest NULL ", this.GetType().FullName)));
             }
-            if ((AsyncStreamStateEnum)aRequest.AsyncState != AsyncStreamStateEnum.Ready)
+            if (aRequest.AsyncState != AsyncStreamStateEnum.Ready)
             {
                 throw (new System.InvalidOperationException(String.Format("{0} InvalidOperation ", this.GetType().FullName)));
             }
@@ -2878,7 +2878,7 @@ namespace Crestron.SimplSharp.Net.Https
             }
             HttpsClientRequest altReq = aRequest;
 
-            if (((AsyncStreamStateEnum)altReq.AsyncState == AsyncStreamStateEnum.BeginRequest) && (client != null))
+            if ((altReq.AsyncState == AsyncStreamStateEnum.BeginRequest) && (client != null))
             {
                 altReq.ContentStream = new HttpsOutgoingStream(client);
                 altReq.AsyncState = AsyncStreamStateEnum.EndRequest;
@@ -3003,7 +3003,7 @@ namespace Crestron.SimplSharp.Net.Https
             }
 
             HttpsClientRequest request = aRequest;
-            if ((AsyncStreamStateEnum)request.AsyncState == AsyncStreamStateEnum.EndRequest)
+            if (request.AsyncState == AsyncStreamStateEnum.EndRequest)
             {
                 try
                 {
@@ -3044,7 +3044,7 @@ namespace Crestron.SimplSharp.Net.Https
             {
                 throw new System.ArgumentNullException(String.Format("{0} HttpClientRequest NULL ", this.GetType().FullName));
             } 
-            if ((AsyncStreamStateEnum)aRequest.AsyncState != AsyncStreamStateEnum.BeginResponse)
+            if (aRequest.AsyncState != AsyncStreamStateEnum.BeginResponse)
             {
                 throw new System.InvalidOperationException(String.Format("{0} InvalidOperation ", this.GetType().FullName));
             }
