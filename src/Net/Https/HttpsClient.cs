@@ -2428,7 +2428,7 @@ namespace Crestron.SimplSharp.Net.Https
                     }
                     if (fProxy._authMethod != null)
                     {
-                        client.SetProxyAuthMethod((CrestronFileTransferClient.FTCAuthMethod)((AuthMethod)fProxy._authMethod));
+                        client.SetProxyAuthMethod((CrestronFileTransferClient.FTCAuthMethod)fProxy._authMethod);
                     }
                 }
 
