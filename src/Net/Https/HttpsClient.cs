@@ -1359,9 +1359,7 @@ namespace Crestron.SimplSharp.Net.Https
 
             // Dispatch may throw HttpsException for a non-https URL, an internal transfer error or
             // too many redirects. Other exceptions are swallowed there and give null.
-            HttpsClientResponse response = Dispatch(aRequest);
-
-            return response;
+            return Dispatch(aRequest);
         }
 
         /// <summary>
@@ -1971,9 +1969,8 @@ namespace Crestron.SimplSharp.Net.Https
                     for (int i = 0; i < len; i++)
                     {
                         IntPtr pX509 = CrestronFileTransferClient.sk_value(pCAStack, i);
-                        IntPtr pTemp = pX509;
 
-                        if (pX509 == IntPtr.Zero || CrestronFileTransferClient.X509_STORE_add_cert(pCAStore, pTemp) == 0)
+                        if (pX509 == IntPtr.Zero || CrestronFileTransferClient.X509_STORE_add_cert(pCAStore, pX509) == 0)
                         {
                             string str;
                             uint err = CrestronFileTransferClient.GetLastOpenSslError(out str);
