@@ -230,11 +230,10 @@ namespace Crestron.SimplSharp.Cryptography.X509Certificates
 		private void GetCrestronExtensions()
 		{
 			byte[] rawCert = _x509certificate.GetRawCertData();
-			IntPtr x509Ptr = IntPtr.Zero;
 
 			GCHandle pinned = GCHandle.Alloc(rawCert, GCHandleType.Pinned);
 			IntPtr rawPtr = pinned.AddrOfPinnedObject();
-			IntPtr crt = CrestronFileTransferClient.d2i_X509(x509Ptr, ref rawPtr, (uint)rawCert.Length);
+			IntPtr crt = CrestronFileTransferClient.d2i_X509(IntPtr.Zero, ref rawPtr, (uint)rawCert.Length);
 			pinned.Free();
 			if (crt != IntPtr.Zero)
 			{

@@ -127,8 +127,7 @@ namespace Crestron.SimplSharp.Cryptography.X509Certificates
 
 		public IEnumerator GetEnumerator()
 		{
-            var me = new X509CertificateEnumerator(this);
-            return me;
+            return new X509CertificateEnumerator(this);
         }
 
 		public override int GetHashCode()
