@@ -469,8 +469,7 @@ namespace Crestron.SimplSharp
             private int CheckForSSLVerify()
             {
                 // return a non-zero value to specify that SSLVerify is NOT DISABLED.
-                int sslVerify = AuthenticationInterface.GetSSLVerify();
-                return sslVerify;
+                return AuthenticationInterface.GetSSLVerify();
             }
 
             public int Send(Crestron.Infrastructure.SMTP.MailMessage message, eSendMailSecurityLevel securityLevel, bool prefixIsSecure)
