@@ -446,7 +446,7 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
         {
             get
             {
-                if (urlPortDefined)
+                if (urlUsesDefaultPort)
                 {
                     if (_Port.HasValue)
                     {
@@ -536,7 +536,7 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
                 if (value == null)
                 {
                     _URL = null;
-                    urlPortDefined = false;
+                    urlUsesDefaultPort = false;
                     return;
                 }
 
@@ -550,7 +550,7 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
                 // Records whether the URL leaves the port open: either no port could be determined
                 // (-1) or the port is the scheme's default. PortToUse then uses Port or the
                 // SSL-based default instead of the URL's port.
-                urlPortDefined = _URL.Port == -1 || _URL.IsDefaultPort;
+                urlUsesDefaultPort = _URL.Port == -1 || _URL.IsDefaultPort;
             }
         }
 		public String Host { get; set; }
@@ -1886,7 +1886,7 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
 		/// True when the URL has no explicit non-default port. It tells PortToUse to use Port or
 		/// the SSL-based default.
 		/// </summary>
-		private Boolean urlPortDefined;
+		private Boolean urlUsesDefaultPort;
 		private String _Origin;
 
 		private UInt32? _Port;
