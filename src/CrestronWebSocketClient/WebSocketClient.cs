@@ -1025,7 +1025,7 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
 		public WEBSOCKET_RESULT_CODES Receive(out Byte[] data, out WEBSOCKET_PACKET_TYPES opcode)
 		{
 			var result = WEBSOCKET_RESULT_CODES.WEBSOCKET_CLIENT_ERROR;
-			var long_rxPacketTypes = WEBSOCKET_PACKET_TYPES.LWS_WS_OPCODE_07__CONTINUATION;
+			var rxPacketType = WEBSOCKET_PACKET_TYPES.LWS_WS_OPCODE_07__CONTINUATION;
 
 			if (disposed)
 			{
@@ -1034,8 +1034,8 @@ namespace Crestron.SimplSharp.CrestronWebSocketClient
 
 			try
 			{
-				result = WebSocketClientReadData(Handle, out data, out long_rxPacketTypes);
-				opcode = long_rxPacketTypes;
+				result = WebSocketClientReadData(Handle, out data, out rxPacketType);
+				opcode = rxPacketType;
 			}
 			catch (Exception ex)
 			{
