@@ -112,7 +112,7 @@ namespace Crestron.SimplSharp {
 
       GCHandle ResponseCallbackFunc2Handle;
       GCHandle HeaderCallbackFunc2Handle;
-      GCHandle RequestCallbackFunc2Handlle;
+      GCHandle RequestCallbackFunc2Handle;
 
 
       IntPtr ResponseCallbackFunc2Ptr;
@@ -968,7 +968,7 @@ namespace Crestron.SimplSharp {
          HeaderCallbackFunc2Ptr = Marshal.GetFunctionPointerForDelegate(hcb);
 
          StreamCallBack rhcb = new StreamCallBack(RequestCallbackFunc2);
-         RequestCallbackFunc2Handlle = GCHandle.Alloc(rhcb);
+         RequestCallbackFunc2Handle = GCHandle.Alloc(rhcb);
          RequestCallbackFunc2Ptr = Marshal.GetFunctionPointerForDelegate(rhcb);
       }
 
@@ -979,8 +979,8 @@ namespace Crestron.SimplSharp {
          if (HeaderCallbackFunc2Handle.IsAllocated) {
             HeaderCallbackFunc2Handle.Free();
          }
-         if (RequestCallbackFunc2Handlle.IsAllocated) {
-            RequestCallbackFunc2Handlle.Free();
+         if (RequestCallbackFunc2Handle.IsAllocated) {
+            RequestCallbackFunc2Handle.Free();
          }
    }
 
@@ -1125,7 +1125,7 @@ namespace Crestron.SimplSharp {
 
       public int SetPostFieldSize(long size) {
          CheckIfDisposed();
-         if (size > ((long)Int32.MaxValue) || size < ((long)Int32.MinValue)) {
+         if (size > Int32.MaxValue || size < Int32.MinValue) {
             ErrorLog.Warn("The Size is too large to Post. Limited to 32-bit values");
          }
          return SetPostFieldSize(_objClient, (int)size);
@@ -1442,16 +1442,14 @@ namespace Crestron.SimplSharp {
       }
 
       private int SetResponseCallBack(IntPtr pFunc) {
-         int ret = SetResponseCallBack(_objClient, pFunc);
-         return ret;
+         return SetResponseCallBack(_objClient, pFunc);
       }
 
       private int SetHeaderCallBack(IntPtr pFunc) {
-         int ret = SetHeaderCallBack(_objClient, pFunc);
-         return ret;
+         return SetHeaderCallBack(_objClient, pFunc);
       }
 
-      private int SetHeaderCallBackData(IntPtr pFunc) { try { return SetHeaderCallBackData(_objClient, pFunc); } catch (MissingMethodException) { return 1; } }
+      private int SetHeaderCallBackData(IntPtr pData) { try { return SetHeaderCallBackData(_objClient, pData); } catch (MissingMethodException) { return 1; } }
 
       public int SetProgressCallBack(UserProgressCallBack pFunc, float freq) {
          CheckIfDisposed();

@@ -1359,9 +1359,7 @@ namespace Crestron.SimplSharp.Net.Https
 
             // Dispatch may throw HttpsException for a non-https URL, an internal transfer error or
             // too many redirects. Other exceptions are swallowed there and give null.
-            HttpsClientResponse response = Dispatch(aRequest);
-
-            return response;
+            return Dispatch(aRequest);
         }
 
         /// <summary>
@@ -1971,9 +1969,8 @@ namespace Crestron.SimplSharp.Net.Https
                     for (int i = 0; i < len; i++)
                     {
                         IntPtr pX509 = CrestronFileTransferClient.sk_value(pCAStack, i);
-                        IntPtr pTemp = pX509;
 
-                        if (pX509 == IntPtr.Zero || CrestronFileTransferClient.X509_STORE_add_cert(pCAStore, pTemp) == 0)
+                        if (pX509 == IntPtr.Zero || CrestronFileTransferClient.X509_STORE_add_cert(pCAStore, pX509) == 0)
                         {
                             string str;
                             uint err = CrestronFileTransferClient.GetLastOpenSslError(out str);
@@ -2428,7 +2425,7 @@ namespace Crestron.SimplSharp.Net.Https
                     }
                     if (fProxy._authMethod != null)
                     {
-                        client.SetProxyAuthMethod((CrestronFileTransferClient.FTCAuthMethod)((AuthMethod)fProxy._authMethod));
+                        client.SetProxyAuthMethod((CrestronFileTransferClient.FTCAuthMethod)fProxy._authMethod);
                     }
                 }
 
@@ -2798,7 +2795,7 @@ namespace Crestron.SimplSharp.Net.Https
             {
                 throw (new System.ArgumentNullException(String.Format("{0} HttpsClientRequest NULL ", this.GetType().FullName)));
             }
-            if ((AsyncStreamStateEnum)aRequest.AsyncState != AsyncStreamStateEnum.Ready)
+            if (aRequest.AsyncState != AsyncStreamStateEnum.Ready)
             {
                 throw (new System.InvalidOperationException(String.Format("{0} InvalidOperation ", this.GetType().FullName)));
             }
@@ -2878,7 +2875,7 @@ namespace Crestron.SimplSharp.Net.Https
             }
             HttpsClientRequest altReq = aRequest;
 
-            if (((AsyncStreamStateEnum)altReq.AsyncState == AsyncStreamStateEnum.BeginRequest) && (client != null))
+            if ((altReq.AsyncState == AsyncStreamStateEnum.BeginRequest) && (client != null))
             {
                 altReq.ContentStream = new HttpsOutgoingStream(client);
                 altReq.AsyncState = AsyncStreamStateEnum.EndRequest;
@@ -3003,7 +3000,7 @@ namespace Crestron.SimplSharp.Net.Https
             }
 
             HttpsClientRequest request = aRequest;
-            if ((AsyncStreamStateEnum)request.AsyncState == AsyncStreamStateEnum.EndRequest)
+            if (request.AsyncState == AsyncStreamStateEnum.EndRequest)
             {
                 try
                 {
@@ -3044,7 +3041,7 @@ namespace Crestron.SimplSharp.Net.Https
             {
                 throw new System.ArgumentNullException(String.Format("{0} HttpClientRequest NULL ", this.GetType().FullName));
             } 
-            if ((AsyncStreamStateEnum)aRequest.AsyncState != AsyncStreamStateEnum.BeginResponse)
+            if (aRequest.AsyncState != AsyncStreamStateEnum.BeginResponse)
             {
                 throw new System.InvalidOperationException(String.Format("{0} InvalidOperation ", this.GetType().FullName));
             }
