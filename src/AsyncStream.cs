@@ -728,11 +728,11 @@ namespace Crestron.SimplSharp
                         ar.IsCompleted = true;
                         ar.SetAsyncWaitHandle();
                         if (ar.Callback != null)
-                            CrestronThreadPool.QueueUserWorkItem(gk1 =>
+                            CrestronThreadPool.QueueUserWorkItem(state =>
                                 {
-                                    if (gk1 == null) return;
-                                    var cb = ((AsyncResultImpl)gk1).Callback;
-                                    if (cb != null) cb((IAsyncResult)gk1);
+                                    if (state == null) return;
+                                    var cb = ((AsyncResultImpl)state).Callback;
+                                    if (cb != null) cb((IAsyncResult)state);
                                 },
                                 ar);
                         continue;
