@@ -28,7 +28,6 @@ namespace Crestron.SimplSharp
 		private int _timeoutRead = 300000;
 		private int _timeoutWrite = 300000;
 		#endregion
-		private static WaitCallback gk;
 
 		public AsyncStream( CCriticalSection asyncStreamThreadCriticalSection)
 			: this(new System.IO.MemoryStream(),asyncStreamThreadCriticalSection)
