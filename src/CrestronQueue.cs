@@ -128,11 +128,11 @@ namespace Crestron.SimplSharp
             bGotAnElement = false;
             if (IsEmpty == false)
             {
-                var j = queue.Dequeue();
+                var element = queue.Dequeue();
                 if (IsEmpty == true) queue_has_elements_remaining_event.Reset();
                 bGotAnElement = true;
                 queue_can_accept_elements_event.Set();
-                return j;
+                return element;
             }
             return default(T);
         }
@@ -164,7 +164,7 @@ namespace Crestron.SimplSharp
         {
             if (time_out == 0) return TryToEnqueue(element);
 
-            Int64 INFINITE_TIMEOUT = time_out;
+            Int64 total_timeout = time_out;
             Int64 remaining_time = time_out;
 
             bool b_object_queued = false;
@@ -181,7 +181,7 @@ namespace Crestron.SimplSharp
 
                     if (elapsedTimeBooleanValue == true) return false; //elapsed time has been reached.
                     
-                    remaining_time = INFINITE_TIMEOUT - sw.ElapsedMilliseconds;
+                    remaining_time = total_timeout - sw.ElapsedMilliseconds;
                     if (remaining_time <= 0L) return false; // if we have taken as much time as allowed
 
                     elapsedTimeBooleanValue = !lock_can_be_obtained_event.WaitOne((int)remaining_time, false);
@@ -190,7 +190,7 @@ namespace Crestron.SimplSharp
 
                     b_try_to_clean_up = true; // it's possible we will get some waits/resets below.
 
-                    remaining_time = INFINITE_TIMEOUT - sw.ElapsedMilliseconds;
+                    remaining_time = total_timeout - sw.ElapsedMilliseconds;
                     if (remaining_time <= 0L) return false; // if we have taken as much time as allowed
 
                     if (_criticalSection.TryEnter())
@@ -213,7 +213,7 @@ namespace Crestron.SimplSharp
                         lock_can_be_obtained_event.Set();
                     }
 
-                    remaining_time = INFINITE_TIMEOUT - sw.ElapsedMilliseconds;
+                    remaining_time = total_timeout - sw.ElapsedMilliseconds;
                     if (b_object_queued == false && remaining_time <= 0L)
                     {
                         return false; // if we have taken as much time as allowed
@@ -270,7 +270,7 @@ namespace Crestron.SimplSharp
         {
             if (time_out == 0) return TryToDequeue(out objectDequeued);
 
-            Int64 INFINITE_TIMEOUT = time_out;
+            Int64 total_timeout = time_out;
             Int64 remaining_time = time_out;
 
             var bObjectDequeued = false;
@@ -287,7 +287,7 @@ namespace Crestron.SimplSharp
                     elapsedTimeBooleanValue = !queue_has_elements_remaining_event.WaitOne((int)remaining_time, false);
                     if (elapsedTimeBooleanValue == true) return false; //elapsed time has been reached.
 
-                    remaining_time = INFINITE_TIMEOUT - sw.ElapsedMilliseconds;
+                    remaining_time = total_timeout - sw.ElapsedMilliseconds;
                     if (remaining_time <= 0L) return false; // if we have taken as much time as allowed
 
                     elapsedTimeBooleanValue = !lock_can_be_obtained_event.WaitOne((int)remaining_time, false);
@@ -296,7 +296,7 @@ namespace Crestron.SimplSharp
 
                     b_try_to_clean_up = true; // it's possible we will get some waits/resets below.
 
-                    remaining_time = INFINITE_TIMEOUT - sw.ElapsedMilliseconds;
+                    remaining_time = total_timeout - sw.ElapsedMilliseconds;
                     if (remaining_time <= 0L) return false; // if we have taken as much time as allowed
 
                     if (_criticalSection.TryEnter())
@@ -319,7 +319,7 @@ namespace Crestron.SimplSharp
                         lock_can_be_obtained_event.Set();
                     }
 
-                    remaining_time = INFINITE_TIMEOUT - sw.ElapsedMilliseconds;
+                    remaining_time = total_timeout - sw.ElapsedMilliseconds;
                     if (bObjectDequeued == false && remaining_time <= 0L)
                     {
                         return false; // if we have taken as much time as allowed
