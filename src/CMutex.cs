@@ -87,7 +87,7 @@ namespace Crestron.SimplSharp
 		public bool WaitForMutex()
 		{
 			if (m_handleToMutex != null)
-				return WaitForMutex(-1);
+				return WaitForMutex(Timeout.Infinite);
 			else
 				throw new ObjectDisposedException("CMutex");
 		}

@@ -148,7 +148,7 @@ namespace Crestron.SimplSharp
         {
             // As an int, -1 has the same bits as the native INFINITE value, so the wait never
             // times out.
-            return WaitForMutex(-1);
+            return WaitForMutex(Timeout.Infinite);
         }
 
 

@@ -1513,7 +1513,7 @@ namespace Crestron.SimplSharp
                 try
                 {
                     //Wait for the event.
-                    CoreDLL.WaitForSingleObject(m_hPPNDeviceRespondedEvent, -1);
+                    CoreDLL.WaitForSingleObject(m_hPPNDeviceRespondedEvent, Timeout.Infinite);
                     //Get the list now.
                     List<DiscoveredDeviceElement> elementsList = GrabResponseForUserLightByPPN();
                     //Give it to the thread pool
