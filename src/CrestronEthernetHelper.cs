@@ -609,12 +609,12 @@ namespace Crestron.SimplSharp
 			if (addressList == String.Empty) {
 				return new List<IPAddress>();
 			}
-			List<IPAddress> masks = new List<IPAddress>();
+			List<IPAddress> addresses = new List<IPAddress>();
 
-			string[] adapterMasks = addressList.Split(',');
-			foreach (string addr in adapterMasks) {
+			string[] adapterAddresses = addressList.Split(',');
+			foreach (string addr in adapterAddresses) {
 				try {
-					masks.Add(IPAddress.Parse(addr));
+					addresses.Add(IPAddress.Parse(addr));
 				} catch (Exception ex) {
 					if (InitialParametersClass.IsShowExtraDevEnabled) {
 						ErrorLog.Notice("Skipping address due to parse error: {0}", ex.ToString());
@@ -622,7 +622,7 @@ namespace Crestron.SimplSharp
 				}
 
 			}
-			return masks;
+			return addresses;
 		}
 
 		/// <summary>
