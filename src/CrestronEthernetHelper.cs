@@ -1162,10 +1162,9 @@ namespace Crestron.SimplSharp
 				return false;
 			}
 			string portProtocol = PortProtocolToString(paramProtocol);
-			bool status = paramAddRemove
+			return paramAddRemove
 				? EthernetCommandUtilityNativeInterface.iMXPATAdd(paramPort, portProtocol)
 				: EthernetCommandUtilityNativeInterface.iMXPATRemove(paramPort, portProtocol);
-			return status;
 		}
 
 		private static string PortProtocolToString(ePortMapTransport paramProtocol)
