@@ -135,7 +135,7 @@ namespace Crestron.SimplSharp
             string returnResult = string.Empty;
             eAutoDiscoveryErrors eReturnError = eAutoDiscoveryErrors.AutoDiscoveryUnknownError;
             string IPAddressFromQuery = string.Empty;
-            string IPFromQuery = string.Empty;
+            string IPIdFromQuery = string.Empty;
             string adapterString = string.Empty;
             string HostNameOfDevice = string.Empty;
             string DeviceIdString = string.Empty;
@@ -182,7 +182,7 @@ namespace Crestron.SimplSharp
 
                     while (returnResult.Length > 0)
                     {
-                        IPFromQuery = string.Empty;
+                        IPIdFromQuery = string.Empty;
                         adapterString = string.Empty;
                         HostNameOfDevice = string.Empty;
                         DeviceIdString = string.Empty;
@@ -208,8 +208,8 @@ namespace Crestron.SimplSharp
                             eReturnError = eAutoDiscoveryErrors.AutoDiscoveryOperationSuccess;
                             break;
                         }
-                        IPFromQuery = returnResult.Substring(0, index);
-                        IPFromQuery = IPFromQuery.Trim();
+                        IPIdFromQuery = returnResult.Substring(0, index);
+                        IPIdFromQuery = IPIdFromQuery.Trim();
 
                         returnResult = returnResult.Remove(0, index + 1);
 
@@ -266,7 +266,7 @@ namespace Crestron.SimplSharp
                         returnResult = returnResult.Remove(0, index + 1);
 
                         AutoDiscoveredDeviceElement tempElement = new AutoDiscoveredDeviceElement(IPAddressFromQuery.Trim(), 
-                                                                                                  Convert.ToUInt16(IPFromQuery, 16), 
+                                                                                                  Convert.ToUInt16(IPIdFromQuery, 16), 
                                                                                                   HostNameOfDevice.Trim(), 
                                                                                                   DeviceIdString, 
                                                                                                   eEthernetAdapteType);
@@ -288,7 +288,7 @@ namespace Crestron.SimplSharp
 
                     if (InitialParametersClass.IsShowExtraEnabled == true)
                     {
-                        Logger.Info(string.Format("{0}:{1}:{2}:{3}:{4}", IPAddressFromQuery, IPFromQuery, HostNameOfDevice, DeviceIdString, eEthernetAdapteType.ToString()));
+                        Logger.Info(string.Format("{0}:{1}:{2}:{3}:{4}", IPAddressFromQuery, IPIdFromQuery, HostNameOfDevice, DeviceIdString, eEthernetAdapteType.ToString()));
                         Logger.Info(string.Format(" String at this point is {0} of length {1} ", returnResult, returnResult.Length));
                         Logger.Exception("QueryEx", e);
                     }
