@@ -277,7 +277,7 @@ namespace Crestron.SimplSharp
                                 ExtendedServiceDevGroup devGroup = FindDeviceGroupByID(serviceMsg.cipId);
                                 if (devGroup != null)
                                 {
-                                    uint extendedServiceType = (uint)serviceMsg.serviceType;
+                                    uint extendedServiceType = serviceMsg.serviceType;
                                     devGroup.AssembleFullDataMsgAndPostIt(extendedServiceType, GetDataArrayFromDataMsg(serviceMsg));
                                 }
                                 else
@@ -317,7 +317,7 @@ namespace Crestron.SimplSharp
                             }
                             break;
                         default:
-                            Logger.Notice(String.Format("ExtendedServiceBackend MsgHandler {0}: Unknown message received: {1}\r\n", m_appNumber, ((EX_SERVICE_INTERFACE_MESSAGE_TYPES)msgType).ToString()));
+                            Logger.Notice(String.Format("ExtendedServiceBackend MsgHandler {0}: Unknown message received: {1}\r\n", m_appNumber, msgType.ToString()));
                             break;
                     }
                     result = m_pFromCIPMsgQ.ReceiveForNonReentrantCaller(m_IncomingMsg, out returnCode);
