@@ -240,8 +240,7 @@ namespace Crestron.SimplSharp
                                     {
                                         uint responseField = ServiceResponseField(requestMsg.cipId, requestMsg.serviceType);
                                         SendResponse(requestMsg.cipId, requestMsg.serviceType, responseField);
-                                        EX_SERVICE_DATA_MSG emptyMsg = new EX_SERVICE_DATA_MSG();
-                                        EX_SERVICE_DATA_MSG requestMsgToDevice = emptyMsg;
+                                        EX_SERVICE_DATA_MSG requestMsgToDevice = new EX_SERVICE_DATA_MSG();
                                         requestMsgToDevice.messageType = 4;
                                         requestMsgToDevice.serviceType = requestMsg.serviceType;
                                         requestMsgToDevice.channel = 0;
@@ -277,8 +276,7 @@ namespace Crestron.SimplSharp
                                 ExtendedServiceDevGroup devGroup = FindDeviceGroupByID(serviceMsg.cipId);
                                 if (devGroup != null)
                                 {
-                                    uint extendedServiceType = serviceMsg.serviceType;
-                                    devGroup.AssembleFullDataMsgAndPostIt(extendedServiceType, GetDataArrayFromDataMsg(serviceMsg));
+                                    devGroup.AssembleFullDataMsgAndPostIt(serviceMsg.serviceType, GetDataArrayFromDataMsg(serviceMsg));
                                 }
                                 else
                                 {
@@ -301,8 +299,7 @@ namespace Crestron.SimplSharp
                                 ExtendedServiceDevGroup devGroup = FindDeviceGroupByID(statusMsg.cipId);
                                 if (devGroup != null)
                                 {
-                                    EX_SERVICE_DATA_MSG empty = new EX_SERVICE_DATA_MSG();
-                                    EX_SERVICE_DATA_MSG statusMsgToDevice = empty;
+                                    EX_SERVICE_DATA_MSG statusMsgToDevice = new EX_SERVICE_DATA_MSG();
                                     statusMsgToDevice.messageType = 4;
                                     statusMsgToDevice.serviceType = statusMsg.serviceType;
                                     statusMsgToDevice.status = statusMsg.status;
@@ -612,7 +609,6 @@ namespace Crestron.SimplSharp
                      Just to keep the step as the same, the first message and the middle messages will
                      all be 1024 bytes. The last msg will have the reminder of the whole data.
                      */
-                    uint tempStep = step;
                     long tempStepFinal = dataToSend.Length % step;
                     if (tempStepFinal == 0)
                         tempStepFinal = step;
@@ -635,7 +631,7 @@ namespace Crestron.SimplSharp
                             FinalModeState = (byte)eOutboundTextModeBits.e_TextAppendNone;
                         }
 
-                        int offset = (int)(msgIdx * tempStep);
+                        int offset = (int)(msgIdx * step);
                         result &= BuildSend_34hPacketToCIP(ipID, serviceType, channel,
                             dataToSend, offset, (int)copyCount, encoding, FinalModeState);
                     }
