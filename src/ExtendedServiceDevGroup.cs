@@ -285,7 +285,7 @@ namespace Crestron.SimplSharp
             uint rxChannel = (uint)(cresdata[4] << 8) + cresdata[5];
             uint rxFlags = cresdata[6];
 
-            eInboundTextModes iInboundTextModeASCII = (eInboundTextModes)(int)(rxFlags & 3);
+            eInboundTextModes iInboundTextModeASCII = (eInboundTextModes)(rxFlags & 3);
             if ((cresnetPacketLen - 4) > (cresdata.Length - 7))
             {
                 Logger.Error(string.Format("ExtendedServiceDevGroup {0} Incoming data cresnet pkt data length invalid: {1}.\r\n", this.ID, cresnetPacketLen - 4));
@@ -295,7 +295,7 @@ namespace Crestron.SimplSharp
             {
                 this.MessageBeingReceived = null;
             }
-            MessageBeingReceived += SetString (cresdata, 7, (uint)(cresdata.Length - 7), (eStringEncodingFlags)(int)(rxFlags & 0x1c));
+            MessageBeingReceived += SetString (cresdata, 7, (uint)(cresdata.Length - 7), (eStringEncodingFlags)(rxFlags & 0x1c));
 
             if (iInboundTextModeASCII == eInboundTextModes.e_InboundTextModeClearAndEnd ||
 			    iInboundTextModeASCII == eInboundTextModes.e_InboundTextModeEnd)
