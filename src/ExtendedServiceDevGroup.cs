@@ -323,7 +323,7 @@ namespace Crestron.SimplSharp
             {
                 case eStringEncodingFlags.eEncodingASCII:
                     this.stringEncodingType = CrestronStringEncoding.eEncodingASCII;
-                    messageString = Encoding.GetEncoding ( 28591).GetString(data, (int)index, (int)Length);
+                    messageString = Encoding.GetEncoding ( InitialParametersClass.CODE_PAGE_TO_USE).GetString(data, (int)index, (int)Length);
                     break;
 
                 case eStringEncodingFlags.eEncodingUTF16:
@@ -339,7 +339,7 @@ namespace Crestron.SimplSharp
                 default:
                     Logger.Error(string.Format("ExtendedServiceDevGroup {0} Incoming data unknown string encoding specified, assuming ASCII.\r\n", this.ID));
                     stringEncodingType = CrestronStringEncoding.eEncodingASCII;
-                    messageString = Encoding.GetEncoding(28591).GetString(data, (int)index, (int)Length);
+                    messageString = Encoding.GetEncoding(InitialParametersClass.CODE_PAGE_TO_USE).GetString(data, (int)index, (int)Length);
                     break;
 			}
             return messageString;

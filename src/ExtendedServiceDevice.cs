@@ -119,7 +119,7 @@ namespace Crestron.SimplSharp
             }
             else
             {
-                bStr = Encoding.GetEncoding(28591).GetBytes (str);
+                bStr = Encoding.GetEncoding(InitialParametersClass.CODE_PAGE_TO_USE).GetBytes (str);
             }
             return bStr;
         }
