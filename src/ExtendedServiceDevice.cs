@@ -11,7 +11,7 @@ namespace Crestron.SimplSharp
         public uint ID { get; private set; }
         public eCrestronExtendedService Service { get; private set; }
         public bool IsOnline { get; internal set; }
-        private ExtendedServiceReceiveEventHandler ec;
+        private ExtendedServiceReceiveEventHandler receiveEventHandler;
 
         bool disposed;
 
@@ -20,12 +20,12 @@ namespace Crestron.SimplSharp
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                this.ec = (ExtendedServiceReceiveEventHandler)Delegate.Combine(this.ec, value);
+                this.receiveEventHandler = (ExtendedServiceReceiveEventHandler)Delegate.Combine(this.receiveEventHandler, value);
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                this.ec = (ExtendedServiceReceiveEventHandler)Delegate.Remove(this.ec, value);
+                this.receiveEventHandler = (ExtendedServiceReceiveEventHandler)Delegate.Remove(this.receiveEventHandler, value);
             }
         }
 
@@ -64,7 +64,7 @@ namespace Crestron.SimplSharp
                                 }
                             }
                         }
-                        if (this.ec != null && this.IsOnline)
+                        if (this.receiveEventHandler != null && this.IsOnline)
                         {
                             ExtendedServiceEventArgs args = new ExtendedServiceEventArgs(
                                 eExtendedServiceEventType.Online,
@@ -74,7 +74,7 @@ namespace Crestron.SimplSharp
                                 false,
                                 0,
                                 CrestronStringEncoding.eEncodingUnknown);
-                            this.ec(this, args);
+                            this.receiveEventHandler(this, args);
                         }
                         this.Service = serviceAsked;
                     }
@@ -103,7 +103,7 @@ namespace Crestron.SimplSharp
 
         internal void UserNotify(ExtendedServiceEventArgs arg)
         {
-            ExtendedServiceReceiveEventHandler handler = this.ec;
+            ExtendedServiceReceiveEventHandler handler = this.receiveEventHandler;
             if (handler != null)
             {
                 handler(this, arg);
