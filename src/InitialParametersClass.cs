@@ -796,8 +796,7 @@ namespace Crestron.SimplSharp
         {
             if (IsPlatformLinuxCS())
             {
-                ushort tmpRemoteSysLogEnabled = getRSysLogEnabled();
-                RemoteSysLogging.m_bRsysLogEnabled = (tmpRemoteSysLogEnabled != 0);
+                RemoteSysLogging.m_bRsysLogEnabled = (getRSysLogEnabled() != 0);
                 return;
             }
 
