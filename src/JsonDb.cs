@@ -456,9 +456,9 @@ namespace Crestron.SimplSharp
 					return returnValue;
 				}
 
-				foreach (SubscriberClass pair in subscriptionDictionary.Values)
+				foreach (SubscriberClass subscriber in subscriptionDictionary.Values)
 				{
-					pair.CallbackHandle.Free();
+					subscriber.CallbackHandle.Free();
 				}
 				_callbackHandles.Remove(subscription);
 			}
@@ -510,21 +510,21 @@ namespace Crestron.SimplSharp
 				_callbackProtection.Enter();
 
 				//this will be called when something bad happened on the other side and is used to resubscribe for a database error condition
-			    foreach (var key in _callbackHandles) 
+			    foreach (var subscription in _callbackHandles) 
 				{
                     if (CrestronEnvironment.CurrentProgramState == eProgramStatusEventType.Stopping) return;
 				    try
 				    {
-				        foreach (var pair in key.Value.Values)
+				        foreach (var subscriber in subscription.Value.Values)
 				        {
-				            pair.CallbackHandle.Free();
+				            subscriber.CallbackHandle.Free();
 				        }
 				    }
 				    catch (Exception e)
 					{
                         if (InitialParametersClass.IsShowExtraDevEnabled)
                         {
-                            ErrorLog.Error(string.Format("Exception attempting to free handle for subscription '{0}': {1}", key.Key, e.ToString()));
+                            ErrorLog.Error(string.Format("Exception attempting to free handle for subscription '{0}': {1}", subscription.Key, e.ToString()));
                         }
 				    }
 				}
