@@ -322,7 +322,7 @@ namespace Crestron.SimplSharp.CrestronLogger
                 defaultFileLocation = rmLoggingRoot();
                 defaultBacFileLocation = rmLoggingRoot();
                 m_LoggerBufferSize = DefaultBufferSize_In_Bytes;
-                m_LoggerNumBackupLogs = 1;
+                m_LoggerNumBackupLogs = DefaultNumBackupLogs;
 
                 try
                 {
