@@ -826,11 +826,11 @@ namespace Crestron.SimplSharp.CrestronLogger
                     {
                         
                         
-                        StreamReader sw = null;
+                        StreamReader sr = null;
                         try
                         {
-                            sw = File.OpenText(defaultFileLocation);
-                            allContents += sw.ReadToEnd();
+                            sr = File.OpenText(defaultFileLocation);
+                            allContents += sr.ReadToEnd();
                         }
                         catch (IOException e)
                         {
@@ -839,21 +839,21 @@ namespace Crestron.SimplSharp.CrestronLogger
                         }
                         finally
                         {
-                            if (sw != null)
+                            if (sr != null)
                             {
-                                sw.Close();
-                                sw.Dispose();
+                                sr.Close();
+                                sr.Dispose();
                             }
                         }
                         
-                        int int_old;
+                        int lineStart;
                         for (int i = 0; i < allContents.Length; i += Environment.NewLine.Length)
                         {
-                            int_old = i;
-                            i = allContents.IndexOf(Environment.NewLine, int_old);
+                            lineStart = i;
+                            i = allContents.IndexOf(Environment.NewLine, lineStart);
                             if (i <= 0)
                                 break;
-                            logLines.Add(allContents.Substring(int_old, i - int_old));
+                            logLines.Add(allContents.Substring(lineStart, i - lineStart));
                         }//End of for
                         
                         
@@ -862,15 +862,15 @@ namespace Crestron.SimplSharp.CrestronLogger
                     {
                         if (InternalMemory != null)
                         {
-                            var iNt_old = 0;
+                            var lineStart = 0;
                             var allMemContents = InternalMemory.ToString();
                             for (var i = 0; i < InternalMemory.Length; i += Environment.NewLine.Length)
                             {
-                                iNt_old = i;
-                                i = allMemContents.IndexOf(Environment.NewLine, iNt_old);
+                                lineStart = i;
+                                i = allMemContents.IndexOf(Environment.NewLine, lineStart);
                                 if (i <= 0)
                                     break;
-                                logLines.Add(allMemContents.Substring(iNt_old, i - iNt_old));
+                                logLines.Add(allMemContents.Substring(lineStart, i - lineStart));
                             }//End of for
                         }
                         MemoryLock.ReleaseMutex();
