@@ -1697,13 +1697,13 @@ namespace Crestron.SimplSharp.CrestronDataStore
                         openDB.MoveFirst();
                         openDB.Insert(record.Record);
                         openDB.MoveFirst();
-                        var junkrecord = new CedbSimplRecord(openDB.Read());
-                        while (junkrecord.Name != record.Name || junkrecord.owner != record.owner)
+                        var readBackRecord = new CedbSimplRecord(openDB.Read());
+                        while (readBackRecord.Name != record.Name || readBackRecord.owner != record.owner)
                         {
                             openDB.MoveNext();
-                            junkrecord = new CedbSimplRecord(openDB.Read());
+                            readBackRecord = new CedbSimplRecord(openDB.Read());
                         }
-                        insertedId = junkrecord.Id;
+                        insertedId = readBackRecord.Id;
 
                     }
                     if (dict.ContainsValue(insertedId))
