@@ -353,7 +353,7 @@ namespace Crestron.SimplSharp.CrestronDataStore
                 {
                     if (Pvalue == null)
                     {
-                        prop.SetValue((int)0);
+                        prop.SetValue(0);
                         return;
                     }
                     prop.SetValue((int)Convert.ChangeType(Pvalue, theType, CultureInfo.InvariantCulture));
@@ -388,7 +388,7 @@ namespace Crestron.SimplSharp.CrestronDataStore
                 {
                     if (Pvalue == null)
                     {
-                        prop.SetValue((double)0.0);
+                        prop.SetValue(0.0);
                         return;
                     }
                     prop.SetValue((double)Convert.ChangeType(Pvalue, theType, CultureInfo.InvariantCulture));
