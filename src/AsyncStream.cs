@@ -28,7 +28,6 @@ namespace Crestron.SimplSharp
 		private int _timeoutRead = 300000;
 		private int _timeoutWrite = 300000;
 		#endregion
-		private static WaitCallback gk;
 
 		public AsyncStream( CCriticalSection asyncStreamThreadCriticalSection)
 			: this(new System.IO.MemoryStream(),asyncStreamThreadCriticalSection)
@@ -728,11 +727,11 @@ namespace Crestron.SimplSharp
                         ar.IsCompleted = true;
                         ar.SetAsyncWaitHandle();
                         if (ar.Callback != null)
-                            CrestronThreadPool.QueueUserWorkItem(gk1 =>
+                            CrestronThreadPool.QueueUserWorkItem(state =>
                                 {
-                                    if (gk1 == null) return;
-                                    var cb = ((AsyncResultImpl)gk1).Callback;
-                                    if (cb != null) cb((IAsyncResult)gk1);
+                                    if (state == null) return;
+                                    var cb = ((AsyncResultImpl)state).Callback;
+                                    if (cb != null) cb((IAsyncResult)state);
                                 },
                                 ar);
                         continue;

@@ -353,7 +353,7 @@ namespace Crestron.SimplSharp.CrestronDataStore
                 {
                     if (Pvalue == null)
                     {
-                        prop.SetValue((int)0);
+                        prop.SetValue(0);
                         return;
                     }
                     prop.SetValue((int)Convert.ChangeType(Pvalue, theType, CultureInfo.InvariantCulture));
@@ -388,7 +388,7 @@ namespace Crestron.SimplSharp.CrestronDataStore
                 {
                     if (Pvalue == null)
                     {
-                        prop.SetValue((double)0.0);
+                        prop.SetValue(0.0);
                         return;
                     }
                     prop.SetValue((double)Convert.ChangeType(Pvalue, theType, CultureInfo.InvariantCulture));
@@ -1697,13 +1697,13 @@ namespace Crestron.SimplSharp.CrestronDataStore
                         openDB.MoveFirst();
                         openDB.Insert(record.Record);
                         openDB.MoveFirst();
-                        var junkrecord = new CedbSimplRecord(openDB.Read());
-                        while (junkrecord.Name != record.Name || junkrecord.owner != record.owner)
+                        var readBackRecord = new CedbSimplRecord(openDB.Read());
+                        while (readBackRecord.Name != record.Name || readBackRecord.owner != record.owner)
                         {
                             openDB.MoveNext();
-                            junkrecord = new CedbSimplRecord(openDB.Read());
+                            readBackRecord = new CedbSimplRecord(openDB.Read());
                         }
-                        insertedId = junkrecord.Id;
+                        insertedId = readBackRecord.Id;
 
                     }
                     if (dict.ContainsValue(insertedId))
