@@ -63,8 +63,7 @@ namespace Crestron.SimplSharp.CrestronIO
             if (!directoryName.StartsWith("/sdcard/SIMPL/app00", StringComparison.InvariantCultureIgnoreCase))
             {
                 Uri result = null;
-                string path = directoryName; 
-                if (!Uri.TryCreate(path, UriKind.Absolute, out result))
+                if (!Uri.TryCreate(directoryName, UriKind.Absolute, out result))
                 {
                     if (directoryName != "/")
                     {
@@ -88,8 +87,7 @@ namespace Crestron.SimplSharp.CrestronIO
 
         private static string lowerCaseEval(System.Text.RegularExpressions.Match match)
         {
-            string mferal = match.ToString();
-            return mferal.ToLower();
+            return match.ToString().ToLower();
         }
 
         internal static bool IsAddDeleteDirectoryOperationPermitted(string directoryName)
