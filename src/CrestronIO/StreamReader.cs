@@ -335,7 +335,7 @@ namespace Crestron.SimplSharp.CrestronIO
             }
             catch (Exception ex)
             {
-                throw ex.LogAndProcessException("Unable to Peek StreamReader for '{0}'", ((object)_streamReader).GetType().ToString());
+                throw ex.LogAndProcessException("Unable to Peek StreamReader for '{0}'", _streamReader.GetType().ToString());
             }
         }
 
@@ -353,7 +353,7 @@ namespace Crestron.SimplSharp.CrestronIO
             }
             catch (Exception ex)
             {
-                throw ex.LogAndProcessException("Unable to Read StreamReader for '{0}'", ((object)_streamReader).GetType().ToString());
+                throw ex.LogAndProcessException("Unable to Read StreamReader for '{0}'", _streamReader.GetType().ToString());
             }
         }
 
@@ -375,7 +375,7 @@ namespace Crestron.SimplSharp.CrestronIO
             }
             catch (Exception ex)
             {
-                throw ex.LogAndProcessException("Unable to Read StreamReader to a buffer for '{0}'", ((object)_streamReader).GetType().ToString());
+                throw ex.LogAndProcessException("Unable to Read StreamReader to a buffer for '{0}'", _streamReader.GetType().ToString());
             }
         }
 
@@ -397,7 +397,7 @@ namespace Crestron.SimplSharp.CrestronIO
             }
             catch (Exception ex)
             {
-                throw ex.LogAndProcessException("Unable to ReadBlock StreamReader to a buffer for '{0}'", ((object)_streamReader).GetType().ToString());
+                throw ex.LogAndProcessException("Unable to ReadBlock StreamReader to a buffer for '{0}'", _streamReader.GetType().ToString());
             }
         }
 
@@ -416,7 +416,7 @@ namespace Crestron.SimplSharp.CrestronIO
             }
             catch (Exception ex)
             {
-                throw ex.LogAndProcessException("Unable to ReadLine StreamReader for '{0}'", ((object)_streamReader).GetType().ToString());
+                throw ex.LogAndProcessException("Unable to ReadLine StreamReader for '{0}'", _streamReader.GetType().ToString());
             }
         }
 
@@ -434,7 +434,7 @@ namespace Crestron.SimplSharp.CrestronIO
             }
             catch (Exception ex)
             {
-                throw ex.LogAndProcessException("Unable to ReadToEnd StreamReader for '{0}'", ((object)_streamReader).GetType().ToString());
+                throw ex.LogAndProcessException("Unable to ReadToEnd StreamReader for '{0}'", _streamReader.GetType().ToString());
             }
         }
     }
