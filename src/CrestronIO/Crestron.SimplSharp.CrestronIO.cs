@@ -80,7 +80,7 @@ namespace Crestron.SimplSharp.CrestronIO
         /// Creates a new StreamWriter for the given filename.
 		/// </summary>
 		/// <param name="path">String</param>
-		public StreamWriter(string path) : this((Stream)new FileStream(path, FileMode.Create, FileAccess.Write))
+		public StreamWriter(string path) : this(new FileStream(path, FileMode.Create, FileAccess.Write))
 		{
 		}
 
