@@ -25,7 +25,7 @@ namespace Crestron.SimplSharp.CrestronIO.Compression
 		/// Maps an async result to the result and callback that AsyncCallback passes on; an entry
 		/// must exist before AsyncCallback runs for that key.
 		/// </summary>
-		Dictionary<IAsyncResult, KeyValuePair<IAsyncResult, AsyncCallback>> syncstuff = new Dictionary<IAsyncResult, KeyValuePair<IAsyncResult, AsyncCallback>>();
+		Dictionary<IAsyncResult, KeyValuePair<IAsyncResult, AsyncCallback>> asyncCallbacks = new Dictionary<IAsyncResult, KeyValuePair<IAsyncResult, AsyncCallback>>();
 
 		/// <summary>
 		/// Constructor
@@ -58,7 +58,7 @@ namespace Crestron.SimplSharp.CrestronIO.Compression
 		/// <param name="mode"></param>
 		public DeflateStream(Stream stream, CompressionMode mode)
 		{
-			syncstuff = new Dictionary<IAsyncResult, KeyValuePair<IAsyncResult, AsyncCallback>>();
+			asyncCallbacks = new Dictionary<IAsyncResult, KeyValuePair<IAsyncResult, AsyncCallback>>();
 			_basestream = stream;
 			// The mode fixes the direction: in compress mode only Write works, in decompress mode
 			// only Read works, and closing this stream also closes the base stream.
@@ -73,7 +73,7 @@ namespace Crestron.SimplSharp.CrestronIO.Compression
 		/// <param name="leaveOpen"></param>
 		public DeflateStream(Stream stream, CompressionMode mode, bool leaveOpen)
 		{
-			syncstuff = new Dictionary<IAsyncResult, KeyValuePair<IAsyncResult, AsyncCallback>>();
+			asyncCallbacks = new Dictionary<IAsyncResult, KeyValuePair<IAsyncResult, AsyncCallback>>();
 			_basestream = stream;
 			// With leaveOpen true, disposing finishes the compressed data but keeps the base
 			// stream open, so a MemoryStream holding the output can still be read afterwards.
@@ -153,7 +153,7 @@ namespace Crestron.SimplSharp.CrestronIO.Compression
 		{
 			// A missing key throws KeyNotFoundException; the stored callback receives the stored
 			// result, not ar.
-			KeyValuePair<IAsyncResult, AsyncCallback> kvp = syncstuff[ar];
+			KeyValuePair<IAsyncResult, AsyncCallback> kvp = asyncCallbacks[ar];
 			kvp.Value.Invoke(kvp.Key);
 		}
 
