@@ -216,21 +216,20 @@ namespace Crestron.SimplSharp.CrestronIO
 		}
 		private void DeleteDirectoryContents(DirectoryInfo dir)
 		{
-			DirectoryInfo diretoryInfo = dir;
 			try
 			{
-				if ((diretoryInfo.Attributes & FileAttributes.Directory) == FileAttributes.Directory)
+				if ((dir.Attributes & FileAttributes.Directory) == FileAttributes.Directory)
 				{
-					FileSystemInfo[] childElements  = diretoryInfo.GetFileSystemInfos();
+					FileSystemInfo[] childElements  = dir.GetFileSystemInfos();
 					foreach (FileSystemInfo childElement in childElements)
 					{
 						DeleteDirectoryContents(new DirectoryInfo(childElement.FullName));
 					}
-					diretoryInfo.Delete();
+					dir.Delete();
 				}
 				else
 				{
-					File.Delete(diretoryInfo.FullName);
+					File.Delete(dir.FullName);
 				}
 			}
 			catch(System.Exception e)
