@@ -290,10 +290,10 @@ namespace Crestron.SimplSharp.CrestronIO
             {
                 if (!Program0HiddenDirAndFileSystemHandling.IsDirHidden(path))
                 {
-                    var filename = System.IO.Directory.GetDirectoryRoot(path);
-                    if (Program0HiddenDirAndFileSystemHandling.IsDirHidden(filename))
+                    var directoryRoot = System.IO.Directory.GetDirectoryRoot(path);
+                    if (Program0HiddenDirAndFileSystemHandling.IsDirHidden(directoryRoot))
                         throw new UnauthorizedAccessException();
-                    return filename;
+                    return directoryRoot;
                 }
                 throw new InvalidDirectoryLocationException();
             }
@@ -320,8 +320,8 @@ namespace Crestron.SimplSharp.CrestronIO
                     var rawFileList = System.IO.Directory.GetFiles(path);
                     foreach (var file in rawFileList)
                     {
-                        var str = new System.IO.FileInfo(file);
-                        if (!Program0HiddenDirAndFileSystemHandling.IsFileHidden(str))
+                        var fileInfo = new System.IO.FileInfo(file);
+                        if (!Program0HiddenDirAndFileSystemHandling.IsFileHidden(fileInfo))
                             fileList.Add(file);
                     }
                     return fileList.ToArray();
@@ -352,8 +352,8 @@ namespace Crestron.SimplSharp.CrestronIO
                     var rawFileList = System.IO.Directory.GetFiles(path, searchPattern);
                     foreach (var file in rawFileList)
                     {
-                        var str = new System.IO.FileInfo(file);
-                        if (!Program0HiddenDirAndFileSystemHandling.IsFileHidden(str))
+                        var fileInfo = new System.IO.FileInfo(file);
+                        if (!Program0HiddenDirAndFileSystemHandling.IsFileHidden(fileInfo))
                             fileList.Add(file);
                     }
                     return fileList.ToArray();
