@@ -26,12 +26,12 @@ namespace Crestron.SimplSharp.CrestronIO
 			{
 				Program0HiddenDirAndFileSystemHandling.AdjustPathForMono(ref fileName);
 
-				var filePath = System.IO.Path.GetDirectoryName(fileName);
+				var directoryName = System.IO.Path.GetDirectoryName(fileName);
 
-				if (filePath == null)
+				if (directoryName == null)
 					throw new InvalidDirectoryLocationException(fileName);
 
-				DirectoryInfo parentDir = new DirectoryInfo(filePath);
+				DirectoryInfo parentDir = new DirectoryInfo(directoryName);
 				if (Program0HiddenDirAndFileSystemHandling.IsDirHidden(parentDir.FullName))
 				{
 					throw new InvalidDirectoryLocationException();
