@@ -145,17 +145,17 @@ namespace Crestron.SimplSharp.CrestronXml
         /// <summary>
         /// Gets the state of the writer.
         /// </summary>
-        public override WriteState WriteState => ((System.Xml.XmlWriter)_writer).WriteState;
+        public override WriteState WriteState => _writer.WriteState;
 
         /// <summary>
         /// Gets the current xml:lang scope.
         /// </summary>
-        public override string XmlLang => ((System.Xml.XmlWriter)_writer).XmlLang;
+        public override string XmlLang => _writer.XmlLang;
 
         /// <summary>
         /// Gets the current xml:space scope.
         /// </summary>
-        public override XmlSpace XmlSpace => ((System.Xml.XmlWriter)_writer).XmlSpace;
+        public override XmlSpace XmlSpace => _writer.XmlSpace;
 
         /// <summary>
         /// Closes this stream and the underlying stream.
@@ -164,7 +164,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                ((System.Xml.XmlWriter)_writer).Close();
+                _writer.Close();
             }
             catch (Exception ex)
             {
@@ -179,7 +179,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                ((System.Xml.XmlWriter)_writer).Flush();
+                _writer.Flush();
             }
             catch (Exception ex)
             {
@@ -197,7 +197,7 @@ namespace Crestron.SimplSharp.CrestronXml
            
             try
             {
-                return ((System.Xml.XmlWriter)_writer).LookupPrefix(ns);
+                return _writer.LookupPrefix(ns);
             }
             catch (Exception ex)
             {
@@ -215,7 +215,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                ((System.Xml.XmlWriter)_writer).WriteBase64(buffer, index, count);
+                _writer.WriteBase64(buffer, index, count);
             }
             catch (Exception ex)
             {
@@ -233,7 +233,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                ((System.Xml.XmlWriter)_writer).WriteBinHex(buffer, index, count);
+                _writer.WriteBinHex(buffer, index, count);
             }
             catch (Exception ex)
             {
@@ -252,7 +252,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {           
             try
             {
-                ((System.Xml.XmlWriter)_writer).WriteCData(text);
+                _writer.WriteCData(text);
             }
             catch (Exception ex)
             {
@@ -268,7 +268,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                ((System.Xml.XmlWriter)_writer).WriteCharEntity(ch);
+                _writer.WriteCharEntity(ch);
             }
             catch (Exception ex)
             {
@@ -286,7 +286,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                ((System.Xml.XmlWriter)_writer).WriteChars(buffer, index, count);
+                _writer.WriteChars(buffer, index, count);
             }
             catch (Exception ex)
             {
@@ -302,7 +302,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                ((System.Xml.XmlWriter)_writer).WriteComment(text);
+                _writer.WriteComment(text);
             }
             catch (Exception ex)
             {
@@ -323,7 +323,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                ((System.Xml.XmlWriter)_writer).WriteDocType(name, pubid, sysid, subset);
+                _writer.WriteDocType(name, pubid, sysid, subset);
             }
             catch (Exception ex)
             {
@@ -339,7 +339,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                ((System.Xml.XmlWriter)_writer).WriteEndAttribute();
+                _writer.WriteEndAttribute();
             }
             catch (Exception ex)
             {
@@ -354,7 +354,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                ((System.Xml.XmlWriter)_writer).WriteEndDocument();
+                _writer.WriteEndDocument();
             }
             catch (Exception ex)
             {
@@ -371,7 +371,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                ((System.Xml.XmlWriter)_writer).WriteEndElement();
+                _writer.WriteEndElement();
             }
             catch (Exception ex)
             {
@@ -390,7 +390,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                ((System.Xml.XmlWriter)_writer).WriteEntityRef(name);
+                _writer.WriteEntityRef(name);
             }
             catch (Exception ex)
             {
@@ -407,7 +407,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                ((System.Xml.XmlWriter)_writer).WriteFullEndElement();
+                _writer.WriteFullEndElement();
             }
             catch (Exception ex)
             {
@@ -424,7 +424,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                ((System.Xml.XmlWriter)_writer).WriteName(name);
+                _writer.WriteName(name);
             }
             catch (Exception ex)
             {
@@ -440,7 +440,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                ((System.Xml.XmlWriter)_writer).WriteNmToken(name);
+                _writer.WriteNmToken(name);
             }
             catch (Exception ex)
             {
@@ -460,7 +460,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                ((System.Xml.XmlWriter)_writer).WriteProcessingInstruction(name, text);
+                _writer.WriteProcessingInstruction(name, text);
             }
             catch (Exception ex)
             {
@@ -477,7 +477,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                ((System.Xml.XmlWriter)_writer).WriteQualifiedName(localName, ns);
+                _writer.WriteQualifiedName(localName, ns);
             }
             catch (Exception ex)
             {
@@ -493,7 +493,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                ((System.Xml.XmlWriter)_writer).WriteRaw(data);
+                _writer.WriteRaw(data);
             }
             catch (Exception ex)
             {
@@ -511,7 +511,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                ((System.Xml.XmlWriter)_writer).WriteRaw(buffer, index, count);
+                _writer.WriteRaw(buffer, index, count);
             }
             catch (Exception ex)
             {
@@ -530,7 +530,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                ((System.Xml.XmlWriter)_writer).WriteStartAttribute(prefix, localName, ns);
+                _writer.WriteStartAttribute(prefix, localName, ns);
             }
             catch (Exception ex)
             {
@@ -545,7 +545,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                ((System.Xml.XmlWriter)_writer).WriteStartDocument();
+                _writer.WriteStartDocument();
             }
             catch (Exception ex)
             {
@@ -562,7 +562,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                ((System.Xml.XmlWriter)_writer).WriteStartDocument(standalone);
+                _writer.WriteStartDocument(standalone);
             }
             catch (Exception ex)
             {
@@ -580,7 +580,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                ((System.Xml.XmlWriter)_writer).WriteStartElement(prefix, localName, ns);
+                _writer.WriteStartElement(prefix, localName, ns);
             }
             catch (Exception ex)
             {
@@ -597,7 +597,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                ((System.Xml.XmlWriter)_writer).WriteString(text);
+                _writer.WriteString(text);
             }
             catch (Exception ex)
             {
@@ -614,7 +614,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                ((System.Xml.XmlWriter)_writer).WriteSurrogateCharEntity(lowChar, highChar);
+                _writer.WriteSurrogateCharEntity(lowChar, highChar);
             }
             catch (Exception ex)
             {
@@ -631,7 +631,7 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                ((System.Xml.XmlWriter)_writer).WriteWhitespace(ws);
+                _writer.WriteWhitespace(ws);
             }
             catch (Exception ex)
             {
