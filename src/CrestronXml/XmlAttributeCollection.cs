@@ -82,8 +82,8 @@ namespace Crestron.SimplSharp.CrestronXml
             try
             {
 
-                System.Xml.XmlAttribute xmlNewNode = (XmlNode)newNode != null ? (System.Xml.XmlAttribute)newNode._xmlnode : null;
-                System.Xml.XmlAttribute xmlRefNode = (XmlNode)refNode != null ? (System.Xml.XmlAttribute)refNode._xmlnode : null;
+                System.Xml.XmlAttribute xmlNewNode = newNode != null ? (System.Xml.XmlAttribute)newNode._xmlnode : null;
+                System.Xml.XmlAttribute xmlRefNode = refNode != null ? (System.Xml.XmlAttribute)refNode._xmlnode : null;
 
                 System.Xml.XmlAttribute _xmlAttr = ((System.Xml.XmlAttributeCollection)_xmlnodemap).InsertAfter(xmlNewNode, xmlRefNode);
                 if (_xmlAttr == null)
@@ -107,8 +107,8 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             try
             {
-                System.Xml.XmlAttribute xmlNewNode = (XmlNode)newNode != null ? (System.Xml.XmlAttribute)newNode._xmlnode : null;
-                System.Xml.XmlAttribute xmlRefNode = (XmlNode)refNode != null ? (System.Xml.XmlAttribute)refNode._xmlnode : null;
+                System.Xml.XmlAttribute xmlNewNode = newNode != null ? (System.Xml.XmlAttribute)newNode._xmlnode : null;
+                System.Xml.XmlAttribute xmlRefNode = refNode != null ? (System.Xml.XmlAttribute)refNode._xmlnode : null;
 
                 System.Xml.XmlAttribute _xmlAttr = ((System.Xml.XmlAttributeCollection)_xmlnodemap).InsertBefore(xmlNewNode, xmlRefNode);
                 if (_xmlAttr == null)
