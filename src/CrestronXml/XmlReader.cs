@@ -1090,8 +1090,7 @@ namespace Crestron.SimplSharp.CrestronXml
 		{
 			try
 			{
-                XmlReader xmlRdr = new XmlReader(_reader.ReadSubtree());
-				return xmlRdr;
+                return new XmlReader(_reader.ReadSubtree());
 			}
             catch (Exception e)
             {
