@@ -399,12 +399,12 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             // A null wrapper maps to a null inner table, so two nulls are equal and null against a
             // non-null wrapper is not.
-            System.Xml.XmlNameTable leftManager = object.ReferenceEquals(left, null) ? null : left._nametable;
-            System.Xml.XmlNameTable rightManager = object.ReferenceEquals(right, null) ? null : right._nametable;
+            System.Xml.XmlNameTable leftTable = object.ReferenceEquals(left, null) ? null : left._nametable;
+            System.Xml.XmlNameTable rightTable = object.ReferenceEquals(right, null) ? null : right._nametable;
 
             // Wrappers are equal only when they hold the very same System.Xml table. Two tables
             // with identical contents still compare unequal.
-            return object.ReferenceEquals(leftManager, rightManager);
+            return object.ReferenceEquals(leftTable, rightTable);
         }
 
         /// <summary>
@@ -762,12 +762,12 @@ namespace Crestron.SimplSharp.CrestronXml
         {
             // A null wrapper maps to a null inner context, so two nulls compare equal and
             // ReferenceEquals keeps this operator from calling itself.
-            System.Xml.XmlParserContext leftManager = object.ReferenceEquals(left, null) ? null : left._parsercontext;
-            System.Xml.XmlParserContext rightManager = object.ReferenceEquals(right, null) ? null : right._parsercontext;
+            System.Xml.XmlParserContext leftContext = object.ReferenceEquals(left, null) ? null : left._parsercontext;
+            System.Xml.XmlParserContext rightContext = object.ReferenceEquals(right, null) ? null : right._parsercontext;
 
             // Equal only when both wrap the same System.Xml context. Two contexts built with
             // identical arguments compare unequal.
-            return object.ReferenceEquals(leftManager, rightManager);
+            return object.ReferenceEquals(leftContext, rightContext);
         }
 
         /// <summary>
