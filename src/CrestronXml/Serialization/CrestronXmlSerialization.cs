@@ -389,9 +389,7 @@ namespace Crestron.SimplSharp.CrestronXml.Serialization
 			{
 				XmlSerializer xs = new XmlSerializer(paramType);
 
-				object returnObject = xs.Deserialize(paramTextReader.InternalReader);
-
-				return returnObject;
+				return xs.Deserialize(paramTextReader.InternalReader);
 			}
 			catch(InvalidOperationException ioe)
 			{
@@ -447,8 +445,7 @@ namespace Crestron.SimplSharp.CrestronXml.Serialization
 			try
 			{
 				XmlSerializer xs = new XmlSerializer(paramType);
-				object returnObject = xs.Deserialize(paramXmlReader._reader);
-				return returnObject;
+				return xs.Deserialize(paramXmlReader._reader);
 			}
 			catch(InvalidOperationException ioe)
 			{
@@ -509,8 +506,7 @@ namespace Crestron.SimplSharp.CrestronXml.Serialization
 				XmlTypeMapping xm = sri.ImportTypeMapping(paramType);
 				XmlSerializer xs = new XmlSerializer(xm);
 
-				object returnObject = xs.Deserialize(paramXmlReader._reader, paramEncodingStyle);
-				return returnObject;
+				return xs.Deserialize(paramXmlReader._reader, paramEncodingStyle);
 			}
 			catch(InvalidOperationException ioe)
 			{
