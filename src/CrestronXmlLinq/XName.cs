@@ -75,15 +75,11 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
         {
             // The library parses an expanded name: "{urn:a}item" gives namespace urn:a and local
             // name item, and "item" alone has no namespace.
-            System.Xml.Linq.XName _cxName = System.Xml.Linq.XName.Get(expandedName);
-            XName xName = new XName(_cxName);
-            return xName;
+            return new XName(System.Xml.Linq.XName.Get(expandedName));
         }
         public static XName Get(string localName, string namespaceName)
         {
-            System.Xml.Linq.XName _cxName = System.Xml.Linq.XName.Get(localName, namespaceName);
-            XName xName = new XName(_cxName);
-            return xName;
+            return new XName(System.Xml.Linq.XName.Get(localName, namespaceName));
         }
         public override int GetHashCode()
         {

@@ -22,8 +22,7 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
 		{
 			// The library combines the namespace with the local name, so a namespace of urn:a plus
 			// "item" yields a name equal to XName.Get("item", "urn:a").
-			XName name = new XName(ns._xNamespace + localName);
-			return name;
+			return new XName(ns._xNamespace + localName);
 		}
 		public static bool operator == (XNamespace left, XNamespace right)
 		{
@@ -84,8 +83,7 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
 		}
 		public static XNamespace Get(string namespaceName)
 		{
-			XNamespace xNamespace = new XNamespace(System.Xml.Linq.XNamespace.Get(namespaceName));
-			return xNamespace;
+			return new XNamespace(System.Xml.Linq.XNamespace.Get(namespaceName));
 		}
 		public override int GetHashCode()
 		{
