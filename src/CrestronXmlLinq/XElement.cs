@@ -221,8 +221,7 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
 				if(null == ((System.Xml.Linq.XElement)_xobject).FirstAttribute) {
 					return null;
 				}
-				XAttribute attr = new XAttribute (((System.Xml.Linq.XElement)_xobject).FirstAttribute);
-				return attr;
+				return new XAttribute (((System.Xml.Linq.XElement)_xobject).FirstAttribute);
 			} }
 
 		public bool HasAttributes { 
@@ -403,23 +402,17 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
 				throw new System.ArgumentException ("value cannot be null", "reader");
 			}
 
-			System.Xml.Linq.XElement ex = System.Xml.Linq.XElement.Load (reader._reader, options);
-
-			return new XElement (ex);
+			return new XElement (System.Xml.Linq.XElement.Load (reader._reader, options));
 		}
 
         public static XElement Parse(string text) 
         {
-			XElement rslt = new XElement(System.Xml.Linq.XElement.Parse(text));
-
-			return rslt;
+			return new XElement(System.Xml.Linq.XElement.Parse(text));
         }
 
         public static XElement Parse(string text, LoadOptions options)
         {
-			XElement rslt = new XElement(System.Xml.Linq.XElement.Parse(text, options));
-
-			return rslt;
+			return new XElement(System.Xml.Linq.XElement.Parse(text, options));
         }
 
         public void RemoveAll() 
