@@ -279,11 +279,11 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
         public IEnumerable<XElement> AncestorsAndSelf()
         {
             List<XElement> rslt = new List<XElement> ();
-            IEnumerable<System.Xml.Linq.XElement> ex = ((System.Xml.Linq.XElement)_xobject).AncestorsAndSelf();
-            XElement anet;
-            foreach (System.Xml.Linq.XElement anex in ex) {
-                anet = new XElement (anex);
-                rslt.Add (anet);
+            IEnumerable<System.Xml.Linq.XElement> ancestors = ((System.Xml.Linq.XElement)_xobject).AncestorsAndSelf();
+            XElement element;
+            foreach (System.Xml.Linq.XElement ancestor in ancestors) {
+                element = new XElement (ancestor);
+                rslt.Add (element);
             }
             return rslt;
         }
@@ -291,24 +291,24 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
         public IEnumerable<XElement> AncestorsAndSelf(XName name) 
         {
             List<XElement> rslt = new List<XElement> ();
-			IEnumerable<System.Xml.Linq.XElement> ex = ((System.Xml.Linq.XElement)_xobject).AncestorsAndSelf((null == name)? null : name._xname);
-			XElement anet;
-			foreach (System.Xml.Linq.XElement anex in ex) {
-				anet = new XElement (anex);
-				rslt.Add (anet);
+			IEnumerable<System.Xml.Linq.XElement> ancestors = ((System.Xml.Linq.XElement)_xobject).AncestorsAndSelf((null == name)? null : name._xname);
+			XElement element;
+			foreach (System.Xml.Linq.XElement ancestor in ancestors) {
+				element = new XElement (ancestor);
+				rslt.Add (element);
 			}
 			return rslt;
         }
 
         public XAttribute Attribute(XName name) 
         {
-			System.Xml.Linq.XAttribute aa = ((System.Xml.Linq.XElement)_xobject).Attribute((null == name) ? null : name._xname);
+			System.Xml.Linq.XAttribute attribute = ((System.Xml.Linq.XElement)_xobject).Attribute((null == name) ? null : name._xname);
 
-			if (null == aa) {
+			if (null == attribute) {
 				return null;
 			}
 
-			return new XAttribute(aa);
+			return new XAttribute(attribute);
         }
 
 		public IEnumerable<XAttribute> Attributes() 
@@ -536,13 +536,13 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
 
         public XNamespace GetNamespaceOfPrefix(string prefix)
         {
-			System.Xml.Linq.XNamespace nup = ((System.Xml.Linq.XElement)_xobject).GetNamespaceOfPrefix (prefix);
+			System.Xml.Linq.XNamespace ns = ((System.Xml.Linq.XElement)_xobject).GetNamespaceOfPrefix (prefix);
 
-			if (null == nup) {
+			if (null == ns) {
 				return null;
 			}
 
-			return new XNamespace(nup);
+			return new XNamespace(ns);
         }
 
         public string GetPrefixOfNamespace(XNamespace ns) 
