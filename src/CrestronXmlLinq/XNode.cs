@@ -65,8 +65,8 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
         {
             get
             {
-                var nextNode = ((System.Xml.Linq.XNode)_xobject).PreviousNode;
-                return RetrieveCorrectWrapper(nextNode);
+                var previousNode = ((System.Xml.Linq.XNode)_xobject).PreviousNode;
+                return RetrieveCorrectWrapper(previousNode);
             }
         }
 
