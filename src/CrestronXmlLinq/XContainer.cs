@@ -221,8 +221,7 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
             if (nElement == null)
                 return null;
 
-            var sElement = new XElement(nElement);
-            return sElement;
+            return new XElement(nElement);
         }
 
         /// <summary>

@@ -96,8 +96,7 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
                 if (deepParent == null)
                     return null;
 
-                var parent = new XElement(deepParent);
-                return parent;
+                return new XElement(deepParent);
             }
 
         }
@@ -268,8 +267,7 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
         public XmlReader CreateReader()
         {
             var nReader = ((System.Xml.Linq.XNode)_xobject).CreateReader();
-            var sReader = new XmlReader(nReader);
-            return sReader;
+            return new XmlReader(nReader);
         }
 
         /// <summary>
