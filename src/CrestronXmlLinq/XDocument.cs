@@ -41,10 +41,10 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
             }
             catch (Exception exception)
             {
-                var ex = String.Format("Unable to create a XDocument obj");
+                var error = String.Format("Unable to create a XDocument obj");
                 if (InitialParametersClass.IsShowExtraEnabled)
                 {
-                    ErrorLog.Exception(ex, exception);
+                    ErrorLog.Exception(error, exception);
                 }
 
                 throw;
@@ -71,10 +71,10 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
             }
             catch (Exception exception)
             {
-                var ex = String.Format("Unable to create a XDocument obj");
+                var error = String.Format("Unable to create a XDocument obj");
                 if (InitialParametersClass.IsShowExtraEnabled)
                 {
-                    ErrorLog.Exception(ex, exception);
+                    ErrorLog.Exception(error, exception);
                 }
 
                 throw;
@@ -96,10 +96,10 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
             }
             catch (Exception exception)
             {
-                var ex = String.Format("Unable to create a XDocument obj");
+                var error = String.Format("Unable to create a XDocument obj");
                 if (InitialParametersClass.IsShowExtraEnabled)
                 {
-                    ErrorLog.Exception(ex, exception);
+                    ErrorLog.Exception(error, exception);
                 }
 
                 throw;
@@ -127,10 +127,10 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
             }
             catch (Exception exception)
             {
-                var ex = String.Format("Unable to create a XDocument obj");
+                var error = String.Format("Unable to create a XDocument obj");
                 if (InitialParametersClass.IsShowExtraEnabled)
                 {
-                    ErrorLog.Exception(ex, exception);
+                    ErrorLog.Exception(error, exception);
                 }
 
                 throw;

@@ -133,11 +133,11 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
             }
             catch (Exception exception)
             {
-                var ex = "Unable to write to the XmlWriter";
+                var error = "Unable to write to the XmlWriter";
 
                 if (InitialParametersClass.IsShowExtraEnabled)
                 {
-                    ErrorLog.Exception(ex, exception);
+                    ErrorLog.Exception(error, exception);
                 }
 
                 throw;

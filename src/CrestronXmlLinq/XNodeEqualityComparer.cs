@@ -35,11 +35,11 @@ namespace Crestron.SimplSharp.CrestronXmlLinq
             }
             catch (Exception exception)
             {
-                var ex = String.Format("Unable to create an XNodeEqualityComparer obj");
+                var error = String.Format("Unable to create an XNodeEqualityComparer obj");
 
                 if (InitialParametersClass.IsShowExtraEnabled)
                 {
-                    ErrorLog.Exception(ex, exception);
+                    ErrorLog.Exception(error, exception);
                 }
 
                 throw;
