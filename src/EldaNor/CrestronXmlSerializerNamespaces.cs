@@ -68,12 +68,12 @@ namespace EldaNor
         public CrestronXmlQualifiedName[] ToArray()
         {
             XmlQualifiedName[] actualTempList = ActualXmlSerializerNamespaces.ToArray();
-            var finalStringList = new CrestronXmlQualifiedName[actualTempList.Length];
+            var qualifiedNames = new CrestronXmlQualifiedName[actualTempList.Length];
             for (int i = 0; i < actualTempList.Length; i++ )
             {
-                finalStringList[i] = new CrestronXmlQualifiedName(actualTempList[i]);
+                qualifiedNames[i] = new CrestronXmlQualifiedName(actualTempList[i]);
             }
-            return finalStringList;
+            return qualifiedNames;
         }
     }
 }
