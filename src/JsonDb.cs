@@ -562,21 +562,6 @@ namespace Crestron.SimplSharp
 			return returnValue;
 		}
 
-		private static bool CallbackAlreadyMade(string subscription, JsonDbCallback callback)
-		{
-			try
-			{
-				_callbackProtection.Enter();
-				Dictionary<JsonDbCallback, SubscriberClass> subscriptionDictionary;
-				return _callbackHandles.TryGetValue(subscription, out subscriptionDictionary) && subscriptionDictionary.ContainsKey(callback);
-			}
-			finally
-			{
-				if (!_callbackProtection.Disposed)
-					_callbackProtection.Leave();
-			}
-		}
-
 		#endregion
 
 		/// <summary>
@@ -745,7 +730,7 @@ namespace Crestron.SimplSharp
 
 						foreach (var callback in callbacks)
 						{
-							if (CallbackAlreadyMade(subscription, callback))
+							if (GetPointer(subscription, callback) != IntPtr.Zero)
 							{
 								ErrorLog.Error(
 									"{0} callback is already present for subscription '{1}'. No subscriptions will be made.",
