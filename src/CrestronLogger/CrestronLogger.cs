@@ -24,7 +24,7 @@ namespace Crestron.SimplSharp.CrestronLogger
         private const int MaxDebugLevel = 10;
         private const int Max_Num_Backup_logs = 10;
 
-        private static string regLocation;
+        private static string regLocation { get { return string.Format("Crestron\\Start\\LogicEngine\\App{0:00}", InitialParametersClass.ApplicationNumber); } }
         private static bool m_bLogging_Enabled;
         private static LoggerModeEnum m_LoggerMode;
         private static uint m_Logging_Level;
@@ -102,8 +102,6 @@ namespace Crestron.SimplSharp.CrestronLogger
                     RegistryKey key = null; 
                     try
                     {
-                        if (regLocation == null)
-                            regLocation = string.Format("Crestron\\Start\\LogicEngine\\App{0:00}", InitialParametersClass.ApplicationNumber);
                         key = Registry.LocalMachine.OpenSubKey(regLocation, true);
                         if (key != null)
                             key.SetValue("LoggerBufferSize", value_In_Bytes);
@@ -145,8 +143,6 @@ namespace Crestron.SimplSharp.CrestronLogger
                     RegistryKey key = null; 
                     try 
                     { 
-                        if (regLocation == null)
-                            regLocation = string.Format("Crestron\\Start\\LogicEngine\\App{0:00}", InitialParametersClass.ApplicationNumber);
                         key = Registry.LocalMachine.OpenSubKey(regLocation, true);
                         if (key != null)
                             key.SetValue("LoggerNumBackupLogs", m_LoggerNumBackupLogs);
@@ -337,7 +333,6 @@ namespace Crestron.SimplSharp.CrestronLogger
                 CrestronIO.Program0HiddenDirAndFileSystemHandling.AdjustPathForMono(ref defaultBacFileLocation);
             }
 
-            regLocation = string.Format("Crestron\\Start\\LogicEngine\\App{0:00}", InitialParametersClass.ApplicationNumber);
               
             RegistryKey key = null;
             try
