@@ -81,7 +81,7 @@ namespace SimplSharpCore.Tests
                 stream.Seek(3, SeekOrigin.Begin);
                 Assert.Equal('a', stream.ReadByte());
             }
-            using (var stream = new FileInfo(At("info/f.txt")).Create())
+            using (var stream = file.Create())
                 Assert.Equal(0, stream.Length);
             using (var writer = file.CreateText())
                 writer.Write("abc");
