@@ -421,7 +421,7 @@ namespace Crestron.SimplSharp
                     result = (SendMailErrorCodes)smtpSecure.Send(mail, eSendMailSecurityLevel.CURLUSESSL_ALL, false);
                     if (result != SendMailErrorCodes.SMTP_OK)
                     {
-                        state = eSecurityDegradationStateMachine.SSL_TRY_SECURITY_FALLBACK_POSSIBLE_WITH_NONSECURE_PREFIX;
+                        state = eSecurityDegradationStateMachine.SEND_FAILED;
                     }
                     break;
 

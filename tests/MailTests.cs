@@ -134,6 +134,17 @@ while True: time.sleep(60)
         }
 
         [Fact]
+        public void SecureMailIsNotSentToAServerWithoutTls()
+        {
+            using (var server = new LoopbackServer("plain", script: Script))
+            {
+                Assert.NotEqual(Codes.SMTP_OK, CrestronMailFunctions.SendMail("127.0.0.1", (ushort)server.Port, true, "user", "pass", "me@x.test", "you@x.test", null,
+                    "Secret", "Body", 0, null));
+                Assert.Null(server.Next(500));
+            }
+        }
+
+        [Fact]
         public void BadInputIsRefusedBeforeSending()
         {
             using (var server = new LoopbackServer("plain", script: Script))
