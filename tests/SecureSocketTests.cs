@@ -110,9 +110,10 @@ namespace SimplSharpCore.Tests
             Assert.Equal(PENDING, client.ReceiveDataAsync((c, n) => { count = n; _done.Release(); }));
             Wait();
             Assert.Equal("more", Text(client.IncomingDataBuffer, count));
-            Assert.Equal(PENDING, client.ReceiveDataAsync((c, n, o) => { count = n; Assert.Equal("me", o); _done.Release(); }, "me"));
+            client.ClearIncomingDataBuffer = false;
+            Assert.Equal(PENDING, client.ReceiveDataAsync((c, n, o) => { count = n; Assert.Equal("me", o); _done.Release(); }, 4, "me"));
             Wait();
-            Assert.Equal("last", Text(client.IncomingDataBuffer, count));
+            Assert.Equal("morelast", Text(client.IncomingDataBuffer, 4 + count));
             Assert.Equal(OK, client.DisconnectFromServer());
 
             Assert.Equal(PENDING, client.ConnectToServerAsync(c => _done.Release()));
@@ -214,10 +215,23 @@ namespace SimplSharpCore.Tests
             Wait();
             Assert.Equal(OK, client.SendData(Bytes("hi"), 2));
             Assert.Equal(2, server.ReceiveData(index));
+            server.ClearIncomingDataBuffer = false;
+            Assert.Equal(PENDING, server.ReceiveDataAsync(index, (s, i, n, o) => _done.Release(), 2, null));
+            Assert.Equal(OK, client.SendData(Bytes("!!"), 2));
+            Wait();
+            Assert.Equal("hi!!", Text(server.GetIncomingDataBufferForSpecificClient(index), 4));
             Assert.Equal(OK, server.SendData(index, Bytes("yo"), 2));
             Assert.Equal(2, client.ReceiveData());
             Assert.Equal("yo", Text(client.IncomingDataBuffer, 2));
             Assert.Equal(OK, client.DisconnectFromServer());
+
+            // A link that goes and comes back frees the client's index for the next connection.
+            server.HandleLinkLoss();
+            server.HandleLinkUp();
+            Assert.Equal(PENDING, server.WaitForConnectionAsync((s, i) => { index = i; _done.Release(); }));
+            Assert.Equal(OK, client.ConnectToServer());
+            Wait();
+            Assert.Equal(1u, index);
             Assert.DoesNotContain("Exception", TestHost.Capture(server.DisconnectAll, err: true));
         }
     }

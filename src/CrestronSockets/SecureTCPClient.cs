@@ -1013,10 +1013,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                 return socketErrorCode;
             }
 
-            for (int i = 0; i < m_pIncomingDataPacket.Length; i++)
-            {
-                m_pIncomingDataPacket[i] = 0;
-            }
+            ClearBuffer(m_pIncomingDataPacket.Length);
 
             try
             {
@@ -1080,10 +1077,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                 return socketErrorCode;
             }
 
-            for (int i = 0; i < m_pIncomingDataPacket.Length; i++)
-            {
-                m_pIncomingDataPacket[i] = 0;
-            }
+            ClearBuffer(m_pIncomingDataPacket.Length);
 
             try
             {
@@ -1171,10 +1165,7 @@ namespace Crestron.SimplSharp.CrestronSockets
                 return -1;
             }
 
-            for (int i = 0; i < m_pIncomingDataPacket.Length; i++)
-            {
-                m_pIncomingDataPacket[i] = 0;
-            }
+            ClearBuffer(m_pIncomingDataPacket.Length);
 
             try
             {

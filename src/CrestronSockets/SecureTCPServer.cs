@@ -2850,10 +2850,7 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
  
             try
             {
-                for (int i = 0; i < activeSocket.IncomingDataPacket.Length; i++)
-                {
-                    activeSocket.IncomingDataPacket[i] = 0;
-                }
+                ClearClientBuffer(activeSocket);
                 if (activeSocket.socket.Client.Connected)
                 {
                     if (activeSocket.m_SocketTimeOutTimer != null && m_iSocketSendOrReceiveTimeOutInMs != 0)
@@ -3033,6 +3030,15 @@ callbackObject.m_iClientIndex, callbackObject.m_pSendOrReceiveFunctionCallback, 
                 m_pConnectedSocketListCriticalSection.Enter();
                 if (ConnectedSocketList.Count != 0)
                 {
+                    foreach (KeyValuePair<UInt32, ActiveSocket> pair in ConnectedSocketList)
+                    {
+                        if (pair.Value.m_SocketTimeOutTimer != null)
+                        {
+                            pair.Value.m_SocketTimeOutTimer.Dispose();
+                        }
+                        m_InternalSockedIdClass.ReleaseSocketId(pair.Key);
+                        UpdateDSMemoryRegion(pair.Value.m_iSocketReportingIndexForConsoleCommand, null, SocketStatus.SOCKET_STATUS_NO_CONNECT, CrestronEnvironment.GetLocalTime(), pair.Value.eEthernetAdapter);
+                    }
                     ConnectedSocketList.Clear();
                 }
             }
