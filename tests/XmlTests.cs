@@ -75,7 +75,7 @@ namespace SimplSharpCore.Tests
         }
 
         [Fact]
-        public void AttributeCopyToFillsFromIndexOnly()
+        public void AttributesCopyFromIndexOnlyAndAreFoundByName()
         {
             var doc = new XmlDocument();
             doc.LoadXml("<r a=\"1\" b=\"2\"/>");
@@ -87,6 +87,10 @@ namespace SimplSharpCore.Tests
             Assert.Equal("b", array[2].Name);
             Assert.Same(keep, array[3]);
             Assert.Throws<ArgumentOutOfRangeException>(() => doc.DocumentElement.Attributes.CopyTo(array, 4));
+
+            Assert.Equal("2", doc.DocumentElement.Attributes["b"].Value);
+            Assert.Null(doc.DocumentElement.Attributes["c"]);
+            Assert.Null(doc.DocumentElement.Attributes["a", "urn:x"]);
         }
 
         [Fact]

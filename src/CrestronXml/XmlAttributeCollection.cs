@@ -237,7 +237,7 @@ namespace Crestron.SimplSharp.CrestronXml
 		{
 			get
 			{
-				return new XmlAttribute((System.Xml.XmlAttribute)_xmlnodemap.GetNamedItem(name));
+				return (XmlAttribute)XmlNode.RetrieveCorrectWrapper(_xmlnodemap.GetNamedItem(name));
 			}
 		}
 
@@ -248,7 +248,7 @@ namespace Crestron.SimplSharp.CrestronXml
 		{
 			get
 			{
-				return new XmlAttribute((System.Xml.XmlAttribute)_xmlnodemap.GetNamedItem(localName, namespaceUri));
+				return (XmlAttribute)XmlNode.RetrieveCorrectWrapper(_xmlnodemap.GetNamedItem(localName, namespaceUri));
 			}
 		}
 
