@@ -39,6 +39,9 @@ namespace SimplSharpCore.Tests
             Assert.Equal("\uFEFFone\ntwo" + Environment.NewLine, File.ReadToEnd(At("a.txt"), Encoding.UTF8));
             using (var reader = File.OpenText(At("a.txt")))
                 Assert.Equal("one", reader.ReadLine());
+            using (var writer = File.CreateText(At("a.txt")))
+                writer.Write("1\n");
+            Assert.Equal("\uFEFF1\n", File.ReadToEnd(At("a.txt"), Encoding.UTF8));
             using (var stream = File.Create(At("b.bin")))
                 stream.Write(new byte[] { 1, 2, 3 }, 0, 3);
             using (var stream = File.Open(At("b.bin"), FileMode.Append, FileAccess.Write))

@@ -218,7 +218,7 @@ namespace Crestron.SimplSharp.CrestronIO
             {
                 if (!Program0HiddenDirAndFileSystemHandling.IsDirHidden(path))
                 {
-                    var file = OpenWrite(path);
+                    var file = new FileStream(path, FileMode.Create, FileAccess.Write);
                     return new StreamWriter(file, System.Text.Encoding.UTF8);
                 }
                 throw new InvalidDirectoryLocationException();
