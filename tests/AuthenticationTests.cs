@@ -287,7 +287,7 @@ namespace SimplSharpCore.Tests
                 Assert.Equal(eTokenAuthenticatedState.ChallengeRequested, frank.State);
                 Assert.Equal(UserAuthenticationLevelEnum.NoAccess, frank.Access);
                 Assert.Contains("one-time code", frank.ChallengeMessage);
-                frank.ChallengeResponse = "000000";
+                Assert.Throws<InvalidOperationException>(() => frank.ChallengeResponse = "000000");
                 Assert.Equal(eTokenAuthenticatedState.ChallengeRequested, frank.State);
                 frank.ChallengeResponse = "482913";
                 Assert.Equal(eTokenAuthenticatedState.Authenticated, frank.State);

@@ -355,6 +355,10 @@ namespace Crestron.SimplSharp.CrestronAuthentication
                 }
 
                 var ret = AuthenticationInterface.AuthenticateChallangeResponse(response, ref ContextStorage.Context);
+                if (ret != (int)AAServiceErrorCode.NoError)
+                {
+                    throw new InvalidOperationException("The challenge response was not accepted");
+                }
             }
 
             private string ReadChallengeMessage()
