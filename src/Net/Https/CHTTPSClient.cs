@@ -118,12 +118,12 @@ namespace Crestron.SimplSharp.Net.Https
 
 				if (lResponse == null)
 				{
-					CallbackFunction(HTTPS_CALLBACK_ERROR.INVALID_PARAM);
-					return;
-
+					error = HTTPS_CALLBACK_ERROR.INVALID_PARAM;
 				}
-
-				m_ClientBytesObject = lResponse.ContentBytes;
+				else
+				{
+					m_ClientBytesObject = lResponse.ContentBytes;
+				}
 
 			}
 			catch (Exception e) 
@@ -279,80 +279,80 @@ namespace Crestron.SimplSharp.Net.Https
 
 				if (lResponse == null)
 				{
-					CallbackFunction(HTTPS_CALLBACK_ERROR.INVALID_PARAM);
-					return;
-
+					error = HTTPS_CALLBACK_ERROR.INVALID_PARAM;
 				}
-
-				if (m_aEncoding == null)
+				else
 				{
-					string sCharSet = "charset=";
-					string sContentType = lResponse.Header.ContentType;
-					int idx = 0;
-					if (sContentType == null)
+					if (m_aEncoding == null)
 					{
-						lResponse.Encoding = Encoding.ASCII;
-					}
-					else if ((idx = sContentType.IndexOf (sCharSet)) != -1)
-					{
-						idx += sCharSet.Length;
-
-						int next = sContentType.IndexOf (";", idx);
-						if (-1 == next) 
+						string sCharSet = "charset=";
+						string sContentType = lResponse.Header.ContentType;
+						int idx = 0;
+						if (sContentType == null)
 						{
-							next = sContentType.Length;
+							lResponse.Encoding = Encoding.ASCII;
 						}
-
-						string sCharSetValue = sContentType.Substring (idx, next - idx).Trim ();
-
-						if (sCharSetValue.ToLower ().Equals ("utf-7"))
+						else if ((idx = sContentType.IndexOf (sCharSet)) != -1)
 						{
+							idx += sCharSet.Length;
+
+							int next = sContentType.IndexOf (";", idx);
+							if (-1 == next) 
+							{
+								next = sContentType.Length;
+							}
+
+							string sCharSetValue = sContentType.Substring (idx, next - idx).Trim ();
+
+							if (sCharSetValue.ToLower ().Equals ("utf-7"))
+							{
 
 
-							lResponse.Encoding = Encoding.UTF7;
+								lResponse.Encoding = Encoding.UTF7;
+
+							}
+
+							if (sCharSetValue.ToLower ().Equals ("utf-8"))
+							{
+
+
+								lResponse.Encoding = Encoding.UTF8;
+
+							}
+							else if (sCharSetValue.ToLower ().Equals ("unicode"))
+							{
+
+								lResponse.Encoding = Encoding.Unicode;
+
+
+							}
+							else if (sCharSetValue.ToLower ().Equals ("unicodefffe"))
+							{
+
+								lResponse.Encoding = Encoding.BigEndianUnicode;
+
+							}
+
+
 
 						}
-
-						if (sCharSetValue.ToLower ().Equals ("utf-8"))
+						else
 						{
-
-
-							lResponse.Encoding = Encoding.UTF8;
+							lResponse.Encoding = Encoding.ASCII;
 
 						}
-						else if (sCharSetValue.ToLower ().Equals ("unicode"))
-						{
-
-							lResponse.Encoding = Encoding.Unicode;
-
-
-						}
-						else if (sCharSetValue.ToLower ().Equals ("unicodefffe"))
-						{
-
-							lResponse.Encoding = Encoding.BigEndianUnicode;
-
-						}
-
-
 
 					}
 					else
 					{
-						lResponse.Encoding = Encoding.ASCII;
+
+
+						lResponse.Encoding = m_aEncoding;
 
 					}
 
+					m_ClientStringObject = lResponse.ContentString;
 				}
-				else
-				{
-
-
-					lResponse.Encoding = m_aEncoding;
-
-				}
-
-				m_ClientStringObject = lResponse.ContentString;
 			}
 			catch (Exception e) 
 			{
