@@ -800,9 +800,10 @@ namespace Crestron.SimplSharp.CrestronSockets
                                                                                                      (this, 0, 0, callback, serverAddress, usrObj, m_pTCPClientSocket.TCPClientSecureSocket, null));
 
 
+                    // A synchronous completion returns SOCKET_NOT_CONNECTED here, as TCPClient's does. The
+                    // callback still runs and sets the status from the connect's outcome.
                     if (result.CompletedSynchronously)
                     {
-                        m_pTCPClientSocket.Disconnect();
                         socketErrorCode = SocketErrorCodes.SOCKET_NOT_CONNECTED;
                     }
                     else
