@@ -425,14 +425,6 @@ namespace Crestron.SimplSharp
                     }
                     break;
 
-                case eSecurityDegradationStateMachine.SSL_TRY_SECURITY_FALLBACK_POSSIBLE_WITH_NONSECURE_PREFIX:
-                    result = (SendMailErrorCodes)smtpSecure.Send(mail, eSendMailSecurityLevel.CURLUSESSL_TRY, false);
-                    if (result != SendMailErrorCodes.SMTP_OK)
-                    {
-                        state = eSecurityDegradationStateMachine.SEND_FAILED;
-                    }
-                    break;
-
                 default:
                     result = SendMailErrorCodes.SMTP_INV_PARAM;
                     state = eSecurityDegradationStateMachine.SEND_FAILED;
@@ -767,7 +759,6 @@ namespace Crestron.SimplSharp
     {
         SSL_FORCE_SECURITY_WITH_SECURE_PREFIX = 1,
         SSL_FORCE_SECURITY_WITH_NONSECURE_PREFIX = 2,
-        SSL_TRY_SECURITY_FALLBACK_POSSIBLE_WITH_NONSECURE_PREFIX = 3,
         SEND_FAILED = 4
     }
 
